@@ -1,0 +1,282 @@
+using System;
+using System.Text.RegularExpressions;
+using System.Text;
+using System.IO.Compression;
+using HomeMedia_Main;
+using HomeMedia_Main.logging;
+using HomeMedia_DatabaseManager.Music_Files.Grabber.Discogs;
+
+
+namespace HomeMedia_DatabaseManager.Music_Files.Grabber
+{
+    public class Discogsv2
+    {
+        #region fields
+        private const string API_URL = "http://api.discogs.com";
+        /// <summary>
+        /// Strips '#', '-', '.', ':', '_', brackets, parentheses and any bracketed text before
+        /// searching, e.g. "Abbey Road (Remastered) [Deluxe]" becomes "Abbey Road Remastered ", so
+        /// decorations in local tags do not stop a match.
+        /// </summary>
+        protected static string REPLACE_PATTERN = @"(#|-|\.|:|\(|\)|(\[.*?\])|\[|\]|_)*";
+        private static JsonObjectSerializer serializer = new JsonObjectSerializer();
+        #endregion
+
+        #region search
+        private enum SearchType
+        {
+            artist,
+            release
+        }
+
+        /// <summary>
+        /// Builds one search URL from a query string whose values must already be escaped by the
+        /// caller; returns null or an empty result set when nothing matches, and callers check
+        /// both.
+        /// </summary>
+        private static SearchResult Search(string query, SearchType type)
+        {
+            var url = String.Format("{0}/database/search?type={1}&{2}", API_URL, type.ToString(), query);
+            var msg = HtmlUtil.GetPageContent(url, Encoding.Default);
+            SearchResult serial = serializer.Deserialize<SearchResult>(msg);
+            return serial;
+        }
+
+        #endregion
+
+        #region Album
+
+        /// <summary>
+        /// Returns only the first hit (per_page=1) and loads its full release record; returns null
+        /// when the search finds nothing.
+        /// </summary>
+        public static OnlineAlbum GetAlbum(string artist, string title)
+        {
+            #region remove unnecessary characters
+            if (!String.IsNullOrEmpty(artist))
+            {
+                artist = Regex.Replace(artist, REPLACE_PATTERN, "");
+                // Escapes after stripping, so the removed punctuation is never percent-encoded
+                // into the query.
+                artist = Uri.EscapeUriString(artist);
+            }
+            if (!String.IsNullOrEmpty(title))
+            {
+                title = Regex.Replace(title, REPLACE_PATTERN, "");
+                title = Uri.EscapeUriString(title);
+            }
+            #endregion
+            // Artist and title may reach the URL unescaped and even empty when they were null or
+            // empty, since the cleanup above is skipped for them.
+            var json = Search(String.Format("artist={0}&release_title={1}&per_page=1", artist, title), SearchType.release);
+            if (json == null || json.Results == null || json.Results.Count == 0)
+                return null;
+            return GetAlbumByUrl(json.Results[0].ResourceUrl);
+        }
+
+        /// <summary>
+        /// Maps a release record onto an OnlineAlbum; Covers and Covers_Small are filled in the
+        /// same loop, so index i in one matches index i in the other.
+        /// </summary>
+        private static OnlineAlbum GetAlbumByUrl(string url)
+        {
+            String data = HtmlUtil.GetPageContent(url, Encoding.Default);
+            var slsz = serializer.Deserialize<Release>(data);
+            if (slsz == null)
+                return null;
+            OnlineAlbum result = new OnlineAlbum();
+            if (slsz.Images != null)
+            {
+                foreach (var item in slsz.Images)
+                {
+                    result.Covers.Add(item.OriginalUrl);
+                    result.Covers_Small.Add(item.ThumbUrl);
+                }
+            }
+            result.Title = slsz.Title;
+
+            // Genres is read without a null check, unlike Images and Tracklist, so a release
+            // without a genre list ends in an exception here.
+            if (slsz.Genres.Count > 0)
+                result.Genre = slsz.Genres[0];
+            result.Released = slsz.Released;
+            if (slsz.Tracklist != null)
+            {
+                foreach (var t in slsz.Tracklist)
+                {
+                    OnlineTrack ot = new OnlineTrack() 
+                    { 
+                        Position = t.Position, 
+                        Title = t.Title 
+                    };
+                    result.Tracklist.Add(ot);
+                }
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Gathers images from up to ten matching releases into one result; an empty result rather
+        /// than null means nothing was found.
+        /// </summary>
+        public static PosterCoverResult GetAlbumImages(string artist, string title)
+        {
+            PosterCoverResult result = new PosterCoverResult();
+            #region remove unnecessary characters
+            if (!String.IsNullOrEmpty(artist))
+            {
+                artist = Regex.Replace(artist, REPLACE_PATTERN, "");
+                artist = Uri.EscapeUriString(artist);
+            }
+            if (!String.IsNullOrEmpty(title))
+            {
+                title = Regex.Replace(title, REPLACE_PATTERN, "");
+                title = Uri.EscapeUriString(title);
+            }
+            #endregion
+            // Ten results means up to ten more page requests below, one per release.
+            var relres = Search(String.Format("artist={0}&release_title={1}&per_page=10", artist, title), SearchType.release);
+            if (relres == null || relres.Results == null || relres.Results.Count == 0)
+                return result;
+            foreach (var item in relres.Results)
+            {
+                GetAlbumImages(ref result, item.ResourceUrl);
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Appends rather than replaces, so repeated calls collect images from every release into
+        /// the same lists.
+        /// </summary>
+        private static void GetAlbumImages(ref PosterCoverResult result, string url)
+        {
+            String page = HtmlUtil.GetPageContent(url, Encoding.Default);
+            var release = serializer.Deserialize<Release>(page);
+            if (release == null || release.Images == null)
+                return;
+            foreach (var i in release.Images)
+            {
+                result.NormalImages.Add(i.OriginalUrl);
+                result.ThumbImages.Add(i.ThumbUrl);
+            }
+        }
+
+        #endregion
+
+        #region Artist
+
+        public static OnlineArtist GetArtist(string name)
+        {
+            #region remove unnecessary characters
+            if (!String.IsNullOrEmpty(name))
+            {
+                name = Regex.Replace(name, REPLACE_PATTERN, "");
+                name = Uri.EscapeUriString(name);
+            }
+            #endregion
+            var res = Search(String.Format("q={0}&per_page=1", name), SearchType.artist);
+            if (res == null || res.Results == null || res.Results.Count == 0)
+                return null;
+            return GetArtistByUrl(res.Results[0].ResourceUrl);
+        }
+
+        /// <summary>
+        /// Needs two requests: the artist record, then its separate release list through
+        /// ReleasesUrl.
+        /// </summary>
+        private static OnlineArtist GetArtistByUrl(string url)
+        {
+            String page = HtmlUtil.GetPageContent(url, Encoding.Default);
+            var artres = serializer.Deserialize<Artist>(page);
+            if (artres == null)
+                return null;
+            OnlineArtist result = new OnlineArtist();
+            if (artres.Images != null)
+            {
+                foreach (var i in artres.Images)
+                {
+                    result.Posters.Add(i.OriginalUrl);
+                    result.Posters_Small.Add(i.ThumbUrl);
+                }
+            }
+            result.Name = artres.Name;
+            page = HtmlUtil.GetPageContent(artres.ReleasesUrl, Encoding.Default);
+            var res = serializer.Deserialize<Artist.ArtistReleases>(page);
+            // The release list response is not null-checked, so a failed second request surfaces
+            // as an exception to the caller.
+            foreach (var r in res.Releases)
+            {
+                OnlineAlbum album = new OnlineAlbum();
+                album.Title = r.Title;
+                result.Releases.Add(album);
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Returns the first large image, or an empty string when neither source has one.
+        /// </summary>
+        public static string GetArtistImage(string name)
+        {
+            string result = String.Empty;
+            #region remove unnecessary characters
+            String tmp = name;
+            if (!String.IsNullOrEmpty(tmp))
+            {
+                tmp = Regex.Replace(tmp, REPLACE_PATTERN, "");
+                tmp = Uri.EscapeUriString(tmp);
+            }
+            #endregion
+            var search = Search(String.Format("q={0}&per_page=1", tmp), SearchType.artist);
+            if (search == null || search.Results == null || search.Results.Count == 0)
+                return result;
+            PosterCoverResult cr = new PosterCoverResult();
+            // The database image is preferred; Htbackdrops is only asked when it has none.
+            GetArtistImages(ref cr, search.Results[0].ResourceUrl);
+            if (cr.NormalImages.Count == 0)
+                Htbackdrops.FindImages(name, ref cr);
+            if (cr.NormalImages.Count != 0)
+                return cr.NormalImages[0];
+            return result;
+        }
+
+        public static PosterCoverResult GetArtistImages(string name)
+        {
+            PosterCoverResult result = new PosterCoverResult();
+            #region remove unnecessary characters
+            String tmp = name;
+            if (!String.IsNullOrEmpty(tmp))
+            {
+                tmp = Regex.Replace(tmp, REPLACE_PATTERN, "");
+                tmp = Uri.EscapeUriString(tmp);
+            }
+            #endregion
+            var search = Search(String.Format("q={0}&per_page=10", tmp), SearchType.artist);
+            if (search == null || search.Results == null || search.Results.Count == 0) 
+                return result;
+            foreach (var item in search.Results)
+            {
+                GetArtistImages(ref result, item.ResourceUrl);
+            }
+            // Unlike GetArtistImage, Htbackdrops is always asked here, and its images are added
+            // after the database ones.
+            Htbackdrops.FindImages(name, ref result);
+            return result;
+        }
+
+        private static void GetArtistImages(ref PosterCoverResult result, string url)
+        {
+            String page = HtmlUtil.GetPageContent(url, Encoding.Default);
+            var artist = serializer.Deserialize<Artist>(page);
+            if (artist == null || artist.Images == null)
+                return;
+            foreach (var i in artist.Images)
+            {
+                result.NormalImages.Add(i.OriginalUrl);
+                result.ThumbImages.Add(i.ThumbUrl);
+            }
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,44 @@
+using System;
+using System.Windows;
+using System.Windows.Threading;
+using HomeMedia_Main.logging;
+
+namespace HomeMedia_Watcher
+{
+    class WatcherApplication : Application
+    {
+        public Watcher Watcher { get; private set; }
+
+        public WatcherApplication()
+        {
+
+        }
+
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            base.OnStartup(e);
+
+            try
+            {
+                // If building or showing the window throws, the error is only logged and Watcher
+                // stays null.
+                this.Watcher = new Watcher();
+                this.Watcher.Show();
+            }
+            catch (Exception exc)
+            {
+                ErrorLogger.Log("On Watcher Showing (WatcherApplication)", exc);
+            }
+        }
+
+        public void ShowWatcherWindow()
+        {
+            // This only restores a minimized window; it neither creates a missing window nor
+            // activates it.
+            if (this.Watcher != null && this.Watcher.WindowState == WindowState.Minimized)
+            {
+                this.Watcher.WindowState = WindowState.Normal;
+            }
+        }
+    }
+}
