@@ -4,12 +4,12 @@ using System.ComponentModel;
 namespace TranslatorHelper
 {
 	/// <summary>
-	/// Row source for the grid; Translations stays null until the first AddTranslation, so
-	/// ResetTranslation and ChangeTranslation before then throw.
+	/// Row source for the grid; Translations exists from the start, so the grid bound before the
+	/// first AddTranslation shows every row added later.
 	/// </summary>
 	class TranslationHandler : INotifyPropertyChanged
 	{
-		public ObservableCollection<Translate> Translations { get; private set; }
+		public ObservableCollection<Translate> Translations { get; private set; } = new ObservableCollection<Translate>();
 
 		public void AddTranslation(string name, string english, string where)
 		{
