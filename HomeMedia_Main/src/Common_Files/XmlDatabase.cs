@@ -69,8 +69,9 @@ namespace HomeMedia_Main.Common_Files
             if (!IsConnected)
                 throw new InvalidOperationException("The database is not connected.");
 
+            // A file missing for a moment is another program's Save() between delete and move.
             var info = new FileInfo(_path);
-            if (info.Exists ? (info.LastWriteTimeUtc != _writeTime || info.Length != _length) : _length != 0)
+            if (info.Exists && (info.LastWriteTimeUtc != _writeTime || info.Length != _length))
                 Load();
         }
 
