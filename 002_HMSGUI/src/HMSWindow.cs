@@ -58,6 +58,8 @@ namespace HMS.GUI
                 this.Title = "HomeMedia Service";
                 MemoryStream fileStream = new MemoryStream();
                 HMS.Main.Properties.Resources.hms.Save(fileStream);
+                // The decoder reads from the stream's position, which the save left at the end.
+                fileStream.Position = 0;
                 this.Icon = BitmapFrame.Create(fileStream);
 
                 this.Width = this.MinWidth = 550;
@@ -251,7 +253,9 @@ namespace HMS.GUI
 
                 if (chkDevice != null)
                 {
-                    if (chkDevice.LastAccess.CompareTo(DateTime.Now.ToShortDateString()) < 0)
+                    // Short-date strings don't sort by date (12/31 after 1/1): any other day is
+                    // an earlier one.
+                    if (chkDevice.LastAccess != DateTime.Now.ToShortDateString())
                         RemoteDeviceSetting.ChangeLastAccessDate(chkDevice);
 
                     return chkDevice.IsAllowed;

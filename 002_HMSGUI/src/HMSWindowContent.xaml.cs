@@ -225,6 +225,7 @@ namespace HMS.GUI
 				// is being shown or hidden.
 				_languages = Internationalization.GetLanguageList();
 				OnChanged("Languages");
+				OnChanged("CurrentLanguage");
 			}
 			catch (Exception ex) { ErrorLogger.Log("HMSWindowContent.SettingsTab_IsVisibleChanged(s,e)", ex); }
 		}
@@ -540,7 +541,7 @@ namespace HMS.GUI
             bool isChecked = (bool)chkBox.IsChecked;
             foreach (RemoteDeviceSetting item in remoteDvcList.Items)
             {
-                // Only the in-memory items change here. Nothing in this method persists IsAllowed.
+                // The setter saves IsAllowed of a stored device.
                 item.IsAllowed = isChecked;
             }
 
@@ -609,9 +610,8 @@ namespace HMS.GUI
         
         public int GetIndexOf(string ipAddress)
         {
-            // The list holds RemoteDeviceSetting items, so IndexOf with a string depends on how
-            // those items define equality.
-            return remoteDvcList.Items.IndexOf(ipAddress);
+            // The list holds RemoteDeviceSetting items, so the device is found by its IP address.
+            return remoteDvcList.Items.Cast<RemoteDeviceSetting>().ToList().FindIndex(d => d.IP_Address == ipAddress);
         }
 
         public RemoteDeviceSetting GetDeviceAt(int index)

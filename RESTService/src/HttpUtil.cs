@@ -61,6 +61,14 @@ namespace RESTService
         }
 
         /// <summary>
+        /// Writes an answer whose body is the status itself, for example "404 Not Found".
+        /// </summary>
+        public static void SendStatus(Socket client, string status)
+        {
+            Send(client, status, "text/plain; charset=utf-8", Encoding.UTF8.GetBytes(status));
+        }
+
+        /// <summary>
         /// Writes root as a UTF-8 XML answer (200 OK).
         /// </summary>
         public static void SendXml(Socket client, XElement root)

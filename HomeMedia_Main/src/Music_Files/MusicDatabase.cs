@@ -95,6 +95,19 @@ namespace HomeMedia_Main.Music_Files
         }
 
         /// <summary>
+        /// The track, or null when there is none with that Id.
+        /// </summary>
+        public Track GetTrack(int trackId)
+        {
+            lock (Sync)
+            {
+                EnsureCurrent();
+                var row = Row(TRACK, trackId);
+                return row == null ? null : ToTrack(row);
+            }
+        }
+
+        /// <summary>
         /// The artists of that name, ignoring case; onlyUsed: only those with albums.
         /// </summary>
         public List<Artist> GetArtistsByName(bool onlyUsed, string name)
