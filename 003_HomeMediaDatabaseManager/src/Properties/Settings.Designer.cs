@@ -202,5 +202,34 @@ namespace HomeMedia_DatabaseManager.Properties {
                 this["SWITCH_MOVIE_TAB"] = value;
             }
         }
+        
+        /// <summary>
+        /// The address of The Movie Database's API (version 3), used by TMDBGrabber.
+        /// </summary>
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://api.themoviedb.org/3/")]
+        [global::System.Configuration.SettingsProviderAttribute(typeof(PortableSettingsProvider))]
+        public string TMDB_URL {
+            get {
+                return ((string)(this["TMDB_URL"]));
+            }
+            set {
+                this["TMDB_URL"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("YOUR_TMDB_API_KEY")]
+        [global::System.Configuration.SettingsProviderAttribute(typeof(PortableSettingsProvider))]
+        public string TMDB_API_KEY {
+            get {
+                return ((string)(this["TMDB_API_KEY"]));
+            }
+            set {
+                this["TMDB_API_KEY"] = value;
+            }
+        }
     }
 }

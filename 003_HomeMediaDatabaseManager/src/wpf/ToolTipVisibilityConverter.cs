@@ -5,8 +5,6 @@ using System.Windows;
 using System.Windows.Media;
 using System.Globalization;
 
-using HomeMedia_DatabaseManager.Helpers;
-
 namespace HomeMedia_DatabaseManager.wpf
 {
     class ToolTipVisibilityConverter : IValueConverter

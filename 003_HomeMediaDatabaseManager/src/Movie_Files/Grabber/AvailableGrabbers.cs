@@ -28,9 +28,8 @@ namespace HomeMedia_DatabaseManager.Movie_Files.Grabber
             // false unless already matched.
             try
             {
-                // The folder beside the program is found by stripping quotes from the command
-                // line, which assumes no arguments follow the program path.
-                string[] files = Directory.GetFiles(string.Format("{0}\\grabber", Path.GetDirectoryName(Environment.CommandLine.Replace("\"", ""))), string.Format("*.{0}", extension));
+                // The grabber folder beside the program, the one GetGrabberOnlyIfValid loads from.
+                string[] files = Directory.GetFiles(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "grabber"), string.Format("*.{0}", extension));
                 string fileName;
 
                 foreach (string filePath in files)
@@ -70,9 +69,8 @@ namespace HomeMedia_DatabaseManager.Movie_Files.Grabber
 
         public static IGrabber GetGrabberOnlyIfValid(string grabberName)
         {
-            // This path is relative to the current working directory, unlike the list above, so
-            // both only agree when the program runs from its own folder.
-            string filePath = string.Format("grabber\\{0}.{1}", grabberName, extension);
+            // The grabber folder beside the program, as listed by GetGrabberList.
+            string filePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "grabber", string.Format("{0}.{1}", grabberName, extension));
 
             if (!File.Exists(filePath))
             {

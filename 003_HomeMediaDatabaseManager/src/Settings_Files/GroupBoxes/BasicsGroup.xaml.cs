@@ -9,7 +9,6 @@ using System.Windows.Input;
 using System.Collections.Generic;
 
 using HomeMedia_Main;
-using HomeMedia_Main.databasetools;
 using HomeMedia_Main.logging;
 using HomeMedia_Main.wpf;
 using HomeMedia_Main.language;

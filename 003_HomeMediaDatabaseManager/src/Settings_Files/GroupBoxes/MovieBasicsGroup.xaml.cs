@@ -334,9 +334,9 @@ namespace HomeMedia_DatabaseManager.Settings_Files.GroupBoxes {
                     if (bw.CancellationPending) { e.Cancel = true; return; }
                     bw.ReportProgress(1, m.Title);
                     bool ifActors = m.Actors.Count == 0;
-                    bool ifBackdrop = !File.Exists(m.BackdropPath);
+                    bool ifBackdrop = !System.IO.File.Exists(m.BackdropPath);
                     bool ifCert = String.IsNullOrWhiteSpace(m.Certification);
-                    bool ifCover = !File.Exists(m.CoverPath);
+                    bool ifCover = !System.IO.File.Exists(m.CoverPath);
                     bool ifDirectors = m.Director.Count == 0;
                     bool ifPlot = String.IsNullOrWhiteSpace(m.Plot);
                     bool ifRuntime = m.Runtime == 0;
