@@ -101,7 +101,8 @@ namespace HomeMedia.Tests
                 var again = new Settings();
                 Assert.Equal("de_Test", again.GRABBER);
                 Assert.Equal(new[] { "*.mkv", "*.x" }, again.VIDEO_EXTENSIONS.Cast<string>());
-                Assert.True(again.SWITCH_MOVIE_TAB);
+                // A setting not set keeps its default
+                Assert.Equal(again.Properties["TMDB_URL"].DefaultValue, again.TMDB_URL);
             }
             finally
             {

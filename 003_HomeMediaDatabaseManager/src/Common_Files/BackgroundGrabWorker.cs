@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Threading;
 using System.Windows;
+using System.Windows.Threading;
 using HomeMedia_DatabaseManager.Dialogs;
 
 namespace HomeMedia_DatabaseManager.Common_Files
@@ -23,6 +24,7 @@ namespace HomeMedia_DatabaseManager.Common_Files
         private Thread _grabbingThread;
         private volatile bool _cancelled;
         private bool _completed;
+        private DispatcherFrame _frame;
 
         public event DoWorkEventHandler DoGrabbing;
         public event RunWorkerCompletedEventHandler GrabbingCompleted;
@@ -67,6 +69,12 @@ namespace HomeMedia_DatabaseManager.Common_Files
                 _timer = new Timer(o => Cancel(), null, _timeout, Timeout.Infinite);
             // The completion is posted to this thread, so it runs inside the dialog's loop
             _dialog.ShowDialog();
+            // Closed by the user: the cancelled grabbing still has to end
+            if (!_completed)
+            {
+                _frame = new DispatcherFrame();
+                Dispatcher.PushFrame(_frame);
+            }
         }
 
         /// <summary>
@@ -123,6 +131,8 @@ namespace HomeMedia_DatabaseManager.Common_Files
                 _dialog.Close();
             if (GrabbingCompleted != null)
                 GrabbingCompleted(this, e);
+            if (_frame != null)
+                _frame.Continue = false;
         }
     }
 }

@@ -64,6 +64,9 @@ namespace HomeMedia_DatabaseManager.Properties
                 var stored = Load();
                 foreach (SettingsPropertyValue value in collection)
                 {
+                    // A value neither read nor set keeps what the file has
+                    if (!value.IsDirty && !value.Deserialized)
+                        continue;
                     stored.Elements("setting").Where(e => (string)e.Attribute("name") == value.Name).Remove();
                     var serialized = value.SerializedValue;
                     if (serialized != null)
