@@ -6,6 +6,7 @@ using System.Net;
 using System.Runtime.CompilerServices;
 using System.Xml;
 using System.Xml.Linq;
+using HomeMedia_Main.logging;
 
 namespace HomeMedia_Main.Common_Files
 {
@@ -125,12 +126,26 @@ namespace HomeMedia_Main.Common_Files
         /// <summary>
         /// Copies an image given as a URL or a file into the thumbs folder and returns the copy's
         /// path. An image already in the thumbs folder, and a null or empty source, are returned
-        /// as they are.
+        /// as they are. A copy that fails is logged and gives null, so the row is stored without
+        /// the image (and a null image keeps the stored one).
         /// </summary>
         protected static string StoreImage(string source, string name)
         {
             if (string.IsNullOrEmpty(source))
                 return source;
+            try
+            {
+                return CopyImage(source, name);
+            }
+            catch (Exception ex)
+            {
+                ErrorLogger.LogWarning("The image " + source + " could not be stored: " + ex.Message);
+                return null;
+            }
+        }
+
+        private static string CopyImage(string source, string name)
+        {
 
             var thumbs = GetFolder("thumbs", GlobalSettings.THUMBS_FOLDER);
             if (Path.IsPathRooted(source) && string.Equals(Path.GetDirectoryName(Path.GetFullPath(source)), Path.GetFullPath(thumbs).TrimEnd(Path.DirectorySeparatorChar), StringComparison.OrdinalIgnoreCase))

@@ -57,8 +57,8 @@ namespace HomeMedia_Main.Movie_Files
         public Movie SaveMovie(Movie movie, List<File> files, List<Person> directors, List<Person> actors, string coverPath, string backdropPath)
         {
             // Downloads run before the lock
-            coverPath = StoreImageOrNull(coverPath, "cover");
-            backdropPath = StoreImageOrNull(backdropPath, "backdrop");
+            coverPath = StoreImage(coverPath, "cover");
+            backdropPath = StoreImage(backdropPath, "backdrop");
             lock (Sync)
             {
                 EnsureCurrent();
@@ -152,21 +152,6 @@ namespace HomeMedia_Main.Movie_Files
             {
                 EnsureCurrent();
                 return _movies.SelectMany(m => m.Files).Select(f => new FileModeMoviePath(f.Path)).ToList();
-            }
-        }
-
-        private static string StoreImageOrNull(string source, string name)
-        {
-            if (source == null)
-                return null;
-            try
-            {
-                return StoreImage(source, name);
-            }
-            catch (Exception ex)
-            {
-                ErrorLogger.Log("MovieDatabase.SaveMovie(...); the image " + source + " could not be stored", ex);
-                return null;
             }
         }
 

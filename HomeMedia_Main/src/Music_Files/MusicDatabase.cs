@@ -185,8 +185,8 @@ namespace HomeMedia_Main.Music_Files
         /// </summary>
         public void InsertArtist(Artist artist)
         {
-            var poster = CopyImage(artist.PosterPath, "poster");
-            var backdrop = CopyImage(artist.BackdropPath, "backdrop");
+            var poster = StoreImage(artist.PosterPath, "poster");
+            var backdrop = StoreImage(artist.BackdropPath, "backdrop");
             lock (Sync)
             {
                 EnsureCurrent();
@@ -203,7 +203,7 @@ namespace HomeMedia_Main.Music_Files
         /// </summary>
         public void InsertAlbum(Album album)
         {
-            var cover = CopyImage(album.CoverPath, "cover");
+            var cover = StoreImage(album.CoverPath, "cover");
             lock (Sync)
             {
                 EnsureCurrent();
@@ -249,8 +249,8 @@ namespace HomeMedia_Main.Music_Files
         /// </summary>
         public void SaveArtist(Artist artist, string posterPath, string backdropPath)
         {
-            var poster = CopyImage(posterPath, "poster");
-            var backdrop = CopyImage(backdropPath, "backdrop");
+            var poster = StoreImage(posterPath, "poster");
+            var backdrop = StoreImage(backdropPath, "backdrop");
             lock (Sync)
             {
                 EnsureCurrent();
@@ -272,7 +272,7 @@ namespace HomeMedia_Main.Music_Files
         /// </summary>
         public void SaveAlbum(Album album, List<Track> tracks, string coverPath)
         {
-            var cover = CopyImage(coverPath, "cover");
+            var cover = StoreImage(coverPath, "cover");
             lock (Sync)
             {
                 EnsureCurrent();
@@ -602,23 +602,6 @@ namespace HomeMedia_Main.Music_Files
                     artist.Albums.Add(album);
                 return artist;
             }).OrderBy(a => a).ToList();
-        }
-
-        /// <summary>
-        /// The image copied into the thumbs folder; null, and a logged warning, when the copy
-        /// fails, so the row is stored without it.
-        /// </summary>
-        private static string CopyImage(string source, string name)
-        {
-            try
-            {
-                return StoreImage(source, name);
-            }
-            catch (Exception ex)
-            {
-                ErrorLogger.LogWarning("MusicDatabase.CopyImage(s,n); the image " + source + " could not be copied: " + ex.Message);
-                return null;
-            }
         }
 
         #endregion

@@ -160,7 +160,7 @@ namespace HomeMedia_Main.Series_Files
         /// </summary>
         public void InsertEpisode(Episode episode, int seriesId)
         {
-            episode.BannerPath = StoreImageOrNull(episode.BannerPath, "episode");
+            episode.BannerPath = StoreImage(episode.BannerPath, "episode");
             lock (Sync)
             {
                 EnsureCurrent();
@@ -175,7 +175,7 @@ namespace HomeMedia_Main.Series_Files
 
         public void InsertSeason(Season season)
         {
-            season.PosterPath = StoreImageOrNull(season.PosterPath, "season");
+            season.PosterPath = StoreImage(season.PosterPath, "season");
             lock (Sync)
             {
                 EnsureCurrent();
@@ -190,9 +190,9 @@ namespace HomeMedia_Main.Series_Files
 
         public void InsertSeries(Series series)
         {
-            series.BannerPath = StoreImageOrNull(series.BannerPath, "banner");
-            series.PosterPath = StoreImageOrNull(series.PosterPath, "poster");
-            series.BackdropPath = StoreImageOrNull(series.BackdropPath, "backdrop");
+            series.BannerPath = StoreImage(series.BannerPath, "banner");
+            series.PosterPath = StoreImage(series.PosterPath, "poster");
+            series.BackdropPath = StoreImage(series.BackdropPath, "backdrop");
             lock (Sync)
             {
                 EnsureCurrent();
@@ -212,9 +212,9 @@ namespace HomeMedia_Main.Series_Files
         public Series SaveSeries(Series series, bool watched, string banner, string poster, string backdrop)
         {
             // Downloads run before the lock
-            banner = StoreImageOrNull(banner, "banner");
-            poster = StoreImageOrNull(poster, "poster");
-            backdrop = StoreImageOrNull(backdrop, "backdrop");
+            banner = StoreImage(banner, "banner");
+            poster = StoreImage(poster, "poster");
+            backdrop = StoreImage(backdrop, "backdrop");
             lock (Sync)
             {
                 EnsureCurrent();
@@ -236,7 +236,7 @@ namespace HomeMedia_Main.Series_Files
         /// </summary>
         public void SaveSeason(Season season, bool watched, string poster)
         {
-            poster = StoreImageOrNull(poster, "season");
+            poster = StoreImage(poster, "season");
             lock (Sync)
             {
                 EnsureCurrent();
@@ -256,7 +256,7 @@ namespace HomeMedia_Main.Series_Files
         /// </summary>
         public void SaveEpisode(Episode episode, bool watched, string banner)
         {
-            banner = StoreImageOrNull(banner, "episode");
+            banner = StoreImage(banner, "episode");
             lock (Sync)
             {
                 EnsureCurrent();
@@ -437,21 +437,6 @@ namespace HomeMedia_Main.Series_Files
             if (!Rows("season", "seriesId", seriesId).Any())
                 Rows("series", "onlineId", seriesId).Remove();
             Recount(seasonId, seriesId);
-        }
-
-        private static string StoreImageOrNull(string source, string name)
-        {
-            if (source == null)
-                return null;
-            try
-            {
-                return StoreImage(source, name);
-            }
-            catch (Exception ex)
-            {
-                ErrorLogger.Log("SeriesDatabase; the image " + source + " could not be stored", ex);
-                return null;
-            }
         }
 
         #endregion
