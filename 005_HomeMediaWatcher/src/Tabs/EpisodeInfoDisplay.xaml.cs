@@ -5,12 +5,10 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using System.ComponentModel;
-using HomeMedia_Main.Localisations.MetaDataProviders;
 using HomeMedia_Main.Series_Files.DatabaseObjects;
 using HomeMedia_Main.Series_Files;
 using HomeMedia_Main.language;
 using HomeMedia_Main.logging;
-using HomeMedia_Main.threads;
 using System.Windows.Threading;
 
 namespace HomeMedia_Watcher.Tabs
@@ -227,7 +225,7 @@ namespace HomeMedia_Watcher.Tabs
                 if (e.Result != null)
                 {
                     // error or warning occurred
-                    HomeMedia_Main.wpf.WPFMessageBox.Show(App.Current.MainWindow, e.Result.ToString(), Internationalization.Error_Occurred, MessageBoxButton.OK, MessageBoxImage.Hand);
+                    HomeMedia_Main.wpf.WPFMessageBox.Show(Application.Current.MainWindow, e.Result.ToString(), Internationalization.Error_Occurred, MessageBoxButton.OK, MessageBoxImage.Hand);
                 }
                 else
                 {

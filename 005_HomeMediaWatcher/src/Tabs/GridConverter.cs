@@ -4,7 +4,7 @@ using System.Windows.Data;
 namespace HomeMedia_Watcher.Tabs
 {
     /// <summary>
-    /// Hands out grid positions in call order, which only works if "column" is asked before "row"
+    /// Hands out grid positions in call order, which only works if "row" is asked before "column"
     /// for each item.
     /// </summary>
     class GridConverter : IValueConverter

@@ -10,7 +10,6 @@ namespace HomeMedia_Watcher.Tabs {
 	using System.Windows.Documents;
 	using System.Windows.Input;
 	using System.Windows.Media;
-	using System.Windows.Controls.Primitives;
 	using System.Diagnostics;
 	using System.Timers;
 	using HomeMedia_Main.Common_Files.DatabaseObjects;
@@ -18,7 +17,6 @@ namespace HomeMedia_Watcher.Tabs {
 	using HomeMedia_Main.logging;
 	using HomeMedia_Main.Music_Files;
 	using HomeMedia_Main.Music_Files.DatabaseObjects;
-	using HomeMedia_Main.Movie_Files.Movie_Objects;
 	using HomeMedia_Main.wpf;
 	using HomeMedia_Watcher.Interfaces;
     using HomeMedia_Watcher.Properties;

@@ -1114,7 +1114,7 @@ namespace HomeMedia_Watcher.Tabs
             {
                 if (Keyboard.FocusedElement == null)
                 {
-                    App.Current.MainWindow.Focus();
+                    Application.Current.MainWindow.Focus();
                 }
 
                 return;

@@ -9,6 +9,7 @@ namespace mshtml {
     /// </summary>
     [ComImport]
     [Guid("3050F1D8-98B5-11CF-BB82-00AA00BDCE0B")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
     [TypeIdentifier]
     public interface IHTMLBodyElement {
         

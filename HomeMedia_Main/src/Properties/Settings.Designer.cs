@@ -128,5 +128,17 @@ namespace HomeMedia_Main.Properties {
                 this["VERSION_URL"] = value;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://www.youtube.com/")]
+        public string YOUTUBE_URL {
+            get {
+                return ((string)(this["YOUTUBE_URL"]));
+            }
+            set {
+                this["YOUTUBE_URL"] = value;
+            }
+        }
     }
 }
