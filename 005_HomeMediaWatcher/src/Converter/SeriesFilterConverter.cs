@@ -32,9 +32,8 @@ namespace HomeMedia_Watcher.Converter
             // itself.
             _timer = new Timer(200);
             _timer.Elapsed += (sender, e) => {
-                // Seconds is the whole-second part, so this holds only once at least a full second
-                // has passed since the last keystroke.
-                if ((DateTime.Now- _lastActionTime).Seconds > 0.5) {
+                // Filters once more than half a second has passed since the last keystroke.
+                if ((DateTime.Now- _lastActionTime).TotalSeconds > 0.5) {
                     _timer.Stop();
                     
                     // Elapsed fires on a thread-pool thread; the view's Filter must be set on the
@@ -47,7 +46,7 @@ namespace HomeMedia_Watcher.Converter
 
             _seasonTimer = new Timer(200);
             _seasonTimer.Elapsed += (sender, e) => {
-                if ((DateTime.Now - _lastActionTime).Seconds > 0.5) {
+                if ((DateTime.Now - _lastActionTime).TotalSeconds > 0.5) {
                     _seasonTimer.Stop();
 
                     Application.Current.Dispatcher.Invoke(new Action(() => {
@@ -90,7 +89,7 @@ namespace HomeMedia_Watcher.Converter
                 case "episode":
                     // values[3] holds the season id, so each season keeps its own episode filter
                     // and search state.
-                    if (values.Count() >= 4 && values[3] != null && int.TryParse(values[3].ToString(), out id)) {
+                    if (values.Count() >= 5 && values[3] != null && int.TryParse(values[3].ToString(), out id)) {
                         //We have to get the correct season filter in the case of seeing episodes in season tab
                         if (!_seasonFilters.TryGetValue(id, out episodeFilter)) {
                             // Filters are created on first sight and kept for the converter's
@@ -313,7 +312,7 @@ namespace HomeMedia_Watcher.Converter
             {
                 _timer = new Timer(200);
                 _timer.Elapsed += (sender, e) => {
-                    if ((DateTime.Now - _lastActionTime).Seconds > 0.5) {
+                    if ((DateTime.Now - _lastActionTime).TotalSeconds > 0.5) {
                         _timer.Stop();
 
                         Application.Current.Dispatcher.Invoke(new Action(() => {

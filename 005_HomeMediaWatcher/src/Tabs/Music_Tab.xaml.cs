@@ -225,18 +225,17 @@ namespace HomeMedia_Watcher.Tabs {
 		private void MonitorCurrentTrackPropertyChanges(object sender, PropertyChangedEventArgs e) {
 			try {
 				if (!this._isUpdatingAlbumRating && this.CurrentTrack != null && e.PropertyName != null && e.PropertyName.Equals("Rating")) {
+					//Check album (it reads the album list, so on the UI thread)
+					CheckForCorrectAlbum();
+					// The view is taken here too: a worker thread would get a view of its own.
+					ListCollectionView view = this.CurrentAlbum == null ? null : CollectionViewSource.GetDefaultView(this.CurrentAlbum.Tracks) as ListCollectionView;
+
 					BackgroundWorker bw = new BackgroundWorker();
 					bw.DoWork += (s, args) => {
 						//Save Changes
 						this._musicDB.SaveTrack(this.CurrentTrack.Id, this.CurrentTrack.Rating);
 
-						//Check album
-						if (this.CurrentAlbum.Id != this.CurrentTrack.AlbumId) {
-							CheckForCorrectAlbum();
-						}
-
 						//Update album average
-						ListCollectionView view = CollectionViewSource.GetDefaultView(this.CurrentAlbum.Tracks) as ListCollectionView;
 						if (view == null) return;
 
 						double sum = 0.0;
@@ -593,8 +592,9 @@ namespace HomeMedia_Watcher.Tabs {
 						}
 						if (string.IsNullOrEmpty(arguments)) {
 							e.Result = Internationalization.Error_Path_Not_Exist;
+						} else {
+							Process.Start(Settings.Default.PLAYER, arguments);
 						}
-						Process.Start(Settings.Default.PLAYER, arguments);
 					}
 				} catch (Exception ex) {
 					ErrorLogger.Log("Music_Tab.PlayAlbum(); An error occurred", ex);
