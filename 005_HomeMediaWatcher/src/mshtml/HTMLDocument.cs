@@ -15,8 +15,7 @@ namespace mshtml {
     public interface HTMLDocument {
         
         object body {
-            // The body element is handed out as IDispatch; the caller casts it to its interface.
-            [return: MarshalAs(UnmanagedType.IDispatch)]
+            // The body element comes back as a COM object; the caller casts it to its interface.
             [DispId(1004)]
             get;
         }
