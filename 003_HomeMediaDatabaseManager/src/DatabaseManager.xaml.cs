@@ -45,10 +45,16 @@ namespace HomeMedia_DatabaseManager
                 //         (LockSeries/UnlockSeries, RemoveEpisode -> RemoveEpisodePath).
                 // MUSIC: the music issue wires its tabs here, as the movie tabs above
                 //        (LockMusic/UnlockMusic, RemoveTrack -> RemoveMusicPath).
+                musicTab.scanTab.musicDatabase = musicTab.databaseTab.MusicDatabase;
+                musicTab.dbCheckTab.MusicDatabase = musicTab.databaseTab.MusicDatabase;
+                musicTab.scanTab.LocalMusicFolderScan = LockMusic;
+                musicTab.scanTab.LocalMusicFolderScanCompleted = UnlockMusic;
+                musicTab.dbCheckTab.RemoveTrack = musicTab.databaseTab.RemoveMusicPath;
 
                 manualImportTab.MovieImport = ImportMovie;
                 // SERIES: manualImportTab.EpisodeImport = ImportEpisode;
                 // MUSIC: manualImportTab.TrackImport = ImportTrack;
+                manualImportTab.TrackImport = ImportTrack;
             }
             catch (Exception ex)
             {
@@ -64,6 +70,7 @@ namespace HomeMedia_DatabaseManager
             movieTab.databaseTab.Update();
             // SERIES: seriesTab's database tab Update()
             // MUSIC: musicTab's database tab Update()
+            musicTab.databaseTab.Update();
         }
 
         private void Window_Closing(object sender, CancelEventArgs e)
@@ -73,6 +80,8 @@ namespace HomeMedia_DatabaseManager
             movieTab.dbCheckTab.Stop();
             // SERIES: Stop() the series scan and check tabs
             // MUSIC: Stop() the music scan and check tabs
+            musicTab.scanTab.Stop();
+            musicTab.dbCheckTab.Stop();
         }
 
         /// <summary>
@@ -87,6 +96,9 @@ namespace HomeMedia_DatabaseManager
                 movieTab.databaseTab.Reconnect();
                 // SERIES: Update() the series scan and check tabs, Reconnect() its database tab
                 // MUSIC: Update() the music scan and check tabs, Reconnect() its database tab
+                musicTab.scanTab.Update();
+                musicTab.dbCheckTab.Update();
+                musicTab.databaseTab.Reconnect();
             }
             catch (Exception ex)
             {
@@ -152,5 +164,79 @@ namespace HomeMedia_DatabaseManager
         //         (SeriesGrabberDialog(GrabbedSeries, db).ShowGrabbingDialog, then AddEpisode)
         // MUSIC: #region Music: LockMusic(), UnlockMusic(), ImportTrack(string path)
         //        (MusicGrabberDialog(db).ShowGrabbingDialog, then AddTrack)
+
+        #region Music
+
+        /// <summary>
+        /// A music scan started: the other music tabs and the track import wait for its end.
+        /// </summary>
+        public void LockMusic()
+        {
+            musicTab.databaseTab.IsEnabled = false;
+            musicTab.dbCheckTab.LockMusic();
+            manualImportTab.trackImport.IsEnabled = false;
+        }
+
+        /// <summary>
+        /// The music scan ended: the artists are loaded again (which enables the database tab).
+        /// </summary>
+        public void UnlockMusic()
+        {
+            musicTab.dbCheckTab.UnlockMusic();
+            manualImportTab.trackImport.IsEnabled = true;
+            musicTab.databaseTab.Update();
+        }
+
+        /// <summary>
+        /// Lets the user file the track with the MusicGrabberDialog, then stores what is new of
+        /// it (artist, genre, album, track, in that order, as the music scan does) and shows it
+        /// in the music database tab.
+        /// </summary>
+        private void ImportTrack(string path)
+        {
+            try
+            {
+                var musicPath = new HomeMedia_Main.Music_Files.FileModeMusicPath(path);
+                musicPath.Parse();
+                var database = musicTab.databaseTab.MusicDatabase;
+                if (!database.IsConnected)
+                    database.Connect();
+                var dialog = new Dialogs.MusicGrabberDialog(database);
+                dialog.Owner = this;
+                // Returns once the dialog is closed
+                dialog.ShowGrabbingDialog(musicPath);
+                var artist = dialog.Result;
+                if (artist == null)
+                    return;
+
+                var album = artist.Albums[0];
+                var track = album.Tracks[0];
+                track.Duration = musicPath.ParsedDuration;
+                if (artist.Id < 0)
+                    database.InsertArtist(artist);
+                if (artist.Id >= 0 && album.Id < 0)
+                {
+                    if (album.Genre.Id < 0)
+                        database.InsertGenre(album.Genre);
+                    album.ArtistId = artist.Id;
+                    database.InsertAlbum(album);
+                }
+                if (album.Id >= 0)
+                {
+                    track.AlbumId = album.Id;
+                    database.InsertTrack(track);
+                }
+                if (!string.IsNullOrEmpty(dialog.TemporaryCoverFile) && !HomeMedia_Main.Common_Files.FileUtil.DeleteTempFile(dialog.TemporaryCoverFile))
+                    ErrorLogger.LogWarning("DatabaseManager.ImportTrack(p);\nCouldn't delete temporary file: " + dialog.TemporaryCoverFile);
+                if (track.Id >= 0)
+                    musicTab.databaseTab.AddTrack(artist, album, track);
+            }
+            catch (Exception ex)
+            {
+                ErrorLogger.Log("DatabaseManager.ImportTrack(p)", ex);
+            }
+        }
+
+        #endregion
     }
 }

@@ -204,6 +204,51 @@ namespace HomeMedia_DatabaseManager.Properties {
         }
         
         /// <summary>
+        /// The address of the Discogs API, used by Discogsv2.
+        /// </summary>
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://api.discogs.com")]
+        [global::System.Configuration.SettingsProviderAttribute(typeof(PortableSettingsProvider))]
+        public string DISCOGS_URL {
+            get {
+                return ((string)(this["DISCOGS_URL"]));
+            }
+            set {
+                this["DISCOGS_URL"] = value;
+            }
+        }
+        
+        /// <summary>
+        /// The address of the backdrop site, used by Htbackdrops.
+        /// </summary>
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://htbackdrops.org")]
+        [global::System.Configuration.SettingsProviderAttribute(typeof(PortableSettingsProvider))]
+        public string HTBACKDROPS_URL {
+            get {
+                return ((string)(this["HTBACKDROPS_URL"]));
+            }
+            set {
+                this["HTBACKDROPS_URL"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("YOUR_HTBACKDROPS_API_KEY")]
+        [global::System.Configuration.SettingsProviderAttribute(typeof(PortableSettingsProvider))]
+        public string HTBACKDROPS_API_KEY {
+            get {
+                return ((string)(this["HTBACKDROPS_API_KEY"]));
+            }
+            set {
+                this["HTBACKDROPS_API_KEY"] = value;
+            }
+        }
+        
+        /// <summary>
         /// The address of The Movie Database's API (version 3), used by TMDBGrabber.
         /// </summary>
         [global::System.Configuration.UserScopedSettingAttribute()]

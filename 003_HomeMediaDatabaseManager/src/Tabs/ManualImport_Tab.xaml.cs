@@ -43,6 +43,7 @@ namespace HomeMedia_DatabaseManager.Tabs
         public delegate void FileImporter(string path);
         // SERIES: public FileImporter EpisodeImport; (set by the DatabaseManager)
         // MUSIC: public FileImporter TrackImport; (set by the DatabaseManager)
+        public FileImporter TrackImport;
 
         private string _importFolder;
         public string ImportFolder
@@ -159,6 +160,11 @@ namespace HomeMedia_DatabaseManager.Tabs
                 import(CurrentFile);
         }
 
+        private void ImportTrackButton_Click(object sender, RoutedEventArgs e)
+        {
+            Import(TrackImport);
+        }
+
         private void FileList_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             switch (Settings.Default.MANUAL_IMPORT_DOUBLE_CLICK)
@@ -171,6 +177,10 @@ namespace HomeMedia_DatabaseManager.Tabs
                     break;
                 // SERIES: case DOUBLE_CLICK_EPISODE: Import(EpisodeImport); break;
                 // MUSIC: case DOUBLE_CLICK_TRACK: Import(TrackImport); break;
+                case DOUBLE_CLICK_TRACK:
+                    if (trackImport.IsEnabled)
+                        Import(TrackImport);
+                    break;
             }
         }
 

@@ -12,7 +12,10 @@ namespace HomeMedia_DatabaseManager.Music_Files.Grabber
     public class Discogsv2
     {
         #region fields
-        private const string API_URL = "http://api.discogs.com";
+        /// <summary>
+        /// The address of the Discogs API, from the DISCOGS_URL setting.
+        /// </summary>
+        private static string API_URL { get { return Properties.Settings.Default.DISCOGS_URL.TrimEnd('/'); } }
         /// <summary>
         /// Strips '#', '-', '.', ':', '_', brackets, parentheses and any bracketed text before
         /// searching, e.g. "Abbey Road (Remastered) [Deluxe]" becomes "Abbey Road Remastered ", so
@@ -58,12 +61,12 @@ namespace HomeMedia_DatabaseManager.Music_Files.Grabber
                 artist = Regex.Replace(artist, REPLACE_PATTERN, "");
                 // Escapes after stripping, so the removed punctuation is never percent-encoded
                 // into the query.
-                artist = Uri.EscapeUriString(artist);
+                artist = Uri.EscapeDataString(artist);
             }
             if (!String.IsNullOrEmpty(title))
             {
                 title = Regex.Replace(title, REPLACE_PATTERN, "");
-                title = Uri.EscapeUriString(title);
+                title = Uri.EscapeDataString(title);
             }
             #endregion
             // Artist and title may reach the URL unescaped and even empty when they were null or
@@ -95,9 +98,7 @@ namespace HomeMedia_DatabaseManager.Music_Files.Grabber
             }
             result.Title = slsz.Title;
 
-            // Genres is read without a null check, unlike Images and Tracklist, so a release
-            // without a genre list ends in an exception here.
-            if (slsz.Genres.Count > 0)
+            if (slsz.Genres != null && slsz.Genres.Count > 0)
                 result.Genre = slsz.Genres[0];
             result.Released = slsz.Released;
             if (slsz.Tracklist != null)
@@ -126,12 +127,12 @@ namespace HomeMedia_DatabaseManager.Music_Files.Grabber
             if (!String.IsNullOrEmpty(artist))
             {
                 artist = Regex.Replace(artist, REPLACE_PATTERN, "");
-                artist = Uri.EscapeUriString(artist);
+                artist = Uri.EscapeDataString(artist);
             }
             if (!String.IsNullOrEmpty(title))
             {
                 title = Regex.Replace(title, REPLACE_PATTERN, "");
-                title = Uri.EscapeUriString(title);
+                title = Uri.EscapeDataString(title);
             }
             #endregion
             // Ten results means up to ten more page requests below, one per release.
@@ -172,7 +173,7 @@ namespace HomeMedia_DatabaseManager.Music_Files.Grabber
             if (!String.IsNullOrEmpty(name))
             {
                 name = Regex.Replace(name, REPLACE_PATTERN, "");
-                name = Uri.EscapeUriString(name);
+                name = Uri.EscapeDataString(name);
             }
             #endregion
             var res = Search(String.Format("q={0}&per_page=1", name), SearchType.artist);
@@ -225,7 +226,7 @@ namespace HomeMedia_DatabaseManager.Music_Files.Grabber
             if (!String.IsNullOrEmpty(tmp))
             {
                 tmp = Regex.Replace(tmp, REPLACE_PATTERN, "");
-                tmp = Uri.EscapeUriString(tmp);
+                tmp = Uri.EscapeDataString(tmp);
             }
             #endregion
             var search = Search(String.Format("q={0}&per_page=1", tmp), SearchType.artist);
@@ -249,7 +250,7 @@ namespace HomeMedia_DatabaseManager.Music_Files.Grabber
             if (!String.IsNullOrEmpty(tmp))
             {
                 tmp = Regex.Replace(tmp, REPLACE_PATTERN, "");
-                tmp = Uri.EscapeUriString(tmp);
+                tmp = Uri.EscapeDataString(tmp);
             }
             #endregion
             var search = Search(String.Format("q={0}&per_page=10", tmp), SearchType.artist);

@@ -13,11 +13,8 @@ using System.Linq;
 using Microsoft.Win32;
 using System.Collections.ObjectModel;
 using HomeMedia_Main.Common_Files;
-using HomeMedia_Main.Common_Files.TreeViewFrame;
 using HomeMedia_Main.Common_Files.DatabaseObjects;
-using HomeMedia_Main.Common_Files.Class_HelperClasses;
 using HomeMedia_Main.language;
-using HomeMedia_Main.images;
 using HomeMedia_Main.logging;
 using HomeMedia_Main.wpf;
 using HomeMedia_Main.Music_Files;
@@ -33,7 +30,6 @@ using HomeMedia_DatabaseManager.Music_Files.Grabber;
 using HomeMedia_DatabaseManager.Dialogs;
 using System.Windows.Media;
 using HomeMedia_DatabaseManager.Properties;
-using HomeMedia_Main.images.ImagePicker;
 
 namespace HomeMedia_DatabaseManager.Music_Files.Tabs
 {
@@ -1221,7 +1217,7 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
 
                     Artist artist = e.Result as Artist;
                     if (artist == null)
-                        artist = CurrentArtist;
+                        artist = _actualCurrentArtist;
                     else
                         AllArtists.Remove(artist);
 
@@ -1657,9 +1653,11 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                                     {
                                         RemoveAndSelectNextArtist(artistIndex);
                                     }
-                                    else if(artistIndex < AllArtists.Count)
+                                    else
                                     {
-                                        AllArtists.RemoveAt(artistIndex);
+                                        // The removal of its last album may have taken the
+                                        // artist already, so it is removed by itself, not by index.
+                                        AllArtists.Remove(artist);
                                     }
                                 }));
                                 MusicDatabase.DeleteArtist(artist.Id, false);

@@ -214,10 +214,10 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
             {
                 if (this.CurrentMusicPath == null) return;
 
-                if (WPFMessageBox.Show(App.Current.MainWindow, Internationalization.Warning_Delete_Item_Msg,
+                if (WPFMessageBox.Show(Application.Current.MainWindow, Internationalization.Warning_Delete_Item_Msg,
                     Internationalization.Warning_Delete_Item, MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
                 {
-                    App.Current.MainWindow.Cursor = Cursors.Wait;
+                    Application.Current.MainWindow.Cursor = Cursors.Wait;
                     // The loop ends only when CurrentMusicPath becomes null. Nothing here sets it,
                     // so the loop relies on removal from the list moving it on.
                     while (this.CurrentMusicPath != null)
@@ -227,7 +227,7 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                         DbCheckMusicList.Remove(this.CurrentMusicPath);
                         if (RemoveTrack != null) { RemoveTrack(artistId, t); }
                     }
-                    App.Current.MainWindow.Cursor = null;
+                    Application.Current.MainWindow.Cursor = null;
                 }
             }
             catch (Exception ex)
