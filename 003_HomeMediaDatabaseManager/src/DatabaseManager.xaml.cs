@@ -1,11 +1,17 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
+using HomeMedia_DatabaseManager.Common_Files;
+using HomeMedia_DatabaseManager.Dialogs;
 using HomeMedia_DatabaseManager.Properties;
+using HomeMedia_DatabaseManager.Series_Files.Grabber;
 using HomeMedia_Main;
 using HomeMedia_Main.language;
 using HomeMedia_Main.logging;
 using HomeMedia_Main.Movie_Files;
+using HomeMedia_Main.Series_Files;
+using HomeMedia_Main.Series_Files.DatabaseObjects;
 
 namespace HomeMedia_DatabaseManager
 {
@@ -21,12 +27,15 @@ namespace HomeMedia_DatabaseManager
         /// </summary>
         public static DatabaseManager ActiveManager { get; private set; }
 
-        // SERIES: public Dictionary<int, OnlineSeries> GrabbedSeries { get; private set; }
-        //         (the TheTVDB series grabbed in this session, by id; the series issue adds it)
+        /// <summary>
+        /// The TheTVDB series grabbed in this session, by id (a series scan starts it anew).
+        /// </summary>
+        public Dictionary<int, OnlineSeries> GrabbedSeries { get; private set; }
 
         public DatabaseManager()
         {
             ActiveManager = this;
+            GrabbedSeries = new Dictionary<int, OnlineSeries>();
             // Loaded first, so the texts set from code are in the chosen language
             Internationalization.LoadLanguage();
 
@@ -41,13 +50,17 @@ namespace HomeMedia_DatabaseManager
                 movieTab.scanTab.LocalMovieFolderScanCompleted = UnlockMovies;
                 movieTab.dbCheckTab.RemoveMovie = movieTab.databaseTab.RemoveMoviePath;
 
-                // SERIES: the series issue wires its tabs here, as the movie tabs above
-                //         (LockSeries/UnlockSeries, RemoveEpisode -> RemoveEpisodePath).
+                // Series: the same, the check tab spells its database in lower case
+                seriesTab.scanTab.SeriesDatabase = seriesTab.databaseTab.SeriesDatabase;
+                seriesTab.dbCheckTab.seriesDatabase = seriesTab.databaseTab.SeriesDatabase;
+                seriesTab.scanTab.LocalSeriesFolderScan = LockSeries;
+                seriesTab.scanTab.LocalSeriesFolderScanCompleted = UnlockSeries;
+                seriesTab.dbCheckTab.RemoveEpisode = seriesTab.databaseTab.RemoveEpisodePath;
                 // MUSIC: the music issue wires its tabs here, as the movie tabs above
                 //        (LockMusic/UnlockMusic, RemoveTrack -> RemoveMusicPath).
 
                 manualImportTab.MovieImport = ImportMovie;
-                // SERIES: manualImportTab.EpisodeImport = ImportEpisode;
+                manualImportTab.EpisodeImport = ImportEpisode;
                 // MUSIC: manualImportTab.TrackImport = ImportTrack;
             }
             catch (Exception ex)
@@ -62,7 +75,7 @@ namespace HomeMedia_DatabaseManager
         {
             // Nothing else loads the lists
             movieTab.databaseTab.Update();
-            // SERIES: seriesTab's database tab Update()
+            seriesTab.databaseTab.Update();
             // MUSIC: musicTab's database tab Update()
         }
 
@@ -71,7 +84,8 @@ namespace HomeMedia_DatabaseManager
             // A running scan aborts its grabber thread
             movieTab.scanTab.Stop();
             movieTab.dbCheckTab.Stop();
-            // SERIES: Stop() the series scan and check tabs
+            seriesTab.scanTab.Stop();
+            seriesTab.dbCheckTab.Stop();
             // MUSIC: Stop() the music scan and check tabs
         }
 
@@ -85,7 +99,9 @@ namespace HomeMedia_DatabaseManager
                 movieTab.scanTab.Update();
                 movieTab.dbCheckTab.Update();
                 movieTab.databaseTab.Reconnect();
-                // SERIES: Update() the series scan and check tabs, Reconnect() its database tab
+                seriesTab.scanTab.Update();
+                seriesTab.dbCheckTab.Update();
+                seriesTab.databaseTab.Reconnect();
                 // MUSIC: Update() the music scan and check tabs, Reconnect() its database tab
             }
             catch (Exception ex)
@@ -148,8 +164,120 @@ namespace HomeMedia_DatabaseManager
 
         #endregion
 
-        // SERIES: #region Series: LockSeries(), UnlockSeries(), ImportEpisode(string path)
-        //         (SeriesGrabberDialog(GrabbedSeries, db).ShowGrabbingDialog, then AddEpisode)
+        #region Series
+
+        /// <summary>
+        /// A series scan started: the other series tabs and the episode import wait for its end.
+        /// </summary>
+        public void LockSeries()
+        {
+            seriesTab.databaseTab.IsEnabled = false;
+            seriesTab.dbCheckTab.LockSeries();
+            manualImportTab.episodeImport.IsEnabled = false;
+        }
+
+        /// <summary>
+        /// The series scan ended: the series are loaded again (which enables the database tab).
+        /// </summary>
+        public void UnlockSeries()
+        {
+            seriesTab.dbCheckTab.UnlockSeries();
+            manualImportTab.episodeImport.IsEnabled = true;
+            seriesTab.databaseTab.Update();
+        }
+
+        /// <summary>
+        /// Lets the user pick the episode of the file online, stores it as the series scan does
+        /// (with its season and series when they are new) and shows it on the database tab.
+        /// </summary>
+        private void ImportEpisode(string path)
+        {
+            try
+            {
+                SeriesDatabase database = seriesTab.databaseTab.SeriesDatabase;
+                var dialog = new SeriesGrabberDialog(GrabbedSeries, database);
+                dialog.Owner = this;
+                dialog.ShowGrabbingDialog(new FileModeEpisodePath(path));
+                OnlineEpisode chosen = dialog.ChosenEpisode;
+                if (chosen == null || chosen.Series == null)
+                    return;
+                int index = chosen.Series.Seasons.IndexOf(new OnlineSeason(chosen.SeasonNumber));
+                if (index == -1)
+                    return;
+                OnlineSeason oSeason = chosen.Series.Seasons[index];
+
+                Series stored = null;
+                var bg = new BackgroundGrabWorker(-1);
+                bg.IsProgressIndeterminate = true;
+                bg.ProgressTitle = Internationalization.Updating_Database;
+                bg.ProgressLabel = Internationalization.Updating;
+                bg.DoGrabbing += delegate(object sender, DoWorkEventArgs e)
+                {
+                    if (!database.IsConnected)
+                        database.Connect();
+                    InsertEpisode(database, oSeason, chosen, path);
+                    stored = database.GetSeries(chosen.Series.SeriesId);
+                };
+                bg.GrabbingCompleted += delegate(object sender, RunWorkerCompletedEventArgs e)
+                {
+                    if (e.Error != null)
+                        ErrorLogger.Log("DatabaseManager.ImportEpisode(p)", e.Error);
+                    if (stored == null)
+                        return;
+                    // The stored objects, with the images kept in the thumbs folder
+                    foreach (Season season in stored.Seasons)
+                        foreach (Episode episode in season.Episodes)
+                            if (episode.OnlineId == chosen.EpisodeId)
+                                seriesTab.databaseTab.AddEpisode(stored, season, episode);
+                };
+                bg.StartGrabbing();
+            }
+            catch (Exception ex)
+            {
+                ErrorLogger.Log("DatabaseManager.ImportEpisode(p)", ex);
+            }
+        }
+
+        /// <summary>
+        /// Stores the episode, then its season and series when they are not stored yet (as the
+        /// series scan's InsertEpisodeFile).
+        /// </summary>
+        private static void InsertEpisode(SeriesDatabase database, OnlineSeason oSeason, OnlineEpisode oEpisode, string path)
+        {
+            Episode e = new Episode(-1, oEpisode.EpisodeName, oEpisode.EpisodeNumber, path);
+            e.OnlineId = oEpisode.EpisodeId;
+            e.Plot = oEpisode.Overview;
+            e.SeasonId = oSeason.SeasonId;
+            e.BannerPath = oEpisode.BannerPath;
+            database.InsertEpisode(e, oEpisode.Series.SeriesId);
+
+            if (!database.IsSeasonInDatabase(oSeason.SeasonId))
+            {
+                Season season = new Season(-1, oSeason.Number);
+                season.OnlineId = oSeason.SeasonId;
+                season.SeriesId = oEpisode.Series.SeriesId;
+                if (oSeason.Banner.Count > 0)
+                    season.PosterPath = oSeason.Banner[0];
+                database.InsertSeason(season);
+
+                if (!database.IsSeriesInDatabase(oEpisode.Series.SeriesId))
+                {
+                    Series series = new Series(-1, oEpisode.Series.SeriesName);
+                    series.OnlineId = oEpisode.Series.SeriesId;
+                    series.Plot = oEpisode.Series.Overview;
+                    if (oEpisode.Series.Poster.Count > 0)
+                        series.PosterPath = oEpisode.Series.Poster[0];
+                    if (oEpisode.Series.Banner.Count > 0)
+                        series.BannerPath = oEpisode.Series.Banner[0];
+                    if (oEpisode.Series.Fanart.Count > 0)
+                        series.BackdropPath = oEpisode.Series.Fanart[0];
+                    database.InsertSeries(series);
+                }
+            }
+        }
+
+        #endregion
+
         // MUSIC: #region Music: LockMusic(), UnlockMusic(), ImportTrack(string path)
         //        (MusicGrabberDialog(db).ShowGrabbingDialog, then AddTrack)
     }

@@ -108,6 +108,22 @@ namespace HomeMedia_DatabaseManager.Properties {
             }
         }
         
+        /// <summary>
+        /// The address of TheTVDB's site (its API and mirror list), used by TheTVDB.
+        /// </summary>
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://www.thetvdb.com")]
+        [global::System.Configuration.SettingsProviderAttribute(typeof(PortableSettingsProvider))]
+        public string THETVDB_URL {
+            get {
+                return ((string)(this["THETVDB_URL"]));
+            }
+            set {
+                this["THETVDB_URL"] = value;
+            }
+        }
+        
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("True")]

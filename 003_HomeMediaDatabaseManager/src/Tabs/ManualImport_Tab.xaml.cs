@@ -41,7 +41,7 @@ namespace HomeMedia_DatabaseManager.Tabs
         /// Imports the file as an episode or a track.
         /// </summary>
         public delegate void FileImporter(string path);
-        // SERIES: public FileImporter EpisodeImport; (set by the DatabaseManager)
+        public FileImporter EpisodeImport;
         // MUSIC: public FileImporter TrackImport; (set by the DatabaseManager)
 
         private string _importFolder;
@@ -144,6 +144,11 @@ namespace HomeMedia_DatabaseManager.Tabs
             ImportMovie(true);
         }
 
+        private void ImportEpisodeButton_Click(object sender, RoutedEventArgs e)
+        {
+            Import(EpisodeImport);
+        }
+
         private void ImportMovie(bool grab)
         {
             if (CurrentFile != null && MovieImport != null && movieImport.IsEnabled)
@@ -169,7 +174,10 @@ namespace HomeMedia_DatabaseManager.Tabs
                 case DOUBLE_CLICK_MOVIE_GRAB:
                     ImportMovie(true);
                     break;
-                // SERIES: case DOUBLE_CLICK_EPISODE: Import(EpisodeImport); break;
+                case DOUBLE_CLICK_EPISODE:
+                    if (episodeImport.IsEnabled)
+                        Import(EpisodeImport);
+                    break;
                 // MUSIC: case DOUBLE_CLICK_TRACK: Import(TrackImport); break;
             }
         }

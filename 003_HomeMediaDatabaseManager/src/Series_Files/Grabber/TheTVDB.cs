@@ -5,7 +5,6 @@ using System.IO;
 using System.Text;
 using System.Net;
 using ICSharpCode.SharpZipLib.Zip;
-using HomeMedia_DatabaseManager.Grabber;
 using HomeMedia_DatabaseManager.Properties;
 using HomeMedia_Main;
 using HomeMedia_Main.logging;
@@ -94,7 +93,7 @@ namespace HomeMedia_DatabaseManager.Series_Files.Grabber
             _zipMirrors = new List<Mirror>();
             _random = new Random();
 
-            const string uri = "http://www.thetvdb.com/api/" + API_KEY + "/mirrors.xml";
+            string uri = Settings.Default.THETVDB_URL + "/api/" + API_KEY + "/mirrors.xml";
             XmlReader reader = CreateReader(uri);
             if (Cancel)
                 return;
@@ -163,7 +162,7 @@ namespace HomeMedia_DatabaseManager.Series_Files.Grabber
         /// </summary>
         private void GetCurrentServerTime()
         {
-            XmlReader reader = CreateReader("http://www.thetvdb.com/api/Updates.php?type=none");
+            XmlReader reader = CreateReader(Settings.Default.THETVDB_URL + "/api/Updates.php?type=none");
             try
             {
                 while (reader.Read())
@@ -253,8 +252,8 @@ namespace HomeMedia_DatabaseManager.Series_Files.Grabber
             {
                 // Searches the main site, not a mirror, so it works even when no mirror list could
                 // be fetched.
-                String url = String.Format("http://www.thetvdb.com/api/GetSeries.php?seriesname={0}&language={1}",
-                    Uri.EscapeUriString(title), Settings.Default.SERIES_LANGUAGE);
+                String url = String.Format("{0}/api/GetSeries.php?seriesname={1}&language={2}",
+                    Settings.Default.THETVDB_URL, Uri.EscapeDataString(title), Settings.Default.SERIES_LANGUAGE);
                 reader = CreateReader(url);
                 while (reader.Read())
                 {
@@ -352,12 +351,14 @@ namespace HomeMedia_DatabaseManager.Series_Files.Grabber
                         {
                             result = new OnlineSeries();
                         }
-                        // Decodes each 2048-byte block on its own, so a multi-byte UTF-8 character
-                        // split between two reads turns into replacement characters.
+                        // The whole entry is read before it is decoded, so a multi-byte UTF-8
+                        // character split between two reads stays whole.
+                        MemoryStream entryBytes = new MemoryStream();
                         while ((bytesRead = zipis.Read(buffer, 0, buffer.Length)) > 0)
                         {
-                            sb.Append(enc.GetString(buffer, 0, bytesRead));
+                            entryBytes.Write(buffer, 0, bytesRead);
                         }
+                        sb.Append(enc.GetString(entryBytes.ToArray()));
                         doc.LoadXml(sb.ToString());
                         // Skips the XML declaration to reach the root element; a file without a
                         // declaration would point at the wrong node.
@@ -403,7 +404,7 @@ namespace HomeMedia_DatabaseManager.Series_Files.Grabber
         /// </summary>
         private OnlineSeries FetchBanners(OnlineSeries series, XmlNodeList nodes)
         {
-            String mirror = "http://www.thetvdb.com/banners/";
+            String mirror = Settings.Default.THETVDB_URL + "/banners/";
             if (!Connected)
                 FetchMirrors();
             if (_bannerMirrors.Count != 0)
@@ -474,7 +475,7 @@ namespace HomeMedia_DatabaseManager.Series_Files.Grabber
         /// </summary>
         private OnlineSeries FetchEpisodes(OnlineSeries series, XmlNodeList nodes)
         {
-            String mirror = "http://www.thetvdb.com/banners/";
+            String mirror = Settings.Default.THETVDB_URL + "/banners/";
             if (!Connected)
                 FetchMirrors();
             if (_bannerMirrors.Count != 0)
@@ -581,7 +582,7 @@ namespace HomeMedia_DatabaseManager.Series_Files.Grabber
                 try
                 {
                     reader = CreateReader(url);
-                    String mirror = "http://www.thetvdb.com/banners/";
+                    String mirror = Settings.Default.THETVDB_URL + "/banners/";
                     if (_bannerMirrors.Count != 0)
                     {
                         rand = _random.Next(_bannerMirrors.Count);
@@ -655,8 +656,8 @@ namespace HomeMedia_DatabaseManager.Series_Files.Grabber
             {
                 // Asks the main site rather than a mirror, and the time is placed in the URL as
                 // given.
-                String url = String.Format("http://www.thetvdb.com/api/Updates.php?type=all&time={0}",
-                    time);
+                String url = String.Format("{0}/api/Updates.php?type=all&time={1}",
+                    Settings.Default.THETVDB_URL, time);
                 xml = CreateReader(url);
                 while (xml.Read())
                 {

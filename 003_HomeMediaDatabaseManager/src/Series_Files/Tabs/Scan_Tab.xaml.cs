@@ -516,14 +516,14 @@ namespace HomeMedia_DatabaseManager.Series_Files.Tabs
                     sDB.Title = onlineSeries.SeriesName;
                     sDB.Plot = onlineSeries.Overview;
                     string banner = null, poster = null, fanart = null;
-                    // The images come from the update list entry s, while the title and plot come
-                    // from the freshly fetched series.
-                    if (s.Banner.Count > 0)
-                        banner = s.Banner[0];
-                    if (s.Poster.Count > 0)
-                        poster = s.Poster[0];
-                    if (s.Fanart.Count > 0)
-                        fanart = s.Fanart[0];
+                    // The images come from the freshly fetched series, as the title and plot do
+                    // (the update list entry s carries only the id).
+                    if (onlineSeries.Banner.Count > 0)
+                        banner = onlineSeries.Banner[0];
+                    if (onlineSeries.Poster.Count > 0)
+                        poster = onlineSeries.Poster[0];
+                    if (onlineSeries.Fanart.Count > 0)
+                        fanart = onlineSeries.Fanart[0];
 
                     Log(Internationalization.Updating_Database + ": " + sDB.Title, false);
                     SeriesDatabase.SaveSeries(sDB, sDB.Watched, banner, poster, fanart);
