@@ -16,9 +16,10 @@ using HomeMedia_Main.Series_Files.DatabaseObjects;
 namespace HomeMedia_DatabaseManager
 {
     /// <summary>
-    /// The main window: the movie tabs, the manual import and the settings. It wires the tabs
-    /// together: one database per kind for its database, scan and check tabs, a scan locks the
-    /// other tabs of its kind until it ends, a file deleted by a check leaves the database tab.
+    /// The main window: the movie, series and music tabs, the manual import and the settings. It
+    /// wires the tabs together: one database per kind for its database, scan and check tabs, a
+    /// scan locks the other tabs of its kind until it ends, a file deleted by a check leaves the
+    /// database tab.
     /// </summary>
     public partial class DatabaseManager : Window
     {
@@ -56,8 +57,8 @@ namespace HomeMedia_DatabaseManager
                 seriesTab.scanTab.LocalSeriesFolderScan = LockSeries;
                 seriesTab.scanTab.LocalSeriesFolderScanCompleted = UnlockSeries;
                 seriesTab.dbCheckTab.RemoveEpisode = seriesTab.databaseTab.RemoveEpisodePath;
-                // MUSIC: the music issue wires its tabs here, as the movie tabs above
-                //        (LockMusic/UnlockMusic, RemoveTrack -> RemoveMusicPath).
+
+                // Music: the same, the scan tab spells its database in lower case
                 musicTab.scanTab.musicDatabase = musicTab.databaseTab.MusicDatabase;
                 musicTab.dbCheckTab.MusicDatabase = musicTab.databaseTab.MusicDatabase;
                 musicTab.scanTab.LocalMusicFolderScan = LockMusic;
@@ -66,7 +67,6 @@ namespace HomeMedia_DatabaseManager
 
                 manualImportTab.MovieImport = ImportMovie;
                 manualImportTab.EpisodeImport = ImportEpisode;
-                // MUSIC: manualImportTab.TrackImport = ImportTrack;
                 manualImportTab.TrackImport = ImportTrack;
             }
             catch (Exception ex)
@@ -82,7 +82,6 @@ namespace HomeMedia_DatabaseManager
             // Nothing else loads the lists
             movieTab.databaseTab.Update();
             seriesTab.databaseTab.Update();
-            // MUSIC: musicTab's database tab Update()
             musicTab.databaseTab.Update();
         }
 
@@ -93,7 +92,6 @@ namespace HomeMedia_DatabaseManager
             movieTab.dbCheckTab.Stop();
             seriesTab.scanTab.Stop();
             seriesTab.dbCheckTab.Stop();
-            // MUSIC: Stop() the music scan and check tabs
             musicTab.scanTab.Stop();
             musicTab.dbCheckTab.Stop();
         }
@@ -111,7 +109,6 @@ namespace HomeMedia_DatabaseManager
                 seriesTab.scanTab.Update();
                 seriesTab.dbCheckTab.Update();
                 seriesTab.databaseTab.Reconnect();
-                // MUSIC: Update() the music scan and check tabs, Reconnect() its database tab
                 musicTab.scanTab.Update();
                 musicTab.dbCheckTab.Update();
                 musicTab.databaseTab.Reconnect();
@@ -289,9 +286,6 @@ namespace HomeMedia_DatabaseManager
         }
 
         #endregion
-
-        // MUSIC: #region Music: LockMusic(), UnlockMusic(), ImportTrack(string path)
-        //        (MusicGrabberDialog(db).ShowGrabbingDialog, then AddTrack)
 
         #region Music
 

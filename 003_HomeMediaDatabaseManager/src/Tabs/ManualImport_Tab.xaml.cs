@@ -42,7 +42,6 @@ namespace HomeMedia_DatabaseManager.Tabs
         /// </summary>
         public delegate void FileImporter(string path);
         public FileImporter EpisodeImport;
-        // MUSIC: public FileImporter TrackImport; (set by the DatabaseManager)
         public FileImporter TrackImport;
 
         private string _importFolder;
@@ -184,7 +183,6 @@ namespace HomeMedia_DatabaseManager.Tabs
                     if (episodeImport.IsEnabled)
                         Import(EpisodeImport);
                     break;
-                // MUSIC: case DOUBLE_CLICK_TRACK: Import(TrackImport); break;
                 case DOUBLE_CLICK_TRACK:
                     if (trackImport.IsEnabled)
                         Import(TrackImport);
