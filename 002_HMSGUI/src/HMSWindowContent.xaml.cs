@@ -263,6 +263,8 @@ namespace HMS.GUI
             enableWiFiBox.IsChecked = Main.Properties.Settings.Default.ENABLE_WIFI;
             enableSecurityBox.IsChecked = Main.Properties.Settings.Default.ENABLE_SECURITY;
             autoConfirmBox.IsChecked = Main.Properties.Settings.Default.AUTO_CONFIRM_CLIENTS;
+            // A box left unchecked raises no event, so the radios are set here as its handler does.
+            allowConnRadio.IsEnabled = blockConnRadio.IsEnabled = Main.Properties.Settings.Default.AUTO_CONFIRM_CLIENTS;
             // The two radio buttons are always restored as opposites. Setting blockConnRadio first
             // raises AllowConnRadio_Checked through Unchecked, which saves AUTO_ALLOW_CLIENTS
             // again with the same value.

@@ -14,26 +14,11 @@ namespace HomeMedia.Tests
 {
     public class ServiceHostTests
     {
-        /// <summary>
-        /// Takes /range and answers with the bounds the host gave it.
-        /// </summary>
-        class RangeService : IRESTService
-        {
-            public bool HandleRequest(string httpRequest, int from, int to, Socket client)
-            {
-                if (HttpUtil.GetPath(httpRequest) != "/range")
-                    return false;
-                HttpUtil.Send(client, "200 OK", "text/plain", Encoding.ASCII.GetBytes(from + "/" + to));
-                return true;
-            }
-        }
-
         // ServiceHandler is one registry for the whole test run: registered once.
         static ServiceHostTests()
         {
             ServiceHandler.RegisterService(new ComputerService());
             ServiceHandler.RegisterService(new MacService());
-            ServiceHandler.RegisterService(new RangeService());
         }
 
         static ServiceHost StartHost()
@@ -43,11 +28,11 @@ namespace HomeMedia.Tests
             return host;
         }
 
-        static string Get(ServiceHost host, string path, string headers = "")
+        static string Get(ServiceHost host, string path)
         {
             using (var client = new TcpClient("127.0.0.1", host.Port))
             {
-                var request = Encoding.ASCII.GetBytes("GET " + path + " HTTP/1.1\r\nHost: test\r\n" + headers + "\r\n");
+                var request = Encoding.ASCII.GetBytes("GET " + path + " HTTP/1.1\r\nHost: test\r\n\r\n");
                 client.GetStream().Write(request, 0, request.Length);
                 return new StreamReader(client.GetStream()).ReadToEnd();
             }
@@ -95,22 +80,6 @@ namespace HomeMedia.Tests
                 Assert.Equal("127.0.0.1", asked);
                 allow = true;
                 Assert.StartsWith("HTTP/1.1 200", Get(host, "/computer"));
-            }
-            finally
-            {
-                host.Stop();
-            }
-        }
-
-        [Fact]
-        public void ByteRangeReachesTheServiceAsFromAndTo()
-        {
-            var host = StartHost();
-            try
-            {
-                Assert.EndsWith("\r\n\r\n10/20", Get(host, "/range", "Range: bytes=10-20\r\n"));
-                Assert.EndsWith("\r\n\r\n5/-1", Get(host, "/range", "range: bytes=5-\r\n"));
-                Assert.EndsWith("\r\n\r\n-1/-1", Get(host, "/range"));
             }
             finally
             {

@@ -145,6 +145,8 @@ namespace HomeMedia.Tests
         {
             var artist = AddArtist("a.mp3", "b.mp3");
 
+            var listed = GetXml("/music").Element("artist");
+            Assert.Equal(new[] { "Band", "1" }, new[] { (string)listed.Attribute("name"), (string)listed.Attribute("albums") });
             var answer = GetXml("/music/" + artist.Id);
             Assert.Equal("Band", (string)answer.Attribute("name"));
             var album = answer.Element("album");
