@@ -70,7 +70,6 @@ namespace HomeMedia_Main.Common_Files
             if (!IsConnected)
                 throw new InvalidOperationException("The database is not connected.");
 
-            // A file missing for a moment is another program's Save() between delete and move.
             var info = new FileInfo(_path);
             if (info.Exists && (info.LastWriteTimeUtc != _writeTime || info.Length != _length))
                 Load();
@@ -84,9 +83,11 @@ namespace HomeMedia_Main.Common_Files
             Directory.CreateDirectory(Path.GetDirectoryName(_path));
             var temp = _path + ".tmp";
             new XDocument(Write()).Save(temp);
+            // Replace swaps the files in one step, so another program never finds none
             if (File.Exists(_path))
-                File.Delete(_path);
-            File.Move(temp, _path);
+                File.Replace(temp, _path, null);
+            else
+                File.Move(temp, _path);
             Remember();
         }
 
