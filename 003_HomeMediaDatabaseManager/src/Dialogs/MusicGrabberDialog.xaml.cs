@@ -248,6 +248,8 @@ namespace HomeMedia_DatabaseManager.Dialogs
         {
             if (!e.Cancelled)
             {
+                // Track does not notify its fields, so the values read from the tags are shown
+                OnChanged("SelectedTrack");
                 ShowDialog();
             }
         }
