@@ -23,7 +23,7 @@ namespace HomeMedia_Watcher.Dialogs
             {
                 this.Title = trailer.Title;
             }
-            youtubeBrowser.Navigate(String.Format("http://www.youtube.com/embed/{0}", trailer.VideoId));
+            youtubeBrowser.Navigate(String.Format("{0}/embed/{1}", HomeMedia_Main.Properties.Settings.Default.YOUTUBE_URL.TrimEnd('/'), trailer.VideoId));
         }
 
         /// <summary>
