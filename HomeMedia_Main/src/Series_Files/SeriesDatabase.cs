@@ -463,10 +463,10 @@ namespace HomeMedia_Main.Series_Files
             var list = new List<Series>();
             foreach (var row in rows)
             {
-                var series = new Series((int)row.Attribute("id"), (string)row.Attribute("title"))
+                var series = new Series((int)row.Attribute("id"), (string)row.Attribute("title") ?? string.Empty)
                 {
                     OnlineId = (int)row.Attribute("onlineId"),
-                    Plot = (string)row.Attribute("plot"),
+                    Plot = (string)row.Attribute("plot") ?? string.Empty,
                     Watched = (bool)row.Attribute("watched"),
                     BannerPath = (string)row.Attribute("banner"),
                     PosterPath = (string)row.Attribute("poster"),
@@ -498,11 +498,11 @@ namespace HomeMedia_Main.Series_Files
 
         private static Episode ReadEpisode(XElement row)
         {
-            return new Episode((int)row.Attribute("id"), (string)row.Attribute("title"), (int)row.Attribute("number"), (string)row.Attribute("path"))
+            return new Episode((int)row.Attribute("id"), (string)row.Attribute("title") ?? string.Empty, (int)row.Attribute("number"), (string)row.Attribute("path"))
             {
                 OnlineId = (int)row.Attribute("onlineId"),
                 SeasonId = (int)row.Attribute("seasonId"),
-                Plot = (string)row.Attribute("plot"),
+                Plot = (string)row.Attribute("plot") ?? string.Empty,
                 Watched = (bool)row.Attribute("watched"),
                 BannerPath = (string)row.Attribute("banner")
             };
