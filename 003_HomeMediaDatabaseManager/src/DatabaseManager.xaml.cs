@@ -224,7 +224,7 @@ namespace HomeMedia_DatabaseManager
                 {
                     if (!database.IsConnected)
                         database.Connect();
-                    InsertEpisode(database, oSeason, chosen, path);
+                    seriesTab.scanTab.InsertEpisodeFile(oSeason, chosen, path);
                     stored = database.GetSeries(chosen.Series.SeriesId);
                 };
                 bg.GrabbingCompleted += delegate(object sender, RunWorkerCompletedEventArgs e)
@@ -244,44 +244,6 @@ namespace HomeMedia_DatabaseManager
             catch (Exception ex)
             {
                 ErrorLogger.Log("DatabaseManager.ImportEpisode(p)", ex);
-            }
-        }
-
-        /// <summary>
-        /// Stores the episode, then its season and series when they are not stored yet (as the
-        /// series scan's InsertEpisodeFile).
-        /// </summary>
-        private static void InsertEpisode(SeriesDatabase database, OnlineSeason oSeason, OnlineEpisode oEpisode, string path)
-        {
-            Episode e = new Episode(-1, oEpisode.EpisodeName, oEpisode.EpisodeNumber, path);
-            e.OnlineId = oEpisode.EpisodeId;
-            e.Plot = oEpisode.Overview;
-            e.SeasonId = oSeason.SeasonId;
-            e.BannerPath = oEpisode.BannerPath;
-            database.InsertEpisode(e, oEpisode.Series.SeriesId);
-
-            if (!database.IsSeasonInDatabase(oSeason.SeasonId))
-            {
-                Season season = new Season(-1, oSeason.Number);
-                season.OnlineId = oSeason.SeasonId;
-                season.SeriesId = oEpisode.Series.SeriesId;
-                if (oSeason.Banner.Count > 0)
-                    season.PosterPath = oSeason.Banner[0];
-                database.InsertSeason(season);
-
-                if (!database.IsSeriesInDatabase(oEpisode.Series.SeriesId))
-                {
-                    Series series = new Series(-1, oEpisode.Series.SeriesName);
-                    series.OnlineId = oEpisode.Series.SeriesId;
-                    series.Plot = oEpisode.Series.Overview;
-                    if (oEpisode.Series.Poster.Count > 0)
-                        series.PosterPath = oEpisode.Series.Poster[0];
-                    if (oEpisode.Series.Banner.Count > 0)
-                        series.BannerPath = oEpisode.Series.Banner[0];
-                    if (oEpisode.Series.Fanart.Count > 0)
-                        series.BackdropPath = oEpisode.Series.Fanart[0];
-                    database.InsertSeries(series);
-                }
             }
         }
 

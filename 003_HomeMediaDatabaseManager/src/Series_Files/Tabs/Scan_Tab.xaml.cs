@@ -1008,7 +1008,7 @@ namespace HomeMedia_DatabaseManager.Series_Files.Tabs
         }
 
 
-        private void InsertEpisodeFile(OnlineSeason oSeason, OnlineEpisode oEpisode, string path)
+        internal void InsertEpisodeFile(OnlineSeason oSeason, OnlineEpisode oEpisode, string path)
         {
             // An online episode that is already stored is not inserted again, even from a second
             // file with a different path. That file is logged as an error on every scan.
