@@ -13,12 +13,14 @@ namespace WebServices
     /// /discogs/database/search (type=release with artist and release_title, type=artist with q;
     /// per_page), /discogs/releases/{id}, /discogs/artists/{id} and /discogs/artists/{id}/releases,
     /// answered in JSON from data/discogs/discogs.xml. A search hit holds every word asked for;
-    /// hits come in the order of the file.
+    /// hits come in the order of the file. The images, /discogs/images/{file} and
+    /// /discogs/images/150/{file}, are the placeholder image.
     /// </summary>
     public class DiscogsEndpoint : IEndpoint
     {
         private const string PREFIX = "/discogs";
         private static readonly Regex ItemPath = new Regex(@"^/discogs/(releases|artists)/(\d+)(/releases)?$");
+        private static readonly Regex ImagePath = new Regex(@"^/discogs/images/(?:150/)?([^/]+)$");
 
         public bool Handle(HttpListenerContext context, Data data)
         {
@@ -30,6 +32,9 @@ namespace WebServices
             var root = string.Format("http://{0}{1}", request.Url.Authority, PREFIX);
             var artists = data.Xml("discogs/discogs.xml").SelectNodes("/discogs/artist").Cast<XmlElement>().ToList();
             var releases = artists.SelectMany(a => a.SelectNodes("release").Cast<XmlElement>()).ToList();
+            var image = ImagePath.Match(path);
+            if (image.Success)
+                return WebServer.SendImage(context, data, artists.Concat(releases).SelectMany(e => e.SelectNodes("image").Cast<XmlNode>()).Any(i => i.InnerText == image.Groups[1].Value));
 
             if (path == PREFIX + "/database/search")
             {

@@ -12,17 +12,22 @@ namespace WebServices
     /// <summary>
     /// /htbackdrops/api/{key}/searchXML?keywords=&amp;default_operator=and|or&amp;cid=, answered in
     /// XML from data/htbackdrops/images.xml: the images of the category whose artist name holds
-    /// every (and) or any (or) keyword.
+    /// every (and) or any (or) keyword. The images, /htbackdrops/api/{key}/download/{id}/fullsize
+    /// and /thumbnail, are the placeholder image.
     /// </summary>
     public class HtbackdropsEndpoint : IEndpoint
     {
         private static readonly Regex SearchPath = new Regex(@"^/htbackdrops/api/[^/]+/searchXML$");
+        private static readonly Regex DownloadPath = new Regex(@"^/htbackdrops/api/[^/]+/download/(\d+)/(?:fullsize|thumbnail)$");
 
         public bool Handle(HttpListenerContext context, Data data)
         {
             var request = context.Request;
             if (!request.Url.AbsolutePath.StartsWith("/htbackdrops/"))
                 return false;
+            var download = DownloadPath.Match(request.Url.AbsolutePath);
+            if (download.Success)
+                return WebServer.SendImage(context, data, data.Xml("htbackdrops/images.xml").SelectNodes("/images/image").Cast<XmlElement>().Any(i => i.GetAttribute("id") == download.Groups[1].Value));
             if (!SearchPath.IsMatch(request.Url.AbsolutePath))
             {
                 WebServer.Send(context, 404, "text/plain", "not found");

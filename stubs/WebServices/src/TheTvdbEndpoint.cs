@@ -18,7 +18,9 @@ namespace WebServices
     /// /api/GetSeries.php?seriesname=&amp;language=, /api/{key}/series/{id}/all/{lang}.zip (the
     /// series with its episodes, then banners.xml, then actors.xml),
     /// /api/{key}/episodes/{id}/{lang}.xml and /api/{key}/languages.xml, answered from
-    /// data/thetvdb/series.xml and languages.xml. Times are seconds since 1970.
+    /// data/thetvdb/series.xml and languages.xml. Times are seconds since 1970. The banners and
+    /// episode images, /banners/{path} and their thumbnails /banners/_cache/{path}, are the
+    /// placeholder image.
     /// </summary>
     public class TheTvdbEndpoint : IEndpoint
     {
@@ -35,6 +37,8 @@ namespace WebServices
                 return Updates(context, data, query["type"], query["time"]);
             if (path == "/api/GetSeries.php")
                 return Search(context, data, query["seriesname"], query["language"] ?? "en");
+            if (path.StartsWith("/banners/"))
+                return WebServer.SendImage(context, data, Images(data).Contains(Regex.Replace(path, "^/banners/(_cache/)?", "")));
             if (!match.Success)
                 return false;
 
@@ -90,6 +94,15 @@ namespace WebServices
         private static List<XmlElement> Shows(Data data)
         {
             return data.Xml("thetvdb/series.xml").SelectNodes("/series/show").Cast<XmlElement>().ToList();
+        }
+
+        /// <summary>
+        /// The paths under the banner address: the banners and the episode images.
+        /// </summary>
+        private static IEnumerable<string> Images(Data data)
+        {
+            return Shows(data).SelectMany(s => s.SelectNodes("banner").Cast<XmlNode>().Select(b => b.InnerText)
+                                                .Concat(s.SelectNodes("season/episode").Cast<XmlElement>().Select(EpisodeImage)));
         }
 
         private static bool Updates(HttpListenerContext context, Data data, string type, string time)
@@ -214,11 +227,16 @@ namespace WebServices
             w.WriteElementString("Language", Text(episode, "title", language).GetAttribute("lang"));
             w.WriteElementString("Overview", Text(episode, "overview", language).InnerText);
             w.WriteElementString("SeasonNumber", season.GetAttribute("number"));
-            w.WriteElementString("filename", string.Format("episodes/{0}/{1}.jpg", show.GetAttribute("id"), episode.GetAttribute("id")));
+            w.WriteElementString("filename", EpisodeImage(episode));
             w.WriteElementString("lastupdated", episode.GetAttribute("updated"));
             w.WriteElementString("seasonid", season.GetAttribute("id"));
             w.WriteElementString("seriesid", show.GetAttribute("id"));
             w.WriteEndElement();
+        }
+
+        private static string EpisodeImage(XmlElement episode)
+        {
+            return string.Format("episodes/{0}/{1}.jpg", ((XmlElement)episode.ParentNode.ParentNode).GetAttribute("id"), episode.GetAttribute("id"));
         }
 
         private static byte[] Xml(Action<XmlWriter> write)

@@ -12,16 +12,20 @@ namespace WebServices
     /// <summary>
     /// /3/configuration, /3/search/movie?query=&amp;year=, /3/movie/{id} (append_to_response
     /// credits, releases) and /3/movie/{id}/images, answered in JSON from data/tmdb/movies.xml.
-    /// Every call needs an api_key.
+    /// Every call needs an api_key. The images, /t/p/{size}/{file}, are the placeholder image.
     /// </summary>
     public class TmdbEndpoint : IEndpoint
     {
         private static readonly Regex MoviePath = new Regex(@"^/3/movie/(\d+)(/images)?$");
+        private static readonly Regex ImagePath = new Regex(@"^/t/p/(?:original|[wh]\d+)(/[^/]+)$");
 
         public bool Handle(HttpListenerContext context, Data data)
         {
             var request = context.Request;
             var path = request.Url.AbsolutePath;
+            var image = ImagePath.Match(path);
+            if (image.Success)
+                return WebServer.SendImage(context, data, data.Xml("tmdb/movies.xml").SelectNodes("/movies/movie/poster | /movies/movie/backdrop").Cast<XmlNode>().Any(i => i.InnerText == image.Groups[1].Value));
             if (!path.StartsWith("/3/"))
                 return false;
 

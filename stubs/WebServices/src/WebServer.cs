@@ -1,6 +1,7 @@
 // Part of the online-services stand-in (see Program.cs).
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
@@ -78,6 +79,18 @@ namespace WebServices
             context.Response.ContentLength64 = body.Length;
             context.Response.OutputStream.Write(body, 0, body.Length);
             context.Response.Close();
+        }
+
+        /// <summary>
+        /// Answers an image the data names with the data folder's placeholder image, else 404.
+        /// </summary>
+        public static bool SendImage(HttpListenerContext context, Data data, bool named)
+        {
+            if (named)
+                Send(context, 200, "image/jpeg", File.ReadAllBytes(Path.Combine(data.Folder, "placeholder.jpg")));
+            else
+                Send(context, 404, "text/plain", "not found");
+            return true;
         }
 
         public void Dispose()
