@@ -9,6 +9,7 @@ using HomeMedia_DatabaseManager.Series_Files.Grabber;
 using HomeMedia_Main;
 using HomeMedia_Main.language;
 using HomeMedia_Main.logging;
+using HomeMedia_Main.wpf;
 using HomeMedia_Main.Movie_Files;
 using HomeMedia_Main.Series_Files;
 using HomeMedia_Main.Series_Files.DatabaseObjects;
@@ -156,6 +157,15 @@ namespace HomeMedia_DatabaseManager
         {
             try
             {
+                // A stored file is refused, as the movie database tab refuses it.
+                var database = movieTab.databaseTab.MovieDatabase;
+                if (!database.IsConnected)
+                    database.Connect();
+                if (database.IsFileInDB(new HomeMedia_Main.Movie_Files.DatabaseObjects.File(-1, path)))
+                {
+                    WPFMessageBox.Show(this, string.Format("{0}: {1}", Internationalization.Error_File_In_DB, path), Internationalization.Error_File_In_DB, MessageBoxButton.OK, MessageBoxImage.Warning);
+                    return;
+                }
                 var moviePath = new FileModeMoviePath(path);
                 moviePath.Parse();
                 if (Settings.Default.SWITCH_MOVIE_TAB)
@@ -204,6 +214,13 @@ namespace HomeMedia_DatabaseManager
             try
             {
                 SeriesDatabase database = seriesTab.databaseTab.SeriesDatabase;
+                if (!database.IsConnected)
+                    database.Connect();
+                if (database.IsEpisodeInDB(path))
+                {
+                    WPFMessageBox.Show(this, Internationalization.Info_Episode_Exists + ".", Internationalization.Info_Episode_Exists, MessageBoxButton.OK, MessageBoxImage.Information);
+                    return;
+                }
                 var dialog = new SeriesGrabberDialog(GrabbedSeries, database);
                 dialog.Owner = this;
                 dialog.ShowGrabbingDialog(new FileModeEpisodePath(path));
@@ -285,6 +302,11 @@ namespace HomeMedia_DatabaseManager
                 var database = musicTab.databaseTab.MusicDatabase;
                 if (!database.IsConnected)
                     database.Connect();
+                if (database.IsTrackInDB(path))
+                {
+                    WPFMessageBox.Show(this, Internationalization.Info_Track_Exists + ".", Internationalization.Info_Track_Exists, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                    return;
+                }
                 var dialog = new Dialogs.MusicGrabberDialog(database);
                 dialog.Owner = this;
                 // Returns once the dialog is closed

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Xml;
 using System.Xml.Linq;
 
@@ -12,6 +13,8 @@ namespace RESTService
     /// </summary>
     public static class HttpUtil
     {
+        private static readonly Regex RangeHeader = new Regex(@"^Range:\s*bytes\s*=\s*(\d*)\s*-\s*(\d*)", RegexOptions.IgnoreCase | RegexOptions.Multiline);
+
         /// <summary>
         /// The path of the request line, unescaped, without query and trailing slash ("/movie/3"
         /// for "GET /movie/3/?x=1 HTTP/1.1"); an empty string when the request has none.
@@ -33,6 +36,20 @@ namespace RESTService
 
             path = Uri.UnescapeDataString(path);
             return path.Length > 1 ? path.TrimEnd('/') : path;
+        }
+
+        /// <summary>
+        /// The bounds of the request's byte range (Range: bytes=from-to), -1 where it gives none.
+        /// </summary>
+        public static void GetRange(string httpRequest, out long from, out long to)
+        {
+            from = to = -1;
+            var range = RangeHeader.Match(httpRequest);
+            if (range.Success)
+            {
+                if (!long.TryParse(range.Groups[1].Value, out from)) from = -1;
+                if (!long.TryParse(range.Groups[2].Value, out to)) to = -1;
+            }
         }
 
         /// <summary>

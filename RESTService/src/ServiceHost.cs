@@ -3,7 +3,6 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Text.RegularExpressions;
 using System.Threading;
 
 namespace RESTService
@@ -37,7 +36,6 @@ namespace RESTService
         public event StatusChangedEventHandler StatusChanged;
 
         private const int MAX_REQUEST_LENGTH = 65536;
-        private static readonly Regex RangeHeader = new Regex(@"^Range:\s*bytes\s*=\s*(\d*)\s*-\s*(\d*)", RegexOptions.IgnoreCase | RegexOptions.Multiline);
 
         private readonly object _sync = new object();
         private TcpListener _listener;
@@ -209,13 +207,10 @@ namespace RESTService
                     return;
                 }
 
-                int from = -1, to = -1;
-                var range = RangeHeader.Match(request);
-                if (range.Success)
-                {
-                    if (!int.TryParse(range.Groups[1].Value, out from)) from = -1;
-                    if (!int.TryParse(range.Groups[2].Value, out to)) to = -1;
-                }
+                long start, end;
+                HttpUtil.GetRange(request, out start, out end);
+                // A bound past the services' int is not given (FileService reads it as long).
+                int from = start <= int.MaxValue ? (int)start : -1, to = end <= int.MaxValue ? (int)end : -1;
 
                 foreach (var service in ServiceHandler.GetServices())
                 {

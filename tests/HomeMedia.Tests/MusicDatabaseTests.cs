@@ -121,6 +121,27 @@ namespace HomeMedia.Tests
         }
 
         [Fact]
+        public void StoredImageStaysWhenTheNewOnesCopyFails()
+        {
+            var cover = Path.Combine(TestSupport.NewFolder(), "cover.png");
+            File.WriteAllBytes(cover, new byte[] { 4, 5 });
+            var artist = AddArtist("Band", "Album", "a.mp3");
+            var album = artist.Albums[0];
+            _db.SaveAlbum(album, null, cover);
+            _db.SaveArtist(artist, cover, null);
+            var stored = _db.GetArtist(artist.Id);
+            var missing = Path.Combine(TestSupport.NewFolder(), "missing.png");
+
+            _db.SaveAlbum(album, null, missing);
+            _db.SaveArtist(artist, missing, null);
+
+            var read = _db.GetArtist(artist.Id);
+            Assert.Equal(stored.Albums[0].CoverPath, read.Albums[0].CoverPath);
+            Assert.Equal(stored.PosterPath, read.PosterPath);
+            Assert.Equal(new byte[] { 4, 5 }, File.ReadAllBytes(read.Albums[0].CoverPath));
+        }
+
+        [Fact]
         public void SaveAlbumMakesTheListTheAlbumsTracks()
         {
             var album = AddArtist("Band", "Album", "a.mp3", "b.mp3").Albums[0];

@@ -115,6 +115,30 @@ namespace HomeMedia.Tests
         }
 
         [Fact]
+        public void SavedWatchedFlagIsSetOnTheChildren()
+        {
+            Insert(80, 801, 8001, 8002);
+            Insert(80, 802, 8003);
+
+            _db.SaveSeason(_db.GetSeries(80).Seasons[0], true, null);
+            _db.Disconnect();
+            _db.Connect();
+            var seasons = _db.GetSeries(80).Seasons;
+            Assert.Equal(new[] { true, true }, seasons[0].Episodes.Select(e => e.Watched));
+            Assert.Equal(new[] { true, false }, seasons.Select(s => s.Watched));
+
+            _db.SaveSeason(seasons[1], true, null);
+            Assert.True(_db.GetSeries(80).Watched);
+            _db.SaveSeries(_db.GetSeries(80), false, null, null, null);
+            _db.Disconnect();
+            _db.Connect();
+            var series = _db.GetSeries(80);
+            Assert.False(series.Watched);
+            Assert.All(series.Seasons, s => Assert.False(s.Watched));
+            Assert.All(series.Seasons.SelectMany(s => s.Episodes), e => Assert.False(e.Watched));
+        }
+
+        [Fact]
         public void PreviousTimeRoundTripsAndEpisodesAreFoundByIdAndPath()
         {
             Assert.Null(_db.GetPreviousTime());

@@ -173,6 +173,25 @@ namespace HomeMedia.Tests
         }
 
         [Fact]
+        public void FileRangePastTwoGibibytesGivesTheAskedBytes()
+        {
+            var path = Path.Combine(_folder, "large.mkv");
+            using (var stream = new FileStream(path, FileMode.Create))
+            {
+                stream.SetLength(3L << 30);
+                stream.Position = 5L << 29;
+                stream.Write(Encoding.ASCII.GetBytes("abcd"), 0, 4);
+            }
+            var track = MusicService.MusicDatabase.GetArtist(AddArtist(path).Id).Albums[0].Tracks[0];
+
+            var answer = Get("/file/track/" + track.Id, "Range: bytes=2684354561-2684354563\r\n");
+            File.Delete(path);
+            Assert.StartsWith("HTTP/1.1 206", answer);
+            Assert.Contains("Content-Range: bytes 2684354561-2684354563/3221225472\r\n", answer);
+            Assert.EndsWith("\r\n\r\nbcd", answer);
+        }
+
+        [Fact]
         public void WebMovieIsTheShippedTemplatesPage()
         {
             var heat = SaveMovie("Heat");

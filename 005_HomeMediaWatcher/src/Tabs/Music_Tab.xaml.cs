@@ -747,7 +747,7 @@ namespace HomeMedia_Watcher.Tabs {
 						this.PreviousArtistButton_Click(this, e);
 						e.Handled = true;
 						return;
-					} else if (Keyboard.FocusedElement is System.Windows.Controls.TabControl || Keyboard.FocusedElement is TabItem) {
+					} else if ((Keyboard.FocusedElement is System.Windows.Controls.TabControl || Keyboard.FocusedElement is TabItem) && this.ViewKind != MusicView.AlbumView) {
 						this.ShowAlbumList = false;
 						return;
 					}
@@ -758,7 +758,7 @@ namespace HomeMedia_Watcher.Tabs {
 						this.NextArtistButton_Click(this, e);
 						e.Handled = true;
 						return;
-					} else if (Keyboard.FocusedElement is System.Windows.Controls.TabControl || Keyboard.FocusedElement is TabItem) {
+					} else if ((Keyboard.FocusedElement is System.Windows.Controls.TabControl || Keyboard.FocusedElement is TabItem) && this.ViewKind != MusicView.AlbumView) {
 						this.ShowAlbumList = false;
 						return;
 					}

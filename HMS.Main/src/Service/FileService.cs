@@ -9,8 +9,8 @@ namespace HMS.Main.Service
 {
     /// <summary>
     /// /file/{movie|episode|track}/{id}: the bytes of the file (of a movie, its first file).
-    /// With a byte range (from, to) it answers 206 with that part, so a player can stream and
-    /// seek; a range that starts past the end gets 416.
+    /// With a byte range (Range: bytes=from-to, read as long) it answers 206 with that part, so
+    /// a player can stream and seek; a range that starts past the end gets 416.
     /// </summary>
     public class FileService : IRESTService
     {
@@ -24,11 +24,16 @@ namespace HMS.Main.Service
 
             string path;
             if (ServiceUtil.TryGetFilePath(match.Groups[1].Value, int.Parse(match.Groups[2].Value), client, out path))
-                SendFile(client, path, from, to);
+            {
+                // from and to end at 2 GiB; a large movie's range is read again as long.
+                long start, end;
+                HttpUtil.GetRange(httpRequest, out start, out end);
+                SendFile(client, path, start, end);
+            }
             return true;
         }
 
-        private static void SendFile(Socket client, string path, int from, int to)
+        private static void SendFile(Socket client, string path, long from, long to)
         {
             using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
             {

@@ -244,8 +244,8 @@ namespace HomeMedia_Main.Music_Files
 
         /// <summary>
         /// Writes the stored artist's name and images (a URL or file is copied into the thumbs
-        /// folder) and sets artist.PosterPath and BackdropPath to what is stored. An artist that
-        /// is not stored is left alone.
+        /// folder; a copy that fails keeps the stored image) and sets artist.PosterPath and
+        /// BackdropPath to what is stored. An artist that is not stored is left alone.
         /// </summary>
         public void SaveArtist(Artist artist, string posterPath, string backdropPath)
         {
@@ -257,6 +257,11 @@ namespace HomeMedia_Main.Music_Files
                 var row = Row(ARTIST, artist.Id);
                 if (row == null)
                     return;
+                // A new image whose copy failed keeps the stored one.
+                if (poster == null && !string.IsNullOrEmpty(posterPath))
+                    poster = (string)row.Attribute("poster");
+                if (backdrop == null && !string.IsNullOrEmpty(backdropPath))
+                    backdrop = (string)row.Attribute("backdrop");
                 Set(row, "name", artist.Name, "poster", poster, "backdrop", backdrop);
                 artist.PosterPath = poster;
                 artist.BackdropPath = backdrop;
@@ -279,6 +284,8 @@ namespace HomeMedia_Main.Music_Files
                 var row = Row(ALBUM, album.Id);
                 if (row == null)
                     return;
+                if (cover == null && !string.IsNullOrEmpty(coverPath))
+                    cover = (string)row.Attribute("cover");
                 Set(row, "title", album.Title, "year", album.Year, GENRE, album.Genre == null ? -1 : album.Genre.Id, "cover", cover);
                 album.CoverPath = cover;
 

@@ -205,9 +205,9 @@ namespace HomeMedia_Main.Series_Files
         }
 
         /// <summary>
-        /// Stores title, plot, the watched flag and the images (a URL or a file is copied into the
-        /// thumbs folder; null keeps the current one) and sets them on the series. Returns the
-        /// series, or null when it is not stored.
+        /// Stores title, plot, the watched flag (a changed flag is set on the seasons and episodes
+        /// too) and the images (a URL or a file is copied into the thumbs folder; null keeps the
+        /// current one) and sets them on the series. Returns the series, or null when it is not stored.
         /// </summary>
         public Series SaveSeries(Series series, bool watched, string banner, string poster, string backdrop)
         {
@@ -221,6 +221,11 @@ namespace HomeMedia_Main.Series_Files
                 var row = Find("series", series.OnlineId);
                 if (row == null)
                     return null;
+                if ((bool)row.Attribute("watched") != watched)
+                {
+                    foreach (var child in Rows("season", "seriesId", series.OnlineId).Concat(Rows("episode", "seriesId", series.OnlineId)).ToList())
+                        child.SetAttributeValue("watched", watched);
+                }
                 series.Watched = watched;
                 series.BannerPath = banner ?? (string)row.Attribute("banner");
                 series.PosterPath = poster ?? (string)row.Attribute("poster");
@@ -232,7 +237,8 @@ namespace HomeMedia_Main.Series_Files
         }
 
         /// <summary>
-        /// Stores the number, the watched flag and the poster as SaveSeries does.
+        /// Stores the number, the watched flag (a changed flag is set on the episodes too) and the
+        /// poster as SaveSeries does.
         /// </summary>
         public void SaveSeason(Season season, bool watched, string poster)
         {
@@ -243,6 +249,11 @@ namespace HomeMedia_Main.Series_Files
                 var row = Find("season", season.OnlineId);
                 if (row == null)
                     return;
+                if ((bool)row.Attribute("watched") != watched)
+                {
+                    foreach (var episode in Rows("episode", "seasonId", season.OnlineId).ToList())
+                        episode.SetAttributeValue("watched", watched);
+                }
                 season.Watched = watched;
                 season.PosterPath = poster ?? (string)row.Attribute("poster");
                 Store(row, season);

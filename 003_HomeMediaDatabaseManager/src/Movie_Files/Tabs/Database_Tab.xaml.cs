@@ -305,21 +305,22 @@ namespace HomeMedia_DatabaseManager.Movie_Files.Tabs {
                                 }
                             }
 
-                            // Decrease genre count
-                            if (genreIndex >= 0 && genreIndex < AllGenres.Count) {
+                            // Decrease genre count, when the loop found the movie's genre
+                            bool genreFound = genreIndex >= 0 && genreIndex < AllGenres.Count && AllGenres[genreIndex].Id == movie.GenreId;
+                            if (genreFound) {
                                 AllGenres[genreIndex].Count--;
-
-                                Dispatcher.Invoke(
-                                    (Action) delegate {
-                                        // Remove genre if necessary
-                                        if (AllGenres[genreIndex].Count <= 0) {
-                                            AllGenres.RemoveAt(genreIndex);
-                                        }
-
-                                        // Remove movie from list
-                                        AllMovies.Remove(movie);
-                                    });
                             }
+
+                            Dispatcher.Invoke(
+                                (Action) delegate {
+                                    // Remove genre if necessary
+                                    if (genreFound && AllGenres[genreIndex].Count <= 0) {
+                                        AllGenres.RemoveAt(genreIndex);
+                                    }
+
+                                    // Remove movie from list
+                                    AllMovies.Remove(movie);
+                                });
                         }
                     }
                     catch(Exception ex) {
@@ -717,7 +718,8 @@ namespace HomeMedia_DatabaseManager.Movie_Files.Tabs {
                                     break;
                                 }
                             }
-                            if (0 <= index && index < AllGenres.Count) {
+                            // A genre that is not listed leaves the index on the last genre.
+                            if (0 <= index && index < AllGenres.Count && AllGenres[index].Id == CurrentMovie.GenreId) {
                                 AllGenres[index].Count--;
 
                                 Dispatcher.Invoke(
