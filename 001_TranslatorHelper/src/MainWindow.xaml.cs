@@ -138,9 +138,9 @@ namespace TranslatorHelper
 						}
 					}
 				}
-				catch
+				catch (Exception exc)
 				{
-					// nothing
+					MessageBox.Show(this, exc.Message);
 				}
 				finally
 				{
@@ -196,9 +196,9 @@ namespace TranslatorHelper
 						writer.Flush();
 					}
 				}
-				catch
+				catch (Exception exc)
 				{
-
+					MessageBox.Show(this, exc.Message);
 				}
 				finally
 				{

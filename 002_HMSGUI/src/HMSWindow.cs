@@ -285,10 +285,13 @@ namespace HMS.GUI
         {
             // While a dialog for this address is still open, further requests from it get null, so
             // AllowClient refuses them instead of stacking more dialogs.
-            if (dvcAsking4Perm.Contains(ipAddress))
-                return null;
+            lock (dvcAsking4Perm)
+            {
+                if (dvcAsking4Perm.Contains(ipAddress))
+                    return null;
 
-            dvcAsking4Perm.Add(ipAddress); // one shot don't ask the same process each time for allow to
+                dvcAsking4Perm.Add(ipAddress); // one shot don't ask the same process each time for allow to
+            }
 
             string hostName = "Unknown";
 
@@ -355,7 +358,7 @@ namespace HMS.GUI
 
             // Runs only on the normal path; the caller's catch logs and refuses if anything above
             // throws.
-            dvcAsking4Perm.Remove(ipAddress); // reset state flag
+            lock (dvcAsking4Perm) dvcAsking4Perm.Remove(ipAddress); // reset state flag
 
             return device;
         }
@@ -416,7 +419,7 @@ namespace HMS.GUI
 
                 // Exiting the process also ends background threads that a normal return would
                 // leave running.
-                Environment.Exit(1);
+                Environment.Exit(0);
             }
             catch (Exception exc)
             {
