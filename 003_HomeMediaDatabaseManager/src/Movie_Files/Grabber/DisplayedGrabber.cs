@@ -61,6 +61,9 @@ namespace HomeMedia_DatabaseManager.Movie_Files.Grabber
                 // GRAB_INFO_TIMEOUT, whichever comes first. The calling thread is blocked until
                 // then.
                 signal.WaitOne();
+                // Disposing here also keeps the timer referenced, so it is not collected before
+                // it fires. The event stays open: a timed-out worker still sets it.
+                timeoutTimer.Dispose();
                 // A worker still running here has timed out. It swallows the abort, and any
                 // langAbbr or name it already set is still used below.
                 if (!threadFinished && thread != null && thread.IsAlive)

@@ -670,6 +670,17 @@ namespace HomeMedia_DatabaseManager.Movie_Files.Tabs {
                 };
                 backWorker.RunWorkerCompleted += delegate(object s, RunWorkerCompletedEventArgs args) {
                     try {
+                        // A failed save (logged by the worker) leaves the list and the form as they
+                        // are.
+                        if (args.Result == null) {
+                            WPFMessageBox.Show(Application.Current.MainWindow,
+                                        Internationalization.Error_Occurred + ".",
+                                        Internationalization.Error_Occurred,
+                                        MessageBoxButton.OK,
+                                        MessageBoxImage.Warning);
+                            IsEnabled = true;
+                            return;
+                        }
                         //Update list with movie from DB
                         AllMovies.Remove(CurrentMovie);
                         AllMovies.Insert(0, (Movie) args.Result);
@@ -709,6 +720,7 @@ namespace HomeMedia_DatabaseManager.Movie_Files.Tabs {
                     backWorker.DoWork += delegate(object s, DoWorkEventArgs args) {
                         try {
                             MovieDatabase.DeleteMovie(CurrentMovie);
+                            args.Result = true;
 
                             // Get index of genre and decrease genre count in gui
                             int index = -1;
@@ -737,6 +749,11 @@ namespace HomeMedia_DatabaseManager.Movie_Files.Tabs {
                     };
                     backWorker.RunWorkerCompleted += delegate(object s, RunWorkerCompletedEventArgs args) {
                         try {
+                            // A failed delete (logged by the worker) keeps the movie in the list.
+                            if (args.Result == null) {
+                                IsEnabled = true;
+                                return;
+                            }
                             // Remove movie from list
                             AllMovies.Remove(CurrentMovie);
                             //Set current movie to a movie from the list

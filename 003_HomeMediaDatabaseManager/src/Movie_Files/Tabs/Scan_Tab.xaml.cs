@@ -221,6 +221,7 @@ namespace HomeMedia_DatabaseManager.Movie_Files.Tabs
       catch (Exception exc)
       {
         ErrorLogger.Log("Scan_Tab.Do_MovieScan(s,e)", exc);
+        Log(exc.Message, true);
       }
     }
 
@@ -470,6 +471,8 @@ namespace HomeMedia_DatabaseManager.Movie_Files.Tabs
         _grabberThread.Start();
 
         signal.WaitOne(); //waiting for info grabber
+        // Keeps the timer referenced until here, so it is not collected before it fires.
+        timeout.Dispose();
         if (!grabbingFinished && _grabberThread != null && _grabberThread.IsAlive)
         {
           _grabberThread.Abort();
@@ -519,6 +522,7 @@ namespace HomeMedia_DatabaseManager.Movie_Files.Tabs
       _grabberThread.Start();
 
       signal.WaitOne();	//waiting for result timeout
+      timeout.Dispose();
       if (!grabbingFinished && _grabberThread != null && _grabberThread.IsAlive)
       {
         _grabberThread.Abort();

@@ -399,9 +399,17 @@ namespace HomeMedia_DatabaseManager.Settings_Files.GroupBoxes
             }
             catch (Exception ex)
             {
-                // A failed write is only logged; the in-memory list keeps the change until the
-                // next reload from the file.
+                // A failed write is logged and shown; the in-memory list keeps the change until
+                // the next reload from the file. The drop worker calls this too, hence Invoke.
                 ErrorLogger.Log("LocalMovieFolderScanGroup.SetLocalScanFolders(); An error occurred while trying to write to the xml file 'info\\folderlist.xml'", ex);
+                this.Dispatcher.Invoke(new Action(delegate()
+                {
+                    WPFMessageBox.Show(Application.Current.MainWindow,
+                             Internationalization.Error_Occurred + ".",
+                             Internationalization.Error_Occurred,
+                             MessageBoxButton.OK,
+                             MessageBoxImage.Exclamation);
+                }));
             }
         }
 

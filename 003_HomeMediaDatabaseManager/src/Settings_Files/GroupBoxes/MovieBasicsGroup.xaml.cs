@@ -171,8 +171,8 @@ namespace HomeMedia_DatabaseManager.Settings_Files.GroupBoxes {
                     Grabbers = AvailableGrabbers.GetGrabberList(out grabberFound);
                     if (!grabberFound) { ActiveGrabber = "en_TMDb"; }
                     else { OnChanged("ActiveGrabber"); }
-                    // Run the grabber initialization thread
-                    _bw.RunWorkerAsync();
+                    // Run the grabber initialization thread, unless the last run is still ending
+                    if (!_bw.IsBusy) { _bw.RunWorkerAsync(); }
 
                     // Fetch the languages, if there was no database available so far
                     if (Languages == null || Languages.Count == 0) { FetchLanguages(false); }
@@ -202,6 +202,8 @@ namespace HomeMedia_DatabaseManager.Settings_Files.GroupBoxes {
                 bw.RunWorkerCompleted += new RunWorkerCompletedEventHandler(delegate(object sender, RunWorkerCompletedEventArgs e) {
                     // The user may already have closed the dialog.
                     if (dialog.IsVisible) { dialog.Close(); }
+                    // A failed fetch leaves the database alone here.
+                    if (e.Error != null) { ErrorLogger.Log("MovieBasicsGroup.FetchLanguages(r)", e.Error); return; }
                     // A stored id of 0 or less means none was chosen, so the database default is
                     // taken.
                     if (MovieLanguage <= 0) { MovieLanguage = _movieDatabase.GetDefaultLanguageId(); }
@@ -240,9 +242,11 @@ namespace HomeMedia_DatabaseManager.Settings_Files.GroupBoxes {
                                 // Assigning Text raises TextChanged again, but that change only
                                 // removes text, so the nested loop checks nothing.
                                 txt.Text = txt.Text.Remove(i, 1);
-                                // Re-checks the character that moved into position i, and the
-                                // caret moves back one per removed character.
+                                // Re-checks the character that moved into position i; the
+                                // inserted range ends one earlier, and the caret moves back one
+                                // per removed character.
                                 --i;
+                                --end;
                                 txt.SelectionStart = --cachedSelectionStart;
                             }
                         }
@@ -289,7 +293,9 @@ namespace HomeMedia_DatabaseManager.Settings_Files.GroupBoxes {
                 }
                 // Cancellation is only checked between movies, so a lookup in progress is stopped
                 // here directly.
-                if (_grabberThread != null && _grabberThread.IsAlive) { _grabberThread.Abort(); }
+                // Read once: the worker may null the field meanwhile.
+                Thread grabberThread = _grabberThread;
+                if (grabberThread != null && grabberThread.IsAlive) { grabberThread.Abort(); }
             };
             bw.DoWork += new DoWorkEventHandler(Do_GrabMissingInfo);
             bw.ProgressChanged += delegate(object s, ProgressChangedEventArgs args) {
@@ -413,8 +419,10 @@ namespace HomeMedia_DatabaseManager.Settings_Files.GroupBoxes {
             }, null, GlobalSettings.GRAB_INFO_TIMEOUT, -1);
             this._grabberThread.Start();
             // The thread's finally block or the timer, whichever comes first, releases this wait,
-            // so a lookup blocks for at most GRAB_INFO_TIMEOUT milliseconds.
+            // so a lookup blocks for at most GRAB_INFO_TIMEOUT milliseconds. Disposing the timer
+            // afterwards keeps it referenced, so it is not collected before it fires.
             signal.WaitOne();
+            timer.Dispose();
 
             // grabbingFinished is only set after GetMovieInfo returns, so a live thread here means
             // the timer won; that lookup is given up and the movie is skipped.
@@ -451,6 +459,7 @@ namespace HomeMedia_DatabaseManager.Settings_Files.GroupBoxes {
             }, null, GlobalSettings.GRAB_INFO_TIMEOUT, -1);
             this._grabberThread.Start();
             signal.WaitOne();
+            timer.Dispose();
 
             // Same timeout rule as in GrabMovieInformation: null means the search timed out, an
             // empty list means it failed.
