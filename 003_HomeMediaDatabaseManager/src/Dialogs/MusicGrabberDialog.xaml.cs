@@ -314,7 +314,7 @@ namespace HomeMedia_DatabaseManager.Dialogs
                 // A period is accepted whatever the culture: where the separator is a comma, "7.5"
                 // is parsed as "7,5". Input is blocked if the result no longer parses or exceeds
                 // 10, so typing "5" after "9" gives 95 and is refused.
-                e.Handled = !Double.TryParse(text.Replace(".", NumberFormatInfo.CurrentInfo.CurrencyDecimalSeparator), out d) || d > 10.0;
+                e.Handled = !Double.TryParse(text.Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator), out d) || d > 10.0;
             }
             catch (Exception ex)
             {

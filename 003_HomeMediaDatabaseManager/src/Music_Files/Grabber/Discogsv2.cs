@@ -40,7 +40,7 @@ namespace HomeMedia_DatabaseManager.Music_Files.Grabber
         private static SearchResult Search(string query, SearchType type)
         {
             var url = String.Format("{0}/database/search?type={1}&{2}", API_URL, type.ToString(), query);
-            var msg = HtmlUtil.GetPageContent(url, Encoding.Default);
+            var msg = HtmlUtil.GetPageContent(url, Encoding.UTF8);
             SearchResult serial = serializer.Deserialize<SearchResult>(msg);
             return serial;
         }
@@ -83,7 +83,7 @@ namespace HomeMedia_DatabaseManager.Music_Files.Grabber
         /// </summary>
         private static OnlineAlbum GetAlbumByUrl(string url)
         {
-            String data = HtmlUtil.GetPageContent(url, Encoding.Default);
+            String data = HtmlUtil.GetPageContent(url, Encoding.UTF8);
             var slsz = serializer.Deserialize<Release>(data);
             if (slsz == null)
                 return null;
@@ -152,7 +152,7 @@ namespace HomeMedia_DatabaseManager.Music_Files.Grabber
         /// </summary>
         private static void GetAlbumImages(ref PosterCoverResult result, string url)
         {
-            String page = HtmlUtil.GetPageContent(url, Encoding.Default);
+            String page = HtmlUtil.GetPageContent(url, Encoding.UTF8);
             var release = serializer.Deserialize<Release>(page);
             if (release == null || release.Images == null)
                 return;
@@ -188,7 +188,7 @@ namespace HomeMedia_DatabaseManager.Music_Files.Grabber
         /// </summary>
         private static OnlineArtist GetArtistByUrl(string url)
         {
-            String page = HtmlUtil.GetPageContent(url, Encoding.Default);
+            String page = HtmlUtil.GetPageContent(url, Encoding.UTF8);
             var artres = serializer.Deserialize<Artist>(page);
             if (artres == null)
                 return null;
@@ -202,10 +202,10 @@ namespace HomeMedia_DatabaseManager.Music_Files.Grabber
                 }
             }
             result.Name = artres.Name;
-            page = HtmlUtil.GetPageContent(artres.ReleasesUrl, Encoding.Default);
+            page = HtmlUtil.GetPageContent(artres.ReleasesUrl, Encoding.UTF8);
             var res = serializer.Deserialize<Artist.ArtistReleases>(page);
-            // The release list response is not null-checked, so a failed second request surfaces
-            // as an exception to the caller.
+            if (res == null || res.Releases == null)
+                return result;
             foreach (var r in res.Releases)
             {
                 OnlineAlbum album = new OnlineAlbum();
@@ -268,7 +268,7 @@ namespace HomeMedia_DatabaseManager.Music_Files.Grabber
 
         private static void GetArtistImages(ref PosterCoverResult result, string url)
         {
-            String page = HtmlUtil.GetPageContent(url, Encoding.Default);
+            String page = HtmlUtil.GetPageContent(url, Encoding.UTF8);
             var artist = serializer.Deserialize<Artist>(page);
             if (artist == null || artist.Images == null)
                 return;

@@ -10,6 +10,7 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
     {
         public ArtistGroup()
         {
+            InitializeComponent();
         }
 
         #region INotifyPropertyChanged Members

@@ -1350,14 +1350,15 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
             try
             {
                 MusicDatabase.DeleteAlbum(CurrentAlbum.Id, CurrentAlbum.ArtistId, true);
-                // A null result makes DeleteAlbum_Completed remove the whole artist node;
-                // otherwise only the album goes.
+                // A null result makes DeleteAlbum_Completed remove the whole artist node, false
+                // (a failure) leaves the tree as it is; otherwise only the album goes.
                 e.Result = MusicDatabase.GetArtist(_actualCurrentAlbum.ArtistId);
                 CheckGenreList(CurrentAlbum.Genre);
             }
             catch (ThreadAbortException) { return; }
             catch (Exception ex)
             {
+                e.Result = false;
                 ErrorLogger.Log("Database_Tab.Do_DeleteAlbum(s,e)", ex);
             }
         }
@@ -1390,6 +1391,8 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
             {
                 try
                 {
+                    if (e.Result is bool)
+                        return;
                     int artistIndex = -1;
                     for (int i = 0; i < AllArtists.Count; i++)
                     {
@@ -1763,7 +1766,7 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                 // A typed '.' is read as the culture's decimal separator, so '7.5' parses
                 // whichever separator the culture uses. Values above 10 are refused: '9.5' passes,
                 // '10.5' does not.
-                e.Handled = !double.TryParse(ss.Replace(".", System.Globalization.NumberFormatInfo.CurrentInfo.CurrencyDecimalSeparator), out d) || d > 10;
+                e.Handled = !double.TryParse(ss.Replace(".", System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator), out d) || d > 10;
             }
             catch (Exception ex)
             {
@@ -2541,6 +2544,7 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
 
                         worker.Start();
                         signal.WaitOne();
+                        t.Dispose();
                         // If the timer fired first, the lookup is aborted. The album keeps
                         // whatever cover and year were set before that.
                         if (!grabbingFinished && worker != null && worker.IsAlive)
@@ -3079,6 +3083,7 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
 
                 worker.Start();
                 signal.WaitOne();
+                t.Dispose();
                 if (!grabbingFinished && worker != null && worker.IsAlive)
                     worker.Abort();
 
@@ -3225,10 +3230,14 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                     }
                 }
 
-                // A blank first name is stored as 'Unknown'.
+                // A blank first name is stored as 'Unknown', unless 'Unknown' exists already.
                 tmp.Name = parsedGenres[0];
                 if (string.IsNullOrWhiteSpace(tmp.Name))
+                {
                     tmp.Name = "Unknown";
+                    if ((index = AllGenres.IndexOf(tmp)) != -1)
+                        return AllGenres[index];
+                }
                 MusicDatabase.InsertGenre(tmp);
                 Dispatcher.Invoke(new Action(() =>
                     {

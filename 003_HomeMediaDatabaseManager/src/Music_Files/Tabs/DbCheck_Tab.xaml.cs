@@ -232,6 +232,7 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
             }
             catch (Exception ex)
             {
+                Application.Current.MainWindow.Cursor = null;
                 ErrorLogger.Log("DbCheck_Tab.DeleteFromDB_Click(s,e) MUSIC", ex);
             }
         }

@@ -455,10 +455,11 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
             // Whichever comes first wakes the worker: the grab finishing (its finally sets the
             // signal) or this one-shot timer after GRAB_IMAGE_TIMEOUT. A period of -1 means the
             // timer never repeats.
-            new Timer(o => signal.Set(), null, GlobalSettings.GRAB_IMAGE_TIMEOUT, -1);
+            Timer timeout = new Timer(o => signal.Set(), null, GlobalSettings.GRAB_IMAGE_TIMEOUT, -1);
 
             _grabberThread.Start();
             signal.WaitOne();
+            timeout.Dispose();
 
             // Only the timer can wake the worker while grabbingFinished is still false, so the
             // grab is abandoned. Any path already assigned to tmpArtist before the abort stays on
@@ -511,10 +512,11 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
             });
 
             _grabberThread.IsBackground = true;
-            new Timer(o => signal.Set(), null, GlobalSettings.GRAB_IMAGE_TIMEOUT, -1);
+            Timer timeout = new Timer(o => signal.Set(), null, GlobalSettings.GRAB_IMAGE_TIMEOUT, -1);
             _grabberThread.Start();
             // Same race between finishing and the timeout as in GrabArtistImages.
             signal.WaitOne();
+            timeout.Dispose();
 
             if (!grabbingFinished && _grabberThread != null && _grabberThread.IsAlive)
             {
@@ -550,11 +552,14 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
             }
             // No name matched, so the first parsed name is inserted. For example, ["Jazzish",
             // "Jazz"] with only "Rock" in the database inserts "Jazzish"; had "Jazz" been there,
-            // the loop would have returned it. A blank first name becomes "Unknown".
+            // the loop would have returned it. A blank first name becomes "Unknown", which is
+            // taken when it exists already.
             g.Name = parsedGenres[0];
             if (String.IsNullOrWhiteSpace(g.Name))
             {
                 g.Name = "Unknown";
+                if ((index = allGenres.IndexOf(g)) != -1)
+                    return allGenres[index];
             }
             musicDatabase.InsertGenre(g);
             allGenres.Add(g);
