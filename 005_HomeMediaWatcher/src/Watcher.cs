@@ -52,10 +52,10 @@ namespace HomeMedia_Watcher
             bw.RunWorkerCompleted += new RunWorkerCompletedEventHandler(
             delegate(object sender2, RunWorkerCompletedEventArgs e2)
             {
-                // Versions are compared as strings with CompareTo, so the link appears only when
-                // the online string sorts after GlobalSettings.VERSION; the order is by character
-                // code, not by number.
-                if (e2.Result != null && e2.Result.ToString().CompareTo(GlobalSettings.VERSION) > 0)
+                // Versions are compared part by part as numbers, so the link appears only when the
+                // online version is newer than GlobalSettings.VERSION (1.10 is newer than 1.9).
+                Version online;
+                if (e2.Result != null && Version.TryParse(e2.Result.ToString(), out online) && online > new Version(GlobalSettings.VERSION))
                 {
                     // RunWorkerCompleted is raised on the UI thread here because the worker was
                     // started from the Loaded handler, so versionBlock can be changed directly.
@@ -75,9 +75,9 @@ namespace HomeMedia_Watcher
         {
             base.OnClosed(e);
 
-            // Ending the process with exit code 1 once the window has closed also stops any
+            // Ending the process with exit code 0 once the window has closed also stops any
             // threads or windows still running.
-            Environment.Exit(1);
+            Environment.Exit(0);
         }
 
         /// <summary>

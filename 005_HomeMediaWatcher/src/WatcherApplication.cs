@@ -20,14 +20,15 @@ namespace HomeMedia_Watcher
 
             try
             {
-                // If building or showing the window throws, the error is only logged and Watcher
-                // stays null.
+                // If building or showing the window throws, the error is logged and the
+                // application shuts down, as no window will ever close it.
                 this.Watcher = new Watcher();
                 this.Watcher.Show();
             }
             catch (Exception exc)
             {
                 ErrorLogger.Log("On Watcher Showing (WatcherApplication)", exc);
+                this.Shutdown(1);
             }
         }
 

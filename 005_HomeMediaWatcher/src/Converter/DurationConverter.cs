@@ -21,9 +21,9 @@ namespace HomeMedia_Watcher.Converter
 
             TimeSpan ts = TimeSpan.FromSeconds(duration);
 
-            // Hours excludes whole days, so 90000 seconds shows as "1:00:00".
-            if (ts.Hours != 0)
-                return String.Format("{0}:{1:00}:{2:00}", ts.Hours, ts.Minutes, ts.Seconds);
+            // The hours include whole days, so 90000 seconds shows as "25:00:00".
+            if ((int)ts.TotalHours != 0)
+                return String.Format("{0}:{1:00}:{2:00}", (int)ts.TotalHours, ts.Minutes, ts.Seconds);
             else
                 return String.Format("{0}:{1:00}", ts.Minutes, ts.Seconds);
         }

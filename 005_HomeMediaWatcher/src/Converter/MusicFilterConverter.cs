@@ -404,12 +404,12 @@ namespace HomeMedia_Watcher.Converter
         /// <returns></returns>
         private static bool Contains(string source, string toCheck)
         {
-            // An empty term matches everything. A null source throws from IndexOf.
+            // An empty term matches everything. A null source matches nothing.
             if (toCheck == string.Empty)
             {
                 return true;
             }
-            return source.IndexOf(toCheck, StringComparison.OrdinalIgnoreCase) >= 0;
+            return source != null && source.IndexOf(toCheck, StringComparison.OrdinalIgnoreCase) >= 0;
         }
 
         /// <summary>

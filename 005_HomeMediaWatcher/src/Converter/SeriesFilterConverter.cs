@@ -420,13 +420,13 @@ namespace HomeMedia_Watcher.Converter
         //Helper function
         private static bool Contains(string source, string toCheck)
         {
-            // An empty term matches everything; a null source would throw in IndexOf.
+            // An empty term matches everything; a null source (no title or plot) matches nothing.
             if (toCheck == string.Empty) {
                 return true;
             }
 
             //case insensitive IndexOf
-            return source.IndexOf(toCheck, StringComparison.OrdinalIgnoreCase) >= 0;
+            return source != null && source.IndexOf(toCheck, StringComparison.OrdinalIgnoreCase) >= 0;
         }
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)

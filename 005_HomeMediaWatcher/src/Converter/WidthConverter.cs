@@ -11,15 +11,18 @@ namespace HomeMedia_Watcher.Converter
             try {
                 double width = 0;
                 foreach (var v in values) {
-                    // Takes the largest parsed width; starting from 0 means negative widths give
-                    // 0.
-                    width = Math.Max(width, Double.Parse(v.ToString()));
+                    // Takes the largest parsed width, skipping an unset or unparsable value;
+                    // starting from 0 means negative widths give 0.
+                    double w;
+                    if (v != null && Double.TryParse(v.ToString(), out w)) {
+                        width = Math.Max(width, w);
+                    }
                 }
 
                 return width;
             }
             catch { }
-            return 0;
+            return 0.0;
         }
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)

@@ -262,9 +262,17 @@ namespace HomeMedia_Watcher.Tabs
                 SeriesDb.MarkEpisodeWatched(ep.OnlineId, watched);
             };
 
-            // This is raised when the worker ends, whether or not the database write succeeded.
+            // A failed write is logged and the episode's flag goes back; only a saved change is
+            // raised.
             bw.RunWorkerCompleted += (sender, e) =>
             {
+                if (e.Error != null)
+                {
+                    ErrorLogger.Log("EpisodeInfoDisplay.MarkEpisode(e, w); An error occurred", e.Error);
+                    ep.Watched = !watched;
+                    return;
+                }
+
                 // notify user control, that episode has been set watched
                 if (EpisodeInfoUpdated != null)
                     EpisodeInfoUpdated(sender, e);

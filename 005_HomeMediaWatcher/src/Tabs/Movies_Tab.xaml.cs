@@ -254,6 +254,11 @@ namespace HomeMedia_Watcher.Tabs
                 // DoWork do not reach the try block below; BackgroundWorker passes them to this
                 // handler as e.Error.
                 genreBW.RunWorkerCompleted += (sender, e) => {
+                    if (e.Error != null)
+                    {
+                        HomeMedia_Main.logging.ErrorLogger.Log("Movies_Tab.RefreshLists();An error occurred while trying to load the genres and languages", e.Error);
+                        return;
+                    }
                     genreBox.ItemsSource = genres;
                     genreBox.SelectedIndex = 0;
 
@@ -556,15 +561,17 @@ namespace HomeMedia_Watcher.Tabs
                     if (_clickTimer == null)
                     {
                         // Created once and reused. Every click on an item restarts the 300 ms
-                        // timer, so the info opens 300 ms after the last click on it.
+                        // timer, so the info opens 300 ms after a single click on it; a double
+                        // click plays the movie instead.
                         _clickTimer = new System.Timers.Timer(300);
                         // Elapsed fires on a thread-pool thread, so UI access goes through the
                         // dispatcher.
                         _clickTimer.Elapsed += (s, a) => {
                             _clickTimer.Stop();
-                            Application.Current.Dispatcher.Invoke(new Action(() => {
-                                infoDisplay.CurrentMovie = CurrentMovie;
-                            }));
+                            if (_clickCounter == 1)
+                                Application.Current.Dispatcher.Invoke(new Action(() => {
+                                    infoDisplay.CurrentMovie = CurrentMovie;
+                                }));
                             _clickCounter = 0;
                         };
                     }

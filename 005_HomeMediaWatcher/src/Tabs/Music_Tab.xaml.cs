@@ -229,11 +229,14 @@ namespace HomeMedia_Watcher.Tabs {
 					CheckForCorrectAlbum();
 					// The view is taken here too: a worker thread would get a view of its own.
 					ListCollectionView view = this.CurrentAlbum == null ? null : CollectionViewSource.GetDefaultView(this.CurrentAlbum.Tracks) as ListCollectionView;
+					// Track and album are taken now, as another may be selected before the worker runs.
+					Track ratedTrack = this.CurrentTrack;
+					Album ratedAlbum = this.CurrentAlbum;
 
 					BackgroundWorker bw = new BackgroundWorker();
 					bw.DoWork += (s, args) => {
 						//Save Changes
-						this._musicDB.SaveTrack(this.CurrentTrack.Id, this.CurrentTrack.Rating);
+						this._musicDB.SaveTrack(ratedTrack.Id, ratedTrack.Rating);
 
 						//Update album average
 						if (view == null) return;
@@ -251,7 +254,7 @@ namespace HomeMedia_Watcher.Tabs {
 						// Averages over view.Count, so items that are not Track add nothing but
 						// still count. Example: ratings 8, 6 and 0 give 14 / 3 = 4.67, stored as
 						// 4.7.
-						this.CurrentAlbum.AverageRating = Math.Round(sum/view.Count, 1);
+						ratedAlbum.AverageRating = Math.Round(sum/view.Count, 1);
 					};
 					bw.RunWorkerCompleted += (s, args) => {
 						this._isUpdatingAlbumRating = false;
@@ -558,11 +561,11 @@ namespace HomeMedia_Watcher.Tabs {
 									Process.Start(path);
 									isFound = true;
 								}
-								if (reverse) {
-									index--;
-								} else {
-									index++;
-								}
+							}
+							if (reverse) {
+								index--;
+							} else {
+								index++;
 							}
 						}
 
@@ -582,12 +585,12 @@ namespace HomeMedia_Watcher.Tabs {
 									// album at once.
 									arguments += String.Format("\"{0}\" ", path);
 								}
+							}
 
-								if (reverse) {
-									index--;
-								} else {
-									index++;
-								}
+							if (reverse) {
+								index--;
+							} else {
+								index++;
 							}
 						}
 						if (string.IsNullOrEmpty(arguments)) {
@@ -618,11 +621,13 @@ namespace HomeMedia_Watcher.Tabs {
 		public void UpdateAlbumRating(double newRating) {
 			if (this.CurrentAlbum == null) return;
 			ListCollectionView view = CollectionViewSource.GetDefaultView(this.CurrentAlbum.Tracks) as ListCollectionView;
+			// Taken now, as another album may be selected before the worker runs.
+			Album ratedAlbum = this.CurrentAlbum;
 
 			BackgroundWorker bw = new BackgroundWorker();
 			bw.DoWork += (sender, args) => {
 				//Update everything in the database
-				this._musicDB.UpdateAlbumTrackRating(this.CurrentAlbum.Id, newRating);
+				this._musicDB.UpdateAlbumTrackRating(ratedAlbum.Id, newRating);
 
 				//Update track items
 				for (int i = 0; i < view.Count; i++) {
@@ -633,7 +638,7 @@ namespace HomeMedia_Watcher.Tabs {
 				}
 
 				//Update album item
-				this.CurrentAlbum.AverageRating = newRating;
+				ratedAlbum.AverageRating = newRating;
 			};
 			bw.RunWorkerCompleted += (sender, e) => {
 				this._isUpdatingAlbumRating = false;

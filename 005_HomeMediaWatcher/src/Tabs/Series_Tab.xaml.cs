@@ -185,6 +185,13 @@ namespace HomeMedia_Watcher.Tabs
                 // The collection passed here is the one seriesList binds to, so whatever
                 // GetSeriesFilling adds appears in the list.
                 bw.DoWork += (sender, args) => seriesDB.GetSeriesFilling(AllSeries);
+                bw.RunWorkerCompleted += (sender, args) =>
+                {
+                    if (args.Error != null)
+                    {
+                        ErrorLogger.Log("Series_Tab.RefreshList();An error occurred while trying to load the list of series", args.Error);
+                    }
+                };
 
                 infoDisplay.ShowNextEpisode += this.ShowNextEpisode;
                 infoDisplay.ShowPreviousEpisode += this.ShowPreviousEpisode;
@@ -647,11 +654,12 @@ namespace HomeMedia_Watcher.Tabs
                 // becomes -2 and the code moves on to the previous season. The loop walks
                 // backwards through seasonList.Items, wrapping from index 0 to the last season. It
                 // skips seasons whose filtered view is empty and lands on the last visible
-                // episode.
+                // episode; back at the starting season it stops, even if that view is empty.
                 var ind = cv.IndexOf(CurrentEpisode) - 1;
 
                 if (ind < 0)
                 {
+                    var start = season;
                     //get and update the value to the previous season, that has at least one episode and set the episode index to the last value
                     do
                     {
@@ -667,7 +675,7 @@ namespace HomeMedia_Watcher.Tabs
                         {
                             return;
                         }
-                    } while (cv.Count == 0);
+                    } while (cv.Count == 0 && season != start);
 
                     ind = cv.Count - 1;
                 }
@@ -703,11 +711,13 @@ namespace HomeMedia_Watcher.Tabs
                 // IndexOf returns -1 for an episode missing from the filtered view, which gives
                 // ind 0. Such an episode therefore moves to the first visible episode of the same
                 // season. Past the end, the loop walks forward through the seasons, wrapping to
-                // index 0, and skips seasons whose filtered view is empty.
+                // index 0, and skips seasons whose filtered view is empty, stopping once it is back
+                // at the starting season.
                 var ind = cv.IndexOf(CurrentEpisode) + 1;
 
                 if (ind >= cv.Count)
                 {
+                    var start = season;
                     //get and update the value to the next season, that has at least one episode and set the episode index to the first value
                     do
                     {
@@ -723,7 +733,7 @@ namespace HomeMedia_Watcher.Tabs
                         {
                             return;
                         }
-                    } while (cv.Count == 0);
+                    } while (cv.Count == 0 && season != start);
 
                     ind = 0;
                 }
@@ -808,15 +818,15 @@ namespace HomeMedia_Watcher.Tabs
                                     Process.Start(path);
                                     pathFound = true;
                                 }
+                            }
 
-                                if(reverse)
-                                {
-                                    --i;
-                                }
-                                else
-                                {
-                                    ++i;
-                                }
+                            if(reverse)
+                            {
+                                --i;
+                            }
+                            else
+                            {
+                                ++i;
                             }
                         }
 
@@ -840,15 +850,15 @@ namespace HomeMedia_Watcher.Tabs
                                 {
                                     paths += string.Format("\"{0}\" ", path);
                                 }
+                            }
 
-                                if (reverse)
-                                {
-                                    --i;
-                                }
-                                else
-                                {
-                                    ++i;
-                                }
+                            if (reverse)
+                            {
+                                --i;
+                            }
+                            else
+                            {
+                                ++i;
                             }
                         }
 
@@ -904,12 +914,23 @@ namespace HomeMedia_Watcher.Tabs
                 return;
             }
 
+            var season = CurrentSeason;
             var bw = new BackgroundWorker();
 
             bw.DoWork += new DoWorkEventHandler((sender, e) =>
             {
-                CurrentSeason.Watched = watched;
-                seriesDB.MarkSeasonWatched(CurrentSeason.OnlineId, watched, true);
+                season.Watched = watched;
+                seriesDB.MarkSeasonWatched(season.OnlineId, watched, true);
+            });
+
+            // A failed write is logged and the season's flag goes back to what the database holds.
+            bw.RunWorkerCompleted += new RunWorkerCompletedEventHandler((sender, e) =>
+            {
+                if (e.Error != null)
+                {
+                    ErrorLogger.Log("Series_Tab.MarkSeason(w); An error occurred", e.Error);
+                    season.Watched = !watched;
+                }
             });
 
             bw.RunWorkerAsync();
@@ -1156,7 +1177,7 @@ namespace HomeMedia_Watcher.Tabs
             else if (parent.DataContext is Episode)
             {
                 // The timer is created once and reused. Each click on an episode stops and
-                // restarts it, so the episode info appears 300 ms after the last click. Elapsed
+                // restarts it, so the episode info appears 300 ms after a single click. Elapsed
                 // runs off the UI thread, so ShowEpisodeInfo is marshalled through the dispatcher.
                 // The counter counts consecutive clicks on the same item and is reset to 0 when
                 // the timer fires.
@@ -1167,10 +1188,14 @@ namespace HomeMedia_Watcher.Tabs
                     {
                         _clickTimer.Stop();
 
-                        Application.Current.Dispatcher.Invoke(new Action(() =>
+                        // A double click plays the episode instead, so only a single click opens the info.
+                        if (_clickCounter == 1)
                         {
-                            ShowEpisodeInfo();
-                        }));
+                            Application.Current.Dispatcher.Invoke(new Action(() =>
+                            {
+                                ShowEpisodeInfo();
+                            }));
+                        }
 
                         _clickCounter = 0;
                     });
