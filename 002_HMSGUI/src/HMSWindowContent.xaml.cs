@@ -169,11 +169,11 @@ namespace HMS.GUI
 			bgw.RunWorkerCompleted += new RunWorkerCompletedEventHandler(
 				(object sender2, RunWorkerCompletedEventArgs e2) =>
 				{
-					// This is an ordinal-style string comparison, not a numeric one. "1.10" sorts
-					// below "1.9", so the link only appears when the online version string sorts
-					// after the local one. A null result, from a failed fetch or an exception in
-					// DoWork, adds no link.
-					if (e2.Result != null && e2.Result.ToString().CompareTo(HomeMedia_Main.GlobalSettings.VERSION) > 0)
+					// Versions are compared part by part as numbers, so "1.10" is newer than "1.9".
+					// A null or unreadable result, from a failed fetch or an exception in DoWork,
+					// adds no link.
+					Version online;
+					if (e2.Result != null && Version.TryParse(e2.Result.ToString(), out online) && online > new Version(HomeMedia_Main.GlobalSettings.VERSION))
 					{
 						// Runs on the UI thread, because RunWorkerCompleted is raised on the
 						// thread that called RunWorkerAsync. That is why versionBlock can be

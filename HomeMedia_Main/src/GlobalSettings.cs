@@ -15,7 +15,7 @@ namespace HomeMedia_Main
     public static class GlobalSettings
     {
         /// <summary>
-        /// Compared as a string with the version that HtmlUtil.GetOnlineVersion returns.
+        /// Compared part by part, as numbers, with the version that HtmlUtil.GetOnlineVersion returns.
         /// </summary>
         public const string VERSION = "1.0.0";
 
