@@ -55,6 +55,8 @@ namespace HomeMedia.Tests
 
             Assert.Equal(new object[] { 70003, "Die Straßen von Köln", "de" }, new object[] { series.SeriesId, series.SeriesName, series.Language });
             Assert.Equal(new[] { "7301:1", "7302:2" }, series.Seasons.Select(s => s.SeasonId + ":" + s.Number));
+            // The seasons of a second fetch are the same seasons
+            Assert.Equal(2, series.Seasons.Concat(new TheTVDB().GetSeries(70003).Seasons).Distinct().Count());
             var episodes = series.Seasons.SelectMany(s => s.Episodes).ToList();
             Assert.Equal(8, episodes.Count);
             Assert.All(episodes, e => Assert.Same(series, e.Series));

@@ -64,7 +64,7 @@ namespace HomeMedia_DatabaseManager.Series_Files.Grabber
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return Number.GetHashCode();
         }
     }
 }

@@ -204,6 +204,7 @@ namespace HomeMedia_DatabaseManager.Series_Files.Grabber
             {
                 int rand = _random.Next(_xmlMirrors.Count);
                 XmlReader reader = null;
+                XmlWriter writer = null;
                 try
                 {
                     if (!Directory.Exists(GlobalSettings.INFO_FOLDER))
@@ -212,7 +213,7 @@ namespace HomeMedia_DatabaseManager.Series_Files.Grabber
                     reader = CreateReader(url);
                     // Copies the XML stream straight to disk, so the saved file matches what the
                     // mirror sent.
-                    XmlWriter writer = XmlWriter.Create(GlobalSettings.INFO_FOLDER + "\\lang.xml");
+                    writer = XmlWriter.Create(GlobalSettings.INFO_FOLDER + "\\lang.xml");
                     writer.WriteNode(reader, true);
                     writer.Flush();
                     writer.Close();
@@ -227,6 +228,8 @@ namespace HomeMedia_DatabaseManager.Series_Files.Grabber
                 }
                 finally
                 {
+                    if (writer != null)
+                        writer.Close();
                     if (reader != null)
                         reader.Close();
                 }

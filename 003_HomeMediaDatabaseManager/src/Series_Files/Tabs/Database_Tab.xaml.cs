@@ -535,7 +535,7 @@ namespace HomeMedia_DatabaseManager.Series_Files.Tabs
             {
                 // Series and seasons both go through Do_FetchPosters, while an episode fetches
                 // only its own record.
-                if (this.IsSeriesSelected && this.CurrentSeries != null || this.IsSeasonSelected && this.CurrentSeason != null)
+                if (this.IsSeriesSelected && this.SelectedValue != null || this.IsSeasonSelected && this.CurrentSeason != null)
                 {
                     this.StartGrabbingImages(new DoWorkEventHandler(Do_FetchPosters), new RunWorkerCompletedEventHandler(FetchPosters_Completed));
                 }
@@ -554,7 +554,7 @@ namespace HomeMedia_DatabaseManager.Series_Files.Tabs
         {
             try
             {
-                if (this.IsSeriesSelected && this.CurrentSeries != null)
+                if (this.IsSeriesSelected && this.SelectedValue != null)
                 {
                     // Banners use the same fetch as posters, because for a series it returns the
                     // whole OnlineSeries.
@@ -571,7 +571,7 @@ namespace HomeMedia_DatabaseManager.Series_Files.Tabs
         {
             try
             {
-                if (this.IsSeriesSelected && this.CurrentSeries != null)
+                if (this.IsSeriesSelected && this.SelectedValue != null)
                 {
                     // Backdrops also reuse the poster fetch, taking the fanart lists from the
                     // returned OnlineSeries.
@@ -886,7 +886,7 @@ namespace HomeMedia_DatabaseManager.Series_Files.Tabs
                 this.UpdateSource();
                 bool doSave = false;
                 BackgroundWorker bw = new BackgroundWorker();
-                if (this.IsSeriesSelected && this.CurrentSeries != null)
+                if (this.IsSeriesSelected && this.SelectedValue != null)
                 {
                     if (String.IsNullOrEmpty(CurrentSeries.Title))
                     {
@@ -1096,7 +1096,7 @@ namespace HomeMedia_DatabaseManager.Series_Files.Tabs
             {
                 bool doDelete = false;
                 BackgroundWorker bw = new BackgroundWorker();
-                if (this.IsSeriesSelected && this.CurrentSeries != null)
+                if (this.IsSeriesSelected && this.SelectedValue != null)
                 {
                     bw.DoWork += new DoWorkEventHandler(Do_DeleteSeries);
                     bw.RunWorkerCompleted += new RunWorkerCompletedEventHandler(DeleteSeries_Completed);
@@ -1159,6 +1159,7 @@ namespace HomeMedia_DatabaseManager.Series_Files.Tabs
             catch (Exception x)
             {
                 ErrorLogger.Log("Database_Tab.Season_deleteButton_Click.DoWorkEventHandler(s,e)", x);
+                throw;
             }
         }
 
@@ -1207,6 +1208,11 @@ namespace HomeMedia_DatabaseManager.Series_Files.Tabs
         {
             try
             {
+                // A failed delete or read leaves the tree as it is.
+                if (e.Error != null)
+                {
+                    return;
+                }
                 int idx = -1;
                 for (int i = 0; i < this.AllSeries.Count; i++)
                 {
@@ -1437,7 +1443,7 @@ namespace HomeMedia_DatabaseManager.Series_Files.Tabs
                 bw.ProgressLabel = Internationalization.Updating;
                 bw.WorkerReportsProgress = true;
                 bw.GrabbingCompleted += UpdateItem_Completed;
-                if (this.IsSeriesSelected && this.CurrentSeries != null)
+                if (this.IsSeriesSelected && this.SelectedValue != null)
                 {
                     bw.DoGrabbing += new DoWorkEventHandler(Do_UpdateSeries);
                     doUpdate = true;
@@ -1539,7 +1545,7 @@ namespace HomeMedia_DatabaseManager.Series_Files.Tabs
 						e.Cancel = true;
 						break;
 					}
-					currentCount += season.Count + 1;
+					currentCount += season.Count;
 				}
 			}
             catch (ThreadAbortException) { }

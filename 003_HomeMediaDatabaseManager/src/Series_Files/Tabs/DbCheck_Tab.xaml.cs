@@ -299,6 +299,7 @@ namespace HomeMedia_DatabaseManager.Series_Files.Tabs
             catch (Exception ex)
             {
                 ErrorLogger.Log("DbCheck_Tab.DeleteFromDB_Click(s,e) SERIES", ex);
+                System.Windows.Application.Current.MainWindow.Cursor = null;
             }
         }
 

@@ -30,6 +30,8 @@ namespace HomeMedia_DatabaseManager.Series_Files.Tabs
         private StringCollection _localFolders;
         private DateTime _start;
         private Thread _grabberThread;
+        // Set when a step 2 update fails, so the scan keeps the old server time.
+        private bool _updateFailed;
 
         Dictionary<string, MatchMaker> _matchMakerDict;
 
@@ -274,6 +276,7 @@ namespace HomeMedia_DatabaseManager.Series_Files.Tabs
             try
             {
                 _start = DateTime.Now;
+                _updateFailed = false;
 
                 // is database connected
                 Log(Internationalization.TV_Series_Scan_Step_1, false);
@@ -353,7 +356,10 @@ namespace HomeMedia_DatabaseManager.Series_Files.Tabs
                     List<OnlineEpisode> updatedEpisodes;
 
                     if (!GetUpdateInformation(grabber, previousTime, out updatedSeries, out updatedEpisodes))
+                    {
+                        _updateFailed = true;
                         Log(Internationalization.Error_TheTVDB, true);
+                    }
                     else
                     {
                         UpdateProgressMaximum(updatedSeries.Count + updatedEpisodes.Count);
@@ -380,9 +386,9 @@ namespace HomeMedia_DatabaseManager.Series_Files.Tabs
                 AddEpisodeFiles(grabber, allEpisodeFiles, e);
 
                 // The server time is saved only after all three steps reach this point. A
-                // cancelled or failed scan keeps the old time, so the next scan asks again for the
-                // same range of changes.
-                if (!string.IsNullOrEmpty(grabber.ServerTime))
+                // cancelled scan or a failed update keeps the old time, so the next scan asks again
+                // for the same range of changes.
+                if (!e.Cancel && !_updateFailed && !string.IsNullOrEmpty(grabber.ServerTime))
                 {
                     Log(Internationalization.Saving_Server_Time, false);
                     SeriesDatabase.SetPreviousTime(grabber.ServerTime);
@@ -390,9 +396,10 @@ namespace HomeMedia_DatabaseManager.Series_Files.Tabs
             }
             catch (Exception x)
             {
-                // Any unexpected error ends the scan quietly. It goes only to the error log, and
+                // Any unexpected error ends the scan. It goes to the error log and the scan log, and
                 // the completion handler still runs as if the scan had finished.
                 ErrorLogger.Log("Scan_Tab.Do_SeriesScan(s,e)", x);
+                Log(Internationalization.Error_Occurred + ": " + x.Message, true);
             }
         }
 
@@ -407,9 +414,10 @@ namespace HomeMedia_DatabaseManager.Series_Files.Tabs
 
                 // One failed series fetch stops the whole full update, and the rest of the series
                 // are left as they were. The scan then goes on to step 3, and the server time is
-                // still saved if the grabber has one.
+                // not saved.
                 if (onlineSeries == null)
                 {
+                    _updateFailed = true;
                     Log(Internationalization.Error_TheTVDB, true);
                     return;
                 }
@@ -509,6 +517,7 @@ namespace HomeMedia_DatabaseManager.Series_Files.Tabs
                     onlineSeries = GetOnlineSeries(grabber, sDB.OnlineId);
                     if (onlineSeries == null)
                     {
+                        _updateFailed = true;
                         Log(Internationalization.Error_Update_Failed + " " + sDB.Title, true);
                         continue;
                     }
@@ -552,6 +561,7 @@ namespace HomeMedia_DatabaseManager.Series_Files.Tabs
                     onlineEp = GetOnlineEpisode(grabber, ep.EpisodeId);
                     if (onlineEp == null)
                     {
+                        _updateFailed = true;
                         Log(Internationalization.Error_Update_Failed + " " + eDB.Title, true);
                         continue;
                     }
@@ -806,6 +816,7 @@ namespace HomeMedia_DatabaseManager.Series_Files.Tabs
             // GRAB_INFO_TIMEOUT timer. So a hung request blocks this worker for at most that
             // timeout.
             signal.WaitOne();
+            timer.Dispose();
 
             series = tmpSeries;
             episodes = tmpEpisodes;
@@ -878,6 +889,7 @@ namespace HomeMedia_DatabaseManager.Series_Files.Tabs
                 // Same timeout pattern as GetUpdateInformation: either the grab completing or the
                 // timer releases this wait.
                 signal.WaitOne();
+                timer.Dispose();
 
                 if ((!grabbingFinished && _grabberThread != null && _grabberThread.IsAlive) ||
                         series == null)
@@ -948,6 +960,7 @@ namespace HomeMedia_DatabaseManager.Series_Files.Tabs
 
                 _grabberThread.Start();
                 signal.WaitOne();
+                timer.Dispose();
 
                 // On timeout this returns null without caching, so the next call for the same id
                 // tries the online request again.
@@ -997,6 +1010,7 @@ namespace HomeMedia_DatabaseManager.Series_Files.Tabs
 
             _grabberThread.Start();
             signal.WaitOne();
+            timer.Dispose();
 
             if (!grabbingFinished && _grabberThread != null && _grabberThread.IsAlive)
             {

@@ -340,8 +340,8 @@ namespace HomeMedia_DatabaseManager.Settings_Files.GroupBoxes
             this.LocalSeriesFolderList = new ObservableCollection<string>();
           }
 
-          // The folder checks run in the background. Changes to the bound collection are
-          // marshalled through Dispatcher.Invoke onto the UI thread.
+          // The folder checks run in the background. Reads and changes of the bound collection
+          // are marshalled through Dispatcher.Invoke onto the UI thread.
           var worker = new BackgroundWorker();
           worker.DoWork += (s, args) =>
           {
@@ -353,16 +353,15 @@ namespace HomeMedia_DatabaseManager.Settings_Files.GroupBoxes
                 // Dropped entries that are not existing directories are skipped without a message.
                 if (Directory.Exists(path))
                 {
-                  if (!CollectionExtensions.Contains(this.LocalSeriesFolderList, path, StringComparison.OrdinalIgnoreCase))
+                  if (!this.Dispatcher.Invoke(new Func<bool>(() => CollectionExtensions.Contains(this.LocalSeriesFolderList, path, StringComparison.OrdinalIgnoreCase))))
                   {
                     this.Dispatcher.Invoke(new Action(() =>
                     {
                       this.LocalSeriesFolderList.Add(path);
                       folderList.ScrollIntoView(path);
+                      // folderlist.xml is rewritten once per added folder.
+                      this.SetLocalScanFolders();
                     }));
-
-                    // folderlist.xml is rewritten once per added folder.
-                    this.SetLocalScanFolders();
                   }
                   else
                   {

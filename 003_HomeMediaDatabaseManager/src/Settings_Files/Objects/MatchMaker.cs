@@ -53,12 +53,11 @@ namespace HomeMedia_DatabaseManager.Settings_Files.Objects
         }
 
         /// <summary>
-        /// Hashing stays per instance, so two equal-titled objects usually hash differently and
-        /// hashed collections will not treat them as the same key.
+        /// Hashes the lower-cased title, as Equals compares it, so equal-titled objects share a key.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return Title.ToLower().GetHashCode();
         }
         #endregion
     }
