@@ -97,6 +97,8 @@ namespace TranslatorHelper
 				string fileName = openFile.FileName;
 
 				XmlTextReader reader = null;
+				// kept to be put back when the file can't be read
+				var oldTranslations = handler.Translations.Select(t => t.Translation).ToList();
 				try
 				{
 					// clear old translation
@@ -129,8 +131,8 @@ namespace TranslatorHelper
 								reader.MoveToElement();
 							}
 							// Assumes the text node follows the start tag directly; an empty
-							// element yields an empty value. A parse error stops the import with
-							// the rows read so far kept.
+							// element yields an empty value. A parse error stops the import and
+							// puts the old translations back.
 							reader.Read();
 
 							// add translation
@@ -140,6 +142,10 @@ namespace TranslatorHelper
 				}
 				catch (Exception exc)
 				{
+					for (int i = 0; i < oldTranslations.Count; ++i)
+					{
+						handler.Translations[i].Translation = oldTranslations[i];
+					}
 					MessageBox.Show(this, exc.Message);
 				}
 				finally

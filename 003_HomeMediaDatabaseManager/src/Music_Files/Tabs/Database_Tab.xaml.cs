@@ -2506,6 +2506,8 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                     if (string.IsNullOrEmpty(tmp.CoverPath))
                     {
                         bool grabbingFinished = false;
+                        // True once the signal is closed; a later Set is skipped.
+                        bool signalClosed = false;
                         // Online lookup with a time limit. The worker and the timer both set the
                         // signal, and WaitOne returns at whichever comes first.
                         AutoResetEvent signal = new AutoResetEvent(false);
@@ -2532,14 +2534,14 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                             }
                             finally
                             {
-                                signal.Set();
+                                lock (signal) { if (!signalClosed) signal.Set(); }
                             }
                         }));
                         worker.IsBackground = true;
 
                         Timer t = new Timer(new TimerCallback((object o) =>
                         {
-                            signal.Set();
+                            lock (signal) { if (!signalClosed) signal.Set(); }
                         }), null, GlobalSettings.GRAB_IMAGE_TIMEOUT, Timeout.Infinite);
 
                         worker.Start();
@@ -2549,6 +2551,7 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                         // whatever cover and year were set before that.
                         if (!grabbingFinished && worker != null && worker.IsAlive)
                             worker.Abort();
+                        lock (signal) { signalClosed = true; signal.Close(); }
                     }
 
                     // The album needs its database Id before tracks can reference it;
@@ -3055,6 +3058,8 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
             if ((index = AllArtists.IndexOf(tmpArtist)) == -1)
             {
                 bool grabbingFinished = false;
+                // True once the signal is closed; a later Set is skipped.
+                bool signalClosed = false;
                 AutoResetEvent signal = new AutoResetEvent(false);
                 Thread worker = new Thread(new ThreadStart(() =>
                 {
@@ -3071,14 +3076,14 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                     }
                     finally
                     {
-                        signal.Set();
+                        lock (signal) { if (!signalClosed) signal.Set(); }
                     }
                 }));
                 worker.IsBackground = true;
 
                 Timer t = new Timer(new TimerCallback((object o) =>
                     {
-                        signal.Set();
+                        lock (signal) { if (!signalClosed) signal.Set(); }
                     }), null, GlobalSettings.GRAB_IMAGE_TIMEOUT, Timeout.Infinite);
 
                 worker.Start();
@@ -3086,6 +3091,7 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                 t.Dispose();
                 if (!grabbingFinished && worker != null && worker.IsAlive)
                     worker.Abort();
+                lock (signal) { signalClosed = true; signal.Close(); }
 
                 MusicDatabase.InsertArtist(tmpArtist);
                 Dispatcher.Invoke(new Action(() =>

@@ -427,6 +427,8 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
             //Create temporary variables to pass values in and out of the thread
             Artist tmpArtist = artist;
             bool grabbingFinished = false;
+            // True once the signal is closed; a later Set is skipped.
+            bool signalClosed = false;
             AutoResetEvent signal = new AutoResetEvent(false);
             _grabberThread = new Thread(() =>
             {
@@ -447,7 +449,7 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                 }
                 finally
                 {
-                    signal.Set();
+                    lock (signal) { if (!signalClosed) signal.Set(); }
                 }
             });
 
@@ -455,7 +457,7 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
             // Whichever comes first wakes the worker: the grab finishing (its finally sets the
             // signal) or this one-shot timer after GRAB_IMAGE_TIMEOUT. A period of -1 means the
             // timer never repeats.
-            Timer timeout = new Timer(o => signal.Set(), null, GlobalSettings.GRAB_IMAGE_TIMEOUT, -1);
+            Timer timeout = new Timer(o => { lock (signal) { if (!signalClosed) signal.Set(); } }, null, GlobalSettings.GRAB_IMAGE_TIMEOUT, -1);
 
             _grabberThread.Start();
             signal.WaitOne();
@@ -468,6 +470,7 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
             {
                 _grabberThread.Abort();
             }
+            lock (signal) { signalClosed = true; signal.Close(); }
 
             // tmpArtist is the same object as artist, so this only hands back what the thread
             // filled in. A lambda cannot capture the ref parameter itself.
@@ -479,6 +482,8 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
             //Create temporary variables to pass values in and out of the thread
             Album tmpAlbum = album;
             bool grabbingFinished = false;
+            // True once the signal is closed; a later Set is skipped.
+            bool signalClosed = false;
             AutoResetEvent signal = new AutoResetEvent(false);
             _grabberThread = new Thread(() =>
             {
@@ -507,12 +512,12 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                 }
                 finally
                 {
-                    signal.Set();
+                    lock (signal) { if (!signalClosed) signal.Set(); }
                 }
             });
 
             _grabberThread.IsBackground = true;
-            Timer timeout = new Timer(o => signal.Set(), null, GlobalSettings.GRAB_IMAGE_TIMEOUT, -1);
+            Timer timeout = new Timer(o => { lock (signal) { if (!signalClosed) signal.Set(); } }, null, GlobalSettings.GRAB_IMAGE_TIMEOUT, -1);
             _grabberThread.Start();
             // Same race between finishing and the timeout as in GrabArtistImages.
             signal.WaitOne();
@@ -522,6 +527,7 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
             {
                 _grabberThread.Abort();
             }
+            lock (signal) { signalClosed = true; signal.Close(); }
 
             album = tmpAlbum;
         }

@@ -27,6 +27,8 @@ namespace HomeMedia_DatabaseManager.Settings_Files.GroupBoxes {
 
         // Background worker
         private BackgroundWorker _bw;
+        // Set when the panel is shown again while the last initialization is still ending
+        private bool _initAgain;
         private Thread _grabberThread;
         /// <summary>
         /// Looked up on each access from the active manager, so it may be null until a database is
@@ -152,6 +154,12 @@ namespace HomeMedia_DatabaseManager.Settings_Files.GroupBoxes {
                     g.InitializeGrabber();
                 }
             };
+            // Runs on the UI thread once the worker is no longer busy; the grabbers listed since
+            // are initialized now, if the panel is still shown.
+            _bw.RunWorkerCompleted += delegate(object sender3, RunWorkerCompletedEventArgs e3) {
+                if (_initAgain && IsVisible) { _bw.RunWorkerAsync(); }
+                _initAgain = false;
+            };
         }
 
         #region Panel Methods
@@ -171,8 +179,9 @@ namespace HomeMedia_DatabaseManager.Settings_Files.GroupBoxes {
                     Grabbers = AvailableGrabbers.GetGrabberList(out grabberFound);
                     if (!grabberFound) { ActiveGrabber = "en_TMDb"; }
                     else { OnChanged("ActiveGrabber"); }
-                    // Run the grabber initialization thread, unless the last run is still ending
+                    // Run the grabber initialization thread, or after the last run once it has ended
                     if (!_bw.IsBusy) { _bw.RunWorkerAsync(); }
+                    else { _initAgain = true; }
 
                     // Fetch the languages, if there was no database available so far
                     if (Languages == null || Languages.Count == 0) { FetchLanguages(false); }
