@@ -38,9 +38,9 @@ namespace TranslatorHelper
 
 			// GetValue is passed the Type object; this only works for static fields, so instance
 			// fields throw and are dropped by the catch.
-			var to = typeof(HomeMedia_Main.language.Internationalization);
-			var from = typeof(HomeMedia_Main.language.Helper);
-			var list = to.GetFields();
+			var textsType = typeof(Internationalization);
+			var helperType = typeof(Helper);
+			var list = textsType.GetFields();
 
 			foreach (var f in list)
 			{
@@ -51,11 +51,11 @@ namespace TranslatorHelper
 						continue;
 					}
 
-					var fromField = from.GetField(f.Name);
+					var helperField = helperType.GetField(f.Name);
 					var where = string.Empty;
-					if (fromField != null)
+					if (helperField != null)
 					{
-						var v = fromField.GetValue(from);
+						var v = helperField.GetValue(helperType);
 						if (v != null)
 						{
 							where = v.ToString();
@@ -63,7 +63,7 @@ namespace TranslatorHelper
 					}
 
 					// ToString on a null static value throws, so a field left null gets no row.
-					handler.AddTranslation(f.Name, f.GetValue(to).ToString(), where);
+					handler.AddTranslation(f.Name, f.GetValue(textsType).ToString(), where);
 				}
 				catch
 				{
@@ -80,7 +80,7 @@ namespace TranslatorHelper
 			}
 		}
 
-		private void MenuItem_Click(object sender, RoutedEventArgs e)
+		private void Quit_Click(object sender, RoutedEventArgs e)
 		{
 			Close();
 		}
@@ -171,7 +171,7 @@ namespace TranslatorHelper
 			saveFile.ShowDialog();
 			if (!string.IsNullOrEmpty(saveFile.FileName))
 			{
-				var fs = (FileStream)saveFile.OpenFile();
+				var fs = saveFile.OpenFile();
 				XmlTextWriter writer = null;
 
 				try
