@@ -56,11 +56,11 @@ namespace HMS.GUI
                 ((HMSWindowContent)Content).exitMenuItem.Click += new RoutedEventHandler(ExitService_Click);
 
                 this.Title = "HomeMedia Service";
-                MemoryStream fileStream = new MemoryStream();
-                HMS.Main.Properties.Resources.hms.Save(fileStream);
+                MemoryStream iconStream = new MemoryStream();
+                HMS.Main.Properties.Resources.hms.Save(iconStream);
                 // The decoder reads from the stream's position, which the save left at the end.
-                fileStream.Position = 0;
-                this.Icon = BitmapFrame.Create(fileStream);
+                iconStream.Position = 0;
+                this.Icon = BitmapFrame.Create(iconStream);
 
                 this.Width = this.MinWidth = 550;
                 this.MaxWidth = 900;

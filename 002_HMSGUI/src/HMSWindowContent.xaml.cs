@@ -467,9 +467,9 @@ namespace HMS.GUI
 				return;
 			}
 
-			var newPort = HomeMedia_Main.wpf.WPFMessageBox.Show(HMSWindow.ActiveWindow, Internationalization.Restart_HomeMedia_Service_Msg,
+			var restartAnswer = HomeMedia_Main.wpf.WPFMessageBox.Show(HMSWindow.ActiveWindow, Internationalization.Restart_HomeMedia_Service_Msg,
 				Internationalization.Restart_HomeMedia_Service, MessageBoxButton.YesNoCancel, MessageBoxImage.Information);
-			switch (newPort)
+			switch (restartAnswer)
 			{
 				case MessageBoxResult.Yes:
 					Main.Properties.Settings.Default.PORT = port;
