@@ -125,7 +125,7 @@ namespace HomeMedia_Watcher
             {
                 // Any other key goes to the selected tab; content that does not implement
                 // IWatcherTab gets no keys.
-                HomeMedia_Watcher.Interfaces.IWatcherTab tab = tabControl1.SelectedContent as HomeMedia_Watcher.Interfaces.IWatcherTab;
+                HomeMedia_Watcher.Interfaces.IWatcherTab tab = tabControl.SelectedContent as HomeMedia_Watcher.Interfaces.IWatcherTab;
 
                 if (tab == null)
                 {
@@ -145,7 +145,7 @@ namespace HomeMedia_Watcher
         {
             base.OnPreviewMouseDown(e);
 
-            HomeMedia_Watcher.Interfaces.IWatcherTab tab = tabControl1.SelectedContent as HomeMedia_Watcher.Interfaces.IWatcherTab;
+            HomeMedia_Watcher.Interfaces.IWatcherTab tab = tabControl.SelectedContent as HomeMedia_Watcher.Interfaces.IWatcherTab;
 
             if (tab == null)
             {
@@ -171,7 +171,7 @@ namespace HomeMedia_Watcher
         {
             base.OnPreviewMouseUp(e);
 
-            HomeMedia_Watcher.Interfaces.IWatcherTab tab = tabControl1.SelectedContent as HomeMedia_Watcher.Interfaces.IWatcherTab;
+            HomeMedia_Watcher.Interfaces.IWatcherTab tab = tabControl.SelectedContent as HomeMedia_Watcher.Interfaces.IWatcherTab;
 
             if (tab == null)
             {
@@ -196,7 +196,7 @@ namespace HomeMedia_Watcher
         {
             base.OnPreviewMouseDoubleClick(e);
 
-            HomeMedia_Watcher.Interfaces.IWatcherTab tab = tabControl1.SelectedContent as HomeMedia_Watcher.Interfaces.IWatcherTab;
+            HomeMedia_Watcher.Interfaces.IWatcherTab tab = tabControl.SelectedContent as HomeMedia_Watcher.Interfaces.IWatcherTab;
 
             if (tab == null)
             {
