@@ -204,8 +204,8 @@ namespace HomeMedia_Watcher.Tabs {
 				// Usable height is 95% of ActualHeight in line units, divided by 20 and clamped to
 				// 14 to 34. Example: height 1000 with LineSpacing 1.25 gives 760 / 20 = 38,
 				// clamped to 34; height 500 gives 19.
-				double tmp = (this.ActualHeight - (this.ActualHeight*0.05))/this.FontFamily.LineSpacing;
-				this.SmallFontSize = Math.Max(14.0, Math.Min(34, tmp/20));
+				double possibleLines = (this.ActualHeight - (this.ActualHeight*0.05))/this.FontFamily.LineSpacing;
+				this.SmallFontSize = Math.Max(14.0, Math.Min(34, possibleLines/20));
 			}
 		}
 		#endregion
@@ -426,16 +426,15 @@ namespace HomeMedia_Watcher.Tabs {
 			// System.Timers.Timer elapses on a pool thread, so the work is marshalled to the
 			// Dispatcher. The 100 ms delay lets the tree pick up the new artist's albums before
 			// item 0 is read.
-			Timer t = new Timer(100);
-			t.Elapsed += (sender, args) => {
+			Timer selectTimer = new Timer(100);
+			selectTimer.Elapsed += (sender, args) => {
 				// Stopped on the first tick so it fires only once.
-				t.Stop();
+				selectTimer.Stop();
 				this.Dispatcher.Invoke(new Action(() => {
 					try {
-						int index = 0;
 						// On an empty tree, Items[0] throws; the exception is caught and logged
 						// below.
-						Album album = this.albumList.Items[index] as Album;
+						Album album = this.albumList.Items[0] as Album;
 						if (album == null) return;
 
 						album.IsSelected = true;
@@ -447,7 +446,7 @@ namespace HomeMedia_Watcher.Tabs {
 					}
 				}));
 			};
-			t.Start();
+			selectTimer.Start();
 		}
 
 		private void AlbumList_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e) {
@@ -532,7 +531,7 @@ namespace HomeMedia_Watcher.Tabs {
 
 			// The play image is shown once the worker has started and hidden again in its
 			// completion handler.
-			this.playTrackBlock.Visibility = System.Windows.Visibility.Visible; //Display Play Image
+			this.playTrackBlock.Visibility = Visibility.Visible; //Display Play Image
 		}
 
 		public void PlayAlbum() {
@@ -615,7 +614,7 @@ namespace HomeMedia_Watcher.Tabs {
 			};
 			bw.RunWorkerAsync();
 
-			this.playTrackBlock.Visibility = System.Windows.Visibility.Visible; //Display Play Image
+			this.playTrackBlock.Visibility = Visibility.Visible; //Display Play Image
 		}
 
 		public void UpdateAlbumRating(double newRating) {
@@ -722,9 +721,9 @@ namespace HomeMedia_Watcher.Tabs {
 
 						// The delay lets the expanded filter panel appear before keyboard focus
 						// moves into its box.
-						Timer t = new Timer(100);
-						t.Elapsed += (s, a) => {
-							t.Stop();
+						Timer focusTimer = new Timer(100);
+						focusTimer.Elapsed += (s, a) => {
+							focusTimer.Stop();
 							this.Dispatcher.Invoke(new Action(() => {
 								if (!this.ShowAlbumList) {
 									Keyboard.Focus(this.artistSearchBox);
@@ -735,7 +734,7 @@ namespace HomeMedia_Watcher.Tabs {
 								}
 							}));
 						};
-						t.Start();
+						focusTimer.Start();
 						return;
 					}
 					break;
@@ -752,7 +751,7 @@ namespace HomeMedia_Watcher.Tabs {
 						this.PreviousArtistButton_Click(this, e);
 						e.Handled = true;
 						return;
-					} else if ((Keyboard.FocusedElement is System.Windows.Controls.TabControl || Keyboard.FocusedElement is TabItem) && this.ViewKind != MusicView.AlbumView) {
+					} else if ((Keyboard.FocusedElement is TabControl || Keyboard.FocusedElement is TabItem) && this.ViewKind != MusicView.AlbumView) {
 						this.ShowAlbumList = false;
 						return;
 					}
@@ -763,7 +762,7 @@ namespace HomeMedia_Watcher.Tabs {
 						this.NextArtistButton_Click(this, e);
 						e.Handled = true;
 						return;
-					} else if ((Keyboard.FocusedElement is System.Windows.Controls.TabControl || Keyboard.FocusedElement is TabItem) && this.ViewKind != MusicView.AlbumView) {
+					} else if ((Keyboard.FocusedElement is TabControl || Keyboard.FocusedElement is TabItem) && this.ViewKind != MusicView.AlbumView) {
 						this.ShowAlbumList = false;
 						return;
 					}
@@ -773,10 +772,10 @@ namespace HomeMedia_Watcher.Tabs {
 
 		public void HandleMouseDown(MouseButtonEventArgs e) {
 			if (e.ChangedButton == MouseButton.Left) {
-				IInputElement obj = e.MouseDevice.DirectlyOver;
-				if (obj == null) return;
+				IInputElement inputElement = e.MouseDevice.DirectlyOver;
+				if (inputElement == null) return;
 
-				if (obj is ScrollViewer || obj is TreeView || obj is ListView) {
+				if (inputElement is ScrollViewer || inputElement is TreeView || inputElement is ListView) {
 					//Focus into element
 					if (this.ShowAlbumList) {
 						this.albumList.Focus();
@@ -787,12 +786,12 @@ namespace HomeMedia_Watcher.Tabs {
 						this.CurrentArtist = null;
 					}
 				} else {
-					Control c = obj.GetVisualParent<Control>();
-					if (c == null) return;
+					Control control = inputElement.GetVisualParent<Control>();
+					if (control == null) return;
 
 					// A click on an artist opens its album list straight away.
-					if (c.DataContext is Artist) {
-						this.CurrentArtist = c.DataContext as Artist;
+					if (control.DataContext is Artist) {
+						this.CurrentArtist = control.DataContext as Artist;
 						this.ShowAlbumList = true;
 					}
 				}
@@ -804,9 +803,9 @@ namespace HomeMedia_Watcher.Tabs {
 		}
 
 		public void HandleMouseUp(MouseButtonEventArgs e) {
-			IInputElement obj = e.MouseDevice.DirectlyOver;
-			if (obj != null) {
-				TreeViewItem tvi = obj.GetVisualParent<TreeViewItem>();
+			IInputElement inputElement = e.MouseDevice.DirectlyOver;
+			if (inputElement != null) {
+				TreeViewItem tvi = inputElement.GetVisualParent<TreeViewItem>();
 				if (tvi == null || tvi.DataContext == null) return;
 
 				// Skipped when the item is already current, so a click does not reset the current
@@ -824,9 +823,9 @@ namespace HomeMedia_Watcher.Tabs {
 		public void HandleMouseDoubleClick(MouseButtonEventArgs e) {
 			if (e.ChangedButton != MouseButton.Left) return;
 
-			IInputElement obj = e.MouseDevice.DirectlyOver;
-			if (obj != null) {
-				TreeViewItem tvi = obj.GetVisualParent<TreeViewItem>();
+			IInputElement inputElement = e.MouseDevice.DirectlyOver;
+			if (inputElement != null) {
+				TreeViewItem tvi = inputElement.GetVisualParent<TreeViewItem>();
 				if (tvi != null && tvi.DataContext is Track) {
 					this.PlayTrack();
 				}
