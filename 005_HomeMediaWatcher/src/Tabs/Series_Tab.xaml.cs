@@ -420,8 +420,7 @@ namespace HomeMedia_Watcher.Tabs
                 {
                     try
                     {
-                        var index = 0;
-                        var season = this.seasonList.Items[index] as Season;
+                        var season = this.seasonList.Items[0] as Season;
                         if (season == null)
                         {
                             return;
@@ -638,8 +637,8 @@ namespace HomeMedia_Watcher.Tabs
         {
             try
             {
-                var season = seasonList.Items.IndexOf(CurrentSeason);
-                if (season < 0)
+                var seasonIndex = seasonList.Items.IndexOf(CurrentSeason);
+                if (seasonIndex < 0)
                 {
                     return;
                 }
@@ -650,39 +649,39 @@ namespace HomeMedia_Watcher.Tabs
                     return;
                 }
 
-                // IndexOf returns -1 for an episode that is not in the filtered view, so ind
+                // IndexOf returns -1 for an episode that is not in the filtered view, so episodeIndex
                 // becomes -2 and the code moves on to the previous season. The loop walks
                 // backwards through seasonList.Items, wrapping from index 0 to the last season. It
                 // skips seasons whose filtered view is empty and lands on the last visible
                 // episode; back at the starting season it stops, even if that view is empty.
-                var ind = cv.IndexOf(CurrentEpisode) - 1;
+                var episodeIndex = cv.IndexOf(CurrentEpisode) - 1;
 
-                if (ind < 0)
+                if (episodeIndex < 0)
                 {
-                    var start = season;
+                    var start = seasonIndex;
                     //get and update the value to the previous season, that has at least one episode and set the episode index to the last value
                     do
                     {
-                        season--;
-                        if (season < 0)
+                        seasonIndex--;
+                        if (seasonIndex < 0)
                         {
-                            season = seasonList.Items.Count - 1;
+                            seasonIndex = seasonList.Items.Count - 1;
                         }
 
-                        var season2 = seasonList.Items[season] as Season;
-                        cv = CollectionViewSource.GetDefaultView(season2.Episodes) as ListCollectionView;
+                        var season = seasonList.Items[seasonIndex] as Season;
+                        cv = CollectionViewSource.GetDefaultView(season.Episodes) as ListCollectionView;
                         if (cv == null)
                         {
                             return;
                         }
-                    } while (cv.Count == 0 && season != start);
+                    } while (cv.Count == 0 && seasonIndex != start);
 
-                    ind = cv.Count - 1;
+                    episodeIndex = cv.Count - 1;
                 }
                 
-                if (ind >= 0 && ind < cv.Count)
+                if (episodeIndex >= 0 && episodeIndex < cv.Count)
                 {
-                    CurrentEpisode = cv.GetItemAt(ind) as Episode;
+                    CurrentEpisode = cv.GetItemAt(episodeIndex) as Episode;
                     this.ShowEpisodeInfo();
                 }
             }
@@ -696,8 +695,8 @@ namespace HomeMedia_Watcher.Tabs
         {
             try
             {
-                var season = seasonList.Items.IndexOf(CurrentSeason);
-                if (season < 0)
+                var seasonIndex = seasonList.Items.IndexOf(CurrentSeason);
+                if (seasonIndex < 0)
                 {
                     return;
                 }
@@ -709,38 +708,38 @@ namespace HomeMedia_Watcher.Tabs
                 }
 
                 // IndexOf returns -1 for an episode missing from the filtered view, which gives
-                // ind 0. Such an episode therefore moves to the first visible episode of the same
+                // episodeIndex 0. Such an episode therefore moves to the first visible episode of the same
                 // season. Past the end, the loop walks forward through the seasons, wrapping to
                 // index 0, and skips seasons whose filtered view is empty, stopping once it is back
                 // at the starting season.
-                var ind = cv.IndexOf(CurrentEpisode) + 1;
+                var episodeIndex = cv.IndexOf(CurrentEpisode) + 1;
 
-                if (ind >= cv.Count)
+                if (episodeIndex >= cv.Count)
                 {
-                    var start = season;
+                    var start = seasonIndex;
                     //get and update the value to the next season, that has at least one episode and set the episode index to the first value
                     do
                     {
-                        season++;
-                        if (season >= seasonList.Items.Count)
+                        seasonIndex++;
+                        if (seasonIndex >= seasonList.Items.Count)
                         {
-                            season = 0;
+                            seasonIndex = 0;
                         }
 
-                        var season2 = seasonList.Items[season] as Season;
-                        cv = CollectionViewSource.GetDefaultView(season2.Episodes) as ListCollectionView;
+                        var season = seasonList.Items[seasonIndex] as Season;
+                        cv = CollectionViewSource.GetDefaultView(season.Episodes) as ListCollectionView;
                         if (cv == null)
                         {
                             return;
                         }
-                    } while (cv.Count == 0 && season != start);
+                    } while (cv.Count == 0 && seasonIndex != start);
 
-                    ind = 0;
+                    episodeIndex = 0;
                 }
                 
-                if (ind >= 0 && ind < cv.Count)
+                if (episodeIndex >= 0 && episodeIndex < cv.Count)
                 {
-                    CurrentEpisode = cv.GetItemAt(ind) as Episode;
+                    CurrentEpisode = cv.GetItemAt(episodeIndex) as Episode;
                     this.ShowEpisodeInfo();
                 }
             }
@@ -879,7 +878,7 @@ namespace HomeMedia_Watcher.Tabs
                 }
             });
 
-            bw.RunWorkerCompleted += new RunWorkerCompletedEventHandler((sender2, e) =>
+            bw.RunWorkerCompleted += new RunWorkerCompletedEventHandler((sender, e) =>
             {
                 // Any non-null Result means failure and is shown as a message. The season is
                 // marked watched only when no error came back and AUTO_WATCH is set. In both cases
@@ -888,7 +887,7 @@ namespace HomeMedia_Watcher.Tabs
                 {
                     WPFMessageBox.Show(Application.Current.MainWindow, e.Result.ToString(), Internationalization.Error_Occurred, MessageBoxButton.OK, MessageBoxImage.Error);
                 }
-                else if (HomeMedia_Watcher.Properties.Settings.Default.AUTO_WATCH)
+                else if (Properties.Settings.Default.AUTO_WATCH)
                 {
                     this.MarkSeason(true); // player started succesfully => mark the season as watched
                 }
