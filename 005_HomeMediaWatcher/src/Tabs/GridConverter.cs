@@ -35,7 +35,7 @@ namespace HomeMedia_Watcher.Tabs
             }
             else if (parameter.ToString().Equals("column")) {
                 //0, 1, 0, 1, 0, 1, ...
-                _col = (_col = ++_col % 2);
+                _col = (_col + 1) % 2;
 
                 var result = _col;
                 System.Console.WriteLine("Row: {0}; Column: {1}; calculating column for {2}", _row, result, value);
