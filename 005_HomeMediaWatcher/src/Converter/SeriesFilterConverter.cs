@@ -188,7 +188,7 @@ namespace HomeMedia_Watcher.Converter
                 // _searchTerm take effect on the next refresh.
                 _view.Filter = (s) => {
                     return (!_watched.HasValue || ((Series)s).Watched == _watched.Value) && (string.IsNullOrEmpty(_searchTerm)
-                        || SeriesFilterConverter.Contains(((Series)s).Title, _searchTerm) || Contains(((Series)s).Plot, _searchTerm));
+                        || Contains(((Series)s).Title, _searchTerm) || Contains(((Series)s).Plot, _searchTerm));
                 };
             }
             else {
@@ -285,7 +285,7 @@ namespace HomeMedia_Watcher.Converter
                     // A season matches the term when one of its episodes' Title or Plot contains
                     // it and that episode's SeasonId equals the season's OnlineId.
                     return (!_watched.HasValue || ((Season)s).Watched == _watched.Value) && (string.IsNullOrEmpty(_searchTerm)
-                        || ((Season)s).Episodes.Where(e => SeriesFilterConverter.Contains(e.Title, _searchTerm) || Contains(e.Plot, _searchTerm)).Select(e => e.SeasonId).Contains(((Season)s).OnlineId));
+                        || ((Season)s).Episodes.Where(e => Contains(e.Title, _searchTerm) || Contains(e.Plot, _searchTerm)).Select(e => e.SeasonId).Contains(((Season)s).OnlineId));
                 };
             }
             else {
@@ -338,8 +338,7 @@ namespace HomeMedia_Watcher.Converter
                         return episodes;
                     }
 
-                    bool watchedChanged = false;
-                    watchedChanged = (_watched != null || !values[1].Equals("null")) && (_watched == null || !_watched.Equals(values[1]));
+                    bool watchedChanged = (_watched != null || !values[1].Equals("null")) && (_watched == null || !_watched.Equals(values[1]));
 
                     _watched = null;
                     bool watched;
