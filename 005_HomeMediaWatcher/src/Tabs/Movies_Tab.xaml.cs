@@ -328,8 +328,7 @@ namespace HomeMedia_Watcher.Tabs
         {
             // Next returns 0 to Count - 1; with an empty list it returns 0, which ShowMovie
             // ignores.
-            int r = random.Next(movieList.Items.Count);
-            ShowMovie(r);
+            ShowMovie(random.Next(movieList.Items.Count));
         }
 
         /// <summary>
