@@ -111,7 +111,7 @@ namespace HomeMedia_DatabaseManager.Settings_Files.GroupBoxes {
                 if (value == null) { return; }
                 Settings.Default.GRABBER = value;
                 // An empty name falls back to the default grabber.
-                if (Settings.Default.GRABBER == String.Empty) { Settings.Default.GRABBER = "en_TMDb"; }
+                if (Settings.Default.GRABBER == String.Empty) { Settings.Default.GRABBER = AvailableGrabbers.DEFAULT_GRABBER_FILE; }
                 Settings.Default.Save();
                 OnChanged("ActiveGrabber");
             }
@@ -177,7 +177,7 @@ namespace HomeMedia_DatabaseManager.Settings_Files.GroupBoxes {
                     // Replacing the list is followed by a change notice for ActiveGrabber so the
                     // grid selects the stored grabber in the new list.
                     Grabbers = AvailableGrabbers.GetGrabberList(out grabberFound);
-                    if (!grabberFound) { ActiveGrabber = "en_TMDb"; }
+                    if (!grabberFound) { ActiveGrabber = AvailableGrabbers.DEFAULT_GRABBER_FILE; }
                     else { OnChanged("ActiveGrabber"); }
                     // Run the grabber initialization thread, or after the last run once it has ended
                     if (!_bw.IsBusy) { _bw.RunWorkerAsync(); }
@@ -425,7 +425,7 @@ namespace HomeMedia_DatabaseManager.Settings_Files.GroupBoxes {
             this._grabberThread.IsBackground = true;
             Timer timer = new Timer(delegate(object o) {
                 signal.Set();
-            }, null, GlobalSettings.GRAB_INFO_TIMEOUT, -1);
+            }, null, GlobalSettings.GRAB_INFO_TIMEOUT, Timeout.Infinite);
             this._grabberThread.Start();
             // The thread's finally block or the timer, whichever comes first, releases this wait,
             // so a lookup blocks for at most GRAB_INFO_TIMEOUT milliseconds. Disposing the timer
@@ -465,7 +465,7 @@ namespace HomeMedia_DatabaseManager.Settings_Files.GroupBoxes {
             this._grabberThread.IsBackground = true;
             Timer timer = new Timer(delegate(object o) {
                 signal.Set();
-            }, null, GlobalSettings.GRAB_INFO_TIMEOUT, -1);
+            }, null, GlobalSettings.GRAB_INFO_TIMEOUT, Timeout.Infinite);
             this._grabberThread.Start();
             signal.WaitOne();
             timer.Dispose();
