@@ -277,11 +277,11 @@ namespace HomeMedia_DatabaseManager.Settings_Files.GroupBoxes {
         // Scroll the grabber list to the selected item
         private void GrabberList_SelectionChanged(object sender, SelectionChangedEventArgs e) {
             try {
-                DataGrid lb = sender as DataGrid;
-                if (lb == null) { return; }
+                DataGrid dataGrid = sender as DataGrid;
+                if (dataGrid == null) { return; }
                 // Keeps the selected grabber visible, e.g. after it is reselected in a reloaded
                 // list.
-                lb.ScrollIntoView(lb.SelectedItem);
+                dataGrid.ScrollIntoView(dataGrid.SelectedItem);
             }
             catch (Exception ex) { ErrorLogger.Log("MovieBasicsGroup.GrabberList_SelectionChanged(s,e)", ex); }
         }
