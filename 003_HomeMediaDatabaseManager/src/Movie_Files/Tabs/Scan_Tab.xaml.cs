@@ -69,7 +69,7 @@ namespace HomeMedia_DatabaseManager.Movie_Files.Tabs
         // happens when the user has not scrolled up.
         bool scrollLogToBottom = scan_LogBox.GetLastVisibleLineIndex() == scan_LogBox.LineCount - 1;
         if (error)
-          scan_LogBox.AppendText(string.Format("\t[{0}] {1}{2}", HomeMedia_Main.language.Internationalization.Error, message, Environment.NewLine));
+          scan_LogBox.AppendText(string.Format("\t[{0}] {1}{2}", Internationalization.Error, message, Environment.NewLine));
         else
           scan_LogBox.AppendText(string.Format("[{0}] {1}{2}", DateTime.Now.ToLongTimeString(), message, Environment.NewLine));
         if (scrollLogToBottom)
@@ -299,7 +299,7 @@ namespace HomeMedia_DatabaseManager.Movie_Files.Tabs
                       posterFiles.AddRange(Directory.GetFiles(dir, "*.jpeg"));
                       if (posterFiles.Count > 0)
                       {
-                        lastMovieResult.CoverPath = posterFiles[0].ToString();
+                        lastMovieResult.CoverPath = posterFiles[0];
                       }
                     }
                     lastMovieFiles.Add(new DatabaseObjects.File(-1, filename));
@@ -640,7 +640,7 @@ namespace HomeMedia_DatabaseManager.Movie_Files.Tabs
         scan_scanButton.Content = Internationalization.Scan;
         scan_progressBar.Value = 0;
         TimeSpan ts = DateTime.Now.Subtract(_start);
-        string tsstr = "";
+        string elapsedText = "";
         // Picks the coarsest unit that is not zero, e.g. 1h 5m 3s prints "1:05:03" followed by the
         // hours word, and 0 minutes 42 seconds prints "42" followed by the seconds word.
         if ((int)ts.TotalHours == 0)
@@ -650,33 +650,33 @@ namespace HomeMedia_DatabaseManager.Movie_Files.Tabs
             if ((int)ts.TotalSeconds == 0)
             {
               // ReSharper disable once SpecifyACultureInStringConversionExplicitly
-              tsstr = string.Format("{0} {1}", ts.Milliseconds, Internationalization.Milliseconds);
+              elapsedText = string.Format("{0} {1}", ts.Milliseconds, Internationalization.Milliseconds);
             }
             else
             {
               // ReSharper disable once SpecifyACultureInStringConversionExplicitly
-              tsstr = string.Format("{0} {1}", ts.Seconds, Internationalization.Seconds);
+              elapsedText = string.Format("{0} {1}", ts.Seconds, Internationalization.Seconds);
             }
           }
           else
           {
             // ReSharper disable once SpecifyACultureInStringConversionExplicitly
-            tsstr = string.Format("{0}:{1} {2}", ts.Minutes, ts.Seconds.ToString().PadLeft(2, '0'), Internationalization.Minutes);
+            elapsedText = string.Format("{0}:{1} {2}", ts.Minutes, ts.Seconds.ToString().PadLeft(2, '0'), Internationalization.Minutes);
           }
         }
         else
         {
           // ReSharper disable once SpecifyACultureInStringConversionExplicitly
-          tsstr = string.Format("{0}:{1}:{2} {3}", ts.Hours, ts.Minutes.ToString().PadLeft(2, '0'), ts.Seconds.ToString().PadLeft(2, '0'), Internationalization.Hours);
+          elapsedText = string.Format("{0}:{1}:{2} {3}", ts.Hours, ts.Minutes.ToString().PadLeft(2, '0'), ts.Seconds.ToString().PadLeft(2, '0'), Internationalization.Hours);
         }
         try
         {
-          Log(string.Format(Internationalization.Scan_Completed, tsstr), false);
+          Log(string.Format(Internationalization.Scan_Completed, elapsedText), false);
         }
         catch (FormatException exc)
         {
           ErrorLogger.Log("Internationalization.Scan_Completed; Not in correct format, see [language].xml file", exc);
-          Log(string.Format("Scan completed in {0}.", tsstr), false);
+          Log(string.Format("Scan completed in {0}.", elapsedText), false);
         }
       }
       catch (Exception exc)
