@@ -797,10 +797,10 @@ namespace HomeMedia_DatabaseManager.Movie_Files.Tabs {
         private void TypeBox_SelectionChanged(object sender, SelectionChangedEventArgs e) {
             if (CurrentMovie == null) return;
 
-            var sB = sender as ComboBox;
-            if (sB == null) return;
+            var typeBox = sender as ComboBox;
+            if (typeBox == null) return;
 
-            var cbi = sB.SelectedItem as ComboBoxItem;
+            var cbi = typeBox.SelectedItem as ComboBoxItem;
             if (cbi == null) return;
             // The item names ld, sd and hd are the stored type strings, the same ones set from the
             // file size.
@@ -885,10 +885,10 @@ namespace HomeMedia_DatabaseManager.Movie_Files.Tabs {
 
         private void ManageGenreButton_Click(object sender, RoutedEventArgs e) {
             try {
-                var temp = new SortedObservableCollection < Genre >();
-                foreach (Genre genre in AllGenres) temp.Add(genre);
+                var genres = new SortedObservableCollection < Genre >();
+                foreach (Genre genre in AllGenres) genres.Add(genre);
 
-                _mgGenre = new ManageGenreDialog(temp);
+                _mgGenre = new ManageGenreDialog(genres);
                 _mgGenre.Owner = Application.Current.MainWindow;
                 if (_mgGenre.ShowDialog() == true) {
                     _deleteGenreProgress = new ProgressDialog();
@@ -962,8 +962,8 @@ namespace HomeMedia_DatabaseManager.Movie_Files.Tabs {
                 _isGenreDeleting = true;
                 int deletedCount = 0;
                 int movieIndex = -1;
-                var args = e.Argument as List<Genre>;
-                foreach (Genre genre in args) {
+                var deletedGenres = e.Argument as List<Genre>;
+                foreach (Genre genre in deletedGenres) {
                     try {
                         if (!_isGenreDeleting) {
                             // Canceled
@@ -1147,8 +1147,8 @@ namespace HomeMedia_DatabaseManager.Movie_Files.Tabs {
 
                 // The copy cursor is shown only for dropped files; any other data keeps the None
                 // set above.
-                object formats = e.Data.GetData(DataFormats.FileDrop);
-                if (formats == null) return;
+                object data = e.Data.GetData(DataFormats.FileDrop);
+                if (data == null) return;
 
                 e.Effects = DragDropEffects.Copy;
             }
@@ -1165,9 +1165,9 @@ namespace HomeMedia_DatabaseManager.Movie_Files.Tabs {
                 var lb = sender as ListBox;
                 if (lb == null) return;
 
-                object formats = null;
-                if ((formats = e.Data.GetData(DataFormats.FileDrop)) != null) {
-                    var files = formats as string[];
+                object data = null;
+                if ((data = e.Data.GetData(DataFormats.FileDrop)) != null) {
+                    var files = data as string[];
                     if (files == null) return;
 
                     // Needed if not opened first tab, after starting the application
@@ -1389,13 +1389,13 @@ namespace HomeMedia_DatabaseManager.Movie_Files.Tabs {
                 grabWorker.ProgressTitle = Internationalization.Grabbing_Images;
                 grabWorker.ProgressLabel = Internationalization.Grabbing;
                 grabWorker.DoGrabbing += delegate(object s, DoWorkEventArgs args) {
-                    IGrabber grab = AvailableGrabbers.GetGrabber(Properties.Settings.Default.GRABBER);
+                    IGrabber grabber = AvailableGrabbers.GetGrabber(Properties.Settings.Default.GRABBER);
                     CoverResult covers;
                     if (isBackdrop) {
-                        covers = grab.FindBackdrops(CurrentMovie.Title);
+                        covers = grabber.FindBackdrops(CurrentMovie.Title);
                     }
                     else {
-                        covers = grab.FindCovers(CurrentMovie.Title);
+                        covers = grabber.FindCovers(CurrentMovie.Title);
                     }
                     if (args != null && !args.Cancel)
                         args.Result = new StringCollection[] {covers.NormalCovers, covers.ThumbCovers};
