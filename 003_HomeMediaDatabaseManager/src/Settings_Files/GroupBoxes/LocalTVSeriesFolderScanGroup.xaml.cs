@@ -259,14 +259,14 @@ namespace HomeMedia_DatabaseManager.Settings_Files.GroupBoxes
         // below.
         try
         {
-          System.Windows.Controls.ListBox listBox = sender as System.Windows.Controls.ListBox;
+          ListBox listBox = sender as ListBox;
           if (listBox == null)
           {
             return;
           }
 
-          Point ptOverScrollViewer = e.GetPosition((IInputElement)listBox);
-          IInputElement ieScrollViewerD = listBox.ItemContainerGenerator.ContainerFromIndex(0) as IInputElement;
+          Point ptOverScrollViewer = e.GetPosition(listBox);
+          IInputElement firstItem = listBox.ItemContainerGenerator.ContainerFromIndex(0) as IInputElement;
           // Scrolls one line when the pointer is within a scrollbar's thickness plus 10 pixels of
           // an edge.
           double nTolerance = SystemParameters.HorizontalScrollBarHeight + 10;
@@ -274,24 +274,24 @@ namespace HomeMedia_DatabaseManager.Settings_Files.GroupBoxes
 
           // ContainerFromIndex(0) is null for an empty or unrealized list, and then no scrolling
           // happens.
-          if (ieScrollViewerD != null)
+          if (firstItem != null)
           {
             if (ptOverScrollViewer.Y < nTolerance)
             {
-              System.Windows.Controls.Primitives.ScrollBar.LineUpCommand.Execute(null, ieScrollViewerD);
+              System.Windows.Controls.Primitives.ScrollBar.LineUpCommand.Execute(null, firstItem);
             }
             else if (ptOverScrollViewer.Y > (listBox.ActualHeight - nTolerance))
             {
-              System.Windows.Controls.Primitives.ScrollBar.LineDownCommand.Execute(null, ieScrollViewerD);
+              System.Windows.Controls.Primitives.ScrollBar.LineDownCommand.Execute(null, firstItem);
             }
 
             if (ptOverScrollViewer.X < nVtTolerance)
             {
-              System.Windows.Controls.Primitives.ScrollBar.LineLeftCommand.Execute(null, ieScrollViewerD);
+              System.Windows.Controls.Primitives.ScrollBar.LineLeftCommand.Execute(null, firstItem);
             }
             else if (ptOverScrollViewer.X > (listBox.ActualWidth - nVtTolerance))
             {
-              System.Windows.Controls.Primitives.ScrollBar.LineRightCommand.Execute(null, ieScrollViewerD);
+              System.Windows.Controls.Primitives.ScrollBar.LineRightCommand.Execute(null, firstItem);
             }
           }
 
@@ -374,9 +374,9 @@ namespace HomeMedia_DatabaseManager.Settings_Files.GroupBoxes
                 }
               }
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
-              ErrorLogger.Log("LocalTVSeriesFolderScanGroup.folderList_Drop.DoWorkEventHandler(s,e)", ex2);
+              ErrorLogger.Log("LocalTVSeriesFolderScanGroup.folderList_Drop.DoWorkEventHandler(s,e)", ex);
             }
           };
           worker.RunWorkerCompleted += (s, args) =>
@@ -528,14 +528,14 @@ namespace HomeMedia_DatabaseManager.Settings_Files.GroupBoxes
         // matches, do nothing.
         if ((selectedPos > 0) && (selectedPos < this.RegExList.Count))
         {
-          var s_EpisodeRegex = this.CurrentRegEx;
+          var selectedRegex = this.CurrentRegEx;
           // Selection is cleared while the entries swap, then restored so the moved pattern stays
           // selected and its preview refreshes.
           this.CurrentRegEx = null;
           this.RegExList[selectedPos] = Settings.Default.EPISODE_REGEX[selectedPos] = this.RegExList[selectedPos - 1];
-          this.RegExList[selectedPos - 1] = Settings.Default.EPISODE_REGEX[selectedPos - 1] = s_EpisodeRegex;
+          this.RegExList[selectedPos - 1] = Settings.Default.EPISODE_REGEX[selectedPos - 1] = selectedRegex;
           Settings.Default.Save();
-          this.CurrentRegEx = s_EpisodeRegex;
+          this.CurrentRegEx = selectedRegex;
         }
       }
       catch (Exception ex)
@@ -553,11 +553,11 @@ namespace HomeMedia_DatabaseManager.Settings_Files.GroupBoxes
         // Moving down is valid for positions 0 to Count-2.
         if ((selectedPos > -1) && (selectedPos < this.RegExList.Count - 1))
         {
-          var s_EpisodeRegex = this.CurrentRegEx;
+          var selectedRegex = this.CurrentRegEx;
           this.CurrentRegEx = null;
           this.RegExList[selectedPos] = Settings.Default.EPISODE_REGEX[selectedPos] = this.RegExList[selectedPos + 1];
-          this.RegExList[selectedPos + 1] = Settings.Default.EPISODE_REGEX[selectedPos + 1] = s_EpisodeRegex;
-          this.CurrentRegEx = s_EpisodeRegex;
+          this.RegExList[selectedPos + 1] = Settings.Default.EPISODE_REGEX[selectedPos + 1] = selectedRegex;
+          this.CurrentRegEx = selectedRegex;
           Settings.Default.Save();
         }
       }
@@ -663,7 +663,7 @@ namespace HomeMedia_DatabaseManager.Settings_Files.GroupBoxes
       }
     }
 
-    private void RegexBox_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
+    private void RegexBox_TextChanged(object sender, TextChangedEventArgs e)
     {
       try
       {
@@ -683,10 +683,10 @@ namespace HomeMedia_DatabaseManager.Settings_Files.GroupBoxes
     {
       // Only a TextBox focused in the main window is pushed. Otherwise EnteredRegEx keeps its
       // previous value.
-      var focusdElement = FocusManager.GetFocusedElement(Application.Current.MainWindow) as System.Windows.Controls.TextBox;
+      var focusdElement = FocusManager.GetFocusedElement(Application.Current.MainWindow) as TextBox;
       if (focusdElement != null)
       {
-        focusdElement.GetBindingExpression(System.Windows.Controls.TextBox.TextProperty).UpdateSource();
+        focusdElement.GetBindingExpression(TextBox.TextProperty).UpdateSource();
       }
     }
 
