@@ -235,11 +235,11 @@ namespace HomeMedia_DatabaseManager.Settings_Files.GroupBoxes
                      {
                         try
                         {
-                            foreach(var operation in paths)
+                            foreach(var droppedPath in paths)
                             {
                                 // Before C# 5 a foreach variable is one variable shared by all
                                 // iterations, so the closures below need a copy made per pass.
-                                var path = operation; // must be inside loop!
+                                var path = droppedPath; // must be inside loop!
                                 // Dropped files and paths that are not existing folders are
                                 // skipped without a message.
                                 if(Directory.Exists(path))
