@@ -74,9 +74,9 @@ namespace HomeMedia_DatabaseManager.Settings_Files.GroupBoxes
                     {
                         global::HomeMedia_DatabaseManager.Properties.Settings.Default.VIDEO_EXTENSIONS = new System.Collections.Specialized.StringCollection();
                     }
-                    foreach (string exe in global::HomeMedia_DatabaseManager.Properties.Settings.Default.VIDEO_EXTENSIONS)
+                    foreach (string extension in global::HomeMedia_DatabaseManager.Properties.Settings.Default.VIDEO_EXTENSIONS)
                     {
-                        VideoExtensionList.Add(exe);
+                        VideoExtensionList.Add(extension);
                     }
 
                     // The list is scrolled to its last entry.
@@ -143,9 +143,9 @@ namespace HomeMedia_DatabaseManager.Settings_Files.GroupBoxes
 
                 // Clearing keeps the same collection instance that the ListBox is bound to.
                 VideoExtensionList.Clear();
-                foreach (string exe in global::HomeMedia_DatabaseManager.Properties.Settings.Default.VIDEO_EXTENSIONS)
+                foreach (string extension in global::HomeMedia_DatabaseManager.Properties.Settings.Default.VIDEO_EXTENSIONS)
                 {
-                    VideoExtensionList.Add(exe);
+                    VideoExtensionList.Add(extension);
                 }
             }
             catch (Exception ex)
