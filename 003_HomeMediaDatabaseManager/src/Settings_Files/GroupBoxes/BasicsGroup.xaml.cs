@@ -211,7 +211,7 @@ namespace HomeMedia_DatabaseManager.Settings_Files.GroupBoxes
             {
                 try
                 {
-                    writer.Formatting = System.Xml.Formatting.Indented;
+                    writer.Formatting = Formatting.Indented;
                     writer.WriteStartDocument();
                     writer.WriteStartElement("paths");
                     writer.WriteElementString("database", CurrentDbPath);

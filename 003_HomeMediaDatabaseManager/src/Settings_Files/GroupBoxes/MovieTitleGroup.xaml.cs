@@ -314,9 +314,9 @@ namespace HomeMedia_DatabaseManager.Settings_Files.GroupBoxes
             {
                 // Opening the writer replaces any existing file. Write errors are only logged, so
                 // the lists in memory can differ from the file afterwards.
-                using (var writer = new System.Xml.XmlTextWriter(GlobalSettings.INFO_FOLDER + "\\ignorelist.xml", System.Text.Encoding.UTF8))
+                using (var writer = new XmlTextWriter(GlobalSettings.INFO_FOLDER + "\\ignorelist.xml", System.Text.Encoding.UTF8))
                 {
-                    writer.Formatting = System.Xml.Formatting.Indented;
+                    writer.Formatting = Formatting.Indented;
                     writer.WriteStartDocument();
 
                     writer.WriteComment(GlobalSettings.IGNORELIST_COMMENT);
