@@ -102,7 +102,7 @@ namespace HomeMedia_DatabaseManager.Series_Files.Grabber
             {
                 // Each mirror is written by mirrorpath and filed by typemask, so the XML must give
                 // mirrorpath before typemask for each mirror.
-                Mirror mtemp = new Mirror();
+                Mirror mirror = new Mirror();
                 while (reader.Read())
                 {
                     if (Cancel)
@@ -112,26 +112,26 @@ namespace HomeMedia_DatabaseManager.Series_Files.Grabber
                         if (reader.Name.Equals("mirrorpath"))
                         {
                             reader.Read();
-                            mtemp = new Mirror();
-                            mtemp.MirrorPath = reader.Value;
+                            mirror = new Mirror();
+                            mirror.MirrorPath = reader.Value;
                         }
                         else if (reader.Name.Equals("typemask"))
                         {
                             reader.Read();
-                            mtemp.TypeMask = int.Parse(reader.Value);
+                            mirror.TypeMask = int.Parse(reader.Value);
                             // A typemask of 7 puts the same mirror in all three lists, e.g. 7 = 1
                             // + 2 + 4.
-                            if ((mtemp.TypeMask & 1) == 1)
+                            if ((mirror.TypeMask & 1) == 1)
                             {
-                                _xmlMirrors.Add(mtemp);
+                                _xmlMirrors.Add(mirror);
                             }
-                            if ((mtemp.TypeMask & 2) == 2)
+                            if ((mirror.TypeMask & 2) == 2)
                             {
-                                _bannerMirrors.Add(mtemp);
+                                _bannerMirrors.Add(mirror);
                             }
-                            if ((mtemp.TypeMask & 4) == 4)
+                            if ((mirror.TypeMask & 4) == 4)
                             {
-                                _zipMirrors.Add(mtemp);
+                                _zipMirrors.Add(mirror);
                             }
                         }
                     }
@@ -250,7 +250,7 @@ namespace HomeMedia_DatabaseManager.Series_Files.Grabber
                 Settings.Default.SERIES_LANGUAGE = "en";
             }
             XmlTextReader reader = null;
-            OnlineSeries temp = new OnlineSeries();
+            OnlineSeries current = new OnlineSeries();
             try
             {
                 // Searches the main site, not a mirror, so it works even when no mirror list could
@@ -268,21 +268,21 @@ namespace HomeMedia_DatabaseManager.Series_Files.Grabber
                         {
                             case "seriesid":
                                 reader.Read();
-                                temp = new OnlineSeries();
-                                temp.SeriesId = Int32.Parse(reader.Value);
-                                series.Add(temp);
+                                current = new OnlineSeries();
+                                current.SeriesId = Int32.Parse(reader.Value);
+                                series.Add(current);
                                 break;
                             case "language":
                                 reader.Read();
-                                temp.Language = reader.Value;
+                                current.Language = reader.Value;
                                 break;
                             case "SeriesName":
                                 reader.Read();
-                                temp.SeriesName = reader.Value;
+                                current.SeriesName = reader.Value;
                                 break;
                             case "Overview":
                                 reader.Read();
-                                temp.Overview = reader.Value;
+                                current.Overview = reader.Value;
                                 break;
                         }
                     }
@@ -676,15 +676,15 @@ namespace HomeMedia_DatabaseManager.Series_Files.Grabber
                                 break;
                             case "Series":
                                 xml.Read();
-                                OnlineSeries tmp = new OnlineSeries();
-                                tmp.SeriesId = Int32.Parse(xml.Value);
-                                series.Add(tmp);
+                                OnlineSeries changedSeries = new OnlineSeries();
+                                changedSeries.SeriesId = Int32.Parse(xml.Value);
+                                series.Add(changedSeries);
                                 break;
                             case "Episode":
                                 xml.Read();
-                                OnlineEpisode temp = new OnlineEpisode();
-                                temp.EpisodeId = Int32.Parse(xml.Value);
-                                episodes.Add(temp);
+                                OnlineEpisode changedEpisode = new OnlineEpisode();
+                                changedEpisode.EpisodeId = Int32.Parse(xml.Value);
+                                episodes.Add(changedEpisode);
                                 break;
                         }
                     }
