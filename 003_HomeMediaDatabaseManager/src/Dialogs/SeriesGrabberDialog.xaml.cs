@@ -16,7 +16,7 @@ namespace HomeMedia_DatabaseManager.Dialogs
     {
         private TheTVDB _grabber;
         private Dictionary<int, OnlineSeries> _grabbedSeries;
-        private HomeMedia_Main.Series_Files.SeriesDatabase _seriesDatabase;
+        private SeriesDatabase _seriesDatabase;
 
         /// <summary>
         /// The same dictionary passed in, including any series downloaded by this dialog.
@@ -79,13 +79,13 @@ namespace HomeMedia_DatabaseManager.Dialogs
         public OnlineEpisode SelectedEpisode { private get; set; }
 
         /// <summary>
-        /// gS is a cache of downloaded series keyed by id, and this dialog adds to it. db supplies
+        /// grabbedSeries is a cache of downloaded series keyed by id, and this dialog adds to it. db supplies
         /// the stored series and the duplicate-episode check.
         /// </summary>
-        public SeriesGrabberDialog(Dictionary<int, OnlineSeries> gS, SeriesDatabase db)
+        public SeriesGrabberDialog(Dictionary<int, OnlineSeries> grabbedSeries, SeriesDatabase db)
         {
             InitializeComponent();
-            _grabbedSeries = gS;
+            _grabbedSeries = grabbedSeries;
             _seriesDatabase = db;
             this.DataContext = this;
         }
@@ -197,12 +197,12 @@ namespace HomeMedia_DatabaseManager.Dialogs
             if (series.Count > 0)
             {
                 // Only the first match is used.
-                OnlineSeries season = series[0];
+                OnlineSeries firstSeries = series[0];
 
                 int index = -1;
                 //check to see if it's already in the dialog list. This means
                 //it's either already got episodes (season) or has no episodes
-                if ((index = AvailableSeries.IndexOf(season)) != -1)
+                if ((index = AvailableSeries.IndexOf(firstSeries)) != -1)
                 {
                     //if so, set the selected series to it since
                     //that series season object has already been initialized
@@ -218,7 +218,7 @@ namespace HomeMedia_DatabaseManager.Dialogs
                     bg.ProgressLabel = HomeMedia_Main.language.Internationalization.Grabbing;
                     bg.DoGrabbing += Do_GetSeriesEpisodes;
                     bg.GrabbingCompleted += GetSeriesEpisodes_Completed;
-                    bg.StartGrabbing(season.SeriesId);
+                    bg.StartGrabbing(firstSeries.SeriesId);
                 }
 
                 this.enterSeriesBox.Text = "";
