@@ -1066,14 +1066,14 @@ namespace HomeMedia_DatabaseManager.Series_Files.Tabs
                 {
                     this.AllSeries[idx].Watched = series.Watched;
                     int i = 0;
-                    foreach (HomeMedia_Main.Series_Files.DatabaseObjects.Season tmp in this.AllSeries[idx].Seasons)
+                    foreach (HomeMedia_Main.Series_Files.DatabaseObjects.Season season in this.AllSeries[idx].Seasons)
                     {
                         // The tree's season is found by its id, but its flag is taken from the
                         // same position in the returned series. Both must therefore list their
                         // seasons in the same order.
-                        if (tmp.OnlineId.Equals(this._actualCurrentEpisode.SeasonId))
+                        if (season.OnlineId.Equals(this._actualCurrentEpisode.SeasonId))
                         {
-                            tmp.Watched = series.Seasons[i].Watched;
+                            season.Watched = series.Seasons[i].Watched;
                             break;
                         }
                         i++;
@@ -1284,11 +1284,11 @@ namespace HomeMedia_DatabaseManager.Series_Files.Tabs
                         // After removal, the same index points at the next episode; if the last
                         // one was removed, it steps back. For example, removing index 4 of 5
                         // leaves indices 0 to 3, so index 3 is selected.
-                        int epsidodeIndex = this.AllSeries[seriesIndex].Seasons[seasonIndex].Episodes.IndexOf(this._actualCurrentEpisode);
-                        this.AllSeries[seriesIndex].Seasons[seasonIndex].Episodes.RemoveAt(epsidodeIndex);
-                        if (epsidodeIndex >= this.AllSeries[seriesIndex].Seasons[seasonIndex].Count)
+                        int episodeIndex = this.AllSeries[seriesIndex].Seasons[seasonIndex].Episodes.IndexOf(this._actualCurrentEpisode);
+                        this.AllSeries[seriesIndex].Seasons[seasonIndex].Episodes.RemoveAt(episodeIndex);
+                        if (episodeIndex >= this.AllSeries[seriesIndex].Seasons[seasonIndex].Count)
                         {
-                            epsidodeIndex--;
+                            episodeIndex--;
                         }
                         // An emptied season is removed through RemoveAndSelectNextSeason, which
                         // also removes a series left empty.
@@ -1296,7 +1296,7 @@ namespace HomeMedia_DatabaseManager.Series_Files.Tabs
                         {
                             this.RemoveAndSelectNextSeason(seriesIndex, seasonIndex, series.Watched);
                         }
-                        else if (0 <= epsidodeIndex && epsidodeIndex < this.AllSeries[seriesIndex].Seasons[seasonIndex].Count)
+                        else if (0 <= episodeIndex && episodeIndex < this.AllSeries[seriesIndex].Seasons[seasonIndex].Count)
                         {
                             this.AllSeries[seriesIndex].Watched = series.Watched;
                             // The flag is taken by position from the returned series, so its
@@ -1312,7 +1312,7 @@ namespace HomeMedia_DatabaseManager.Series_Files.Tabs
                                 TreeViewItem seasonItem = seriesItem.ItemContainerGenerator.ContainerFromIndex(seasonIndex) as TreeViewItem;
                                 if (seasonItem != null)
                                 {
-                                    TreeViewItem episodeItem = seasonItem.ItemContainerGenerator.ContainerFromIndex(epsidodeIndex) as TreeViewItem;
+                                    TreeViewItem episodeItem = seasonItem.ItemContainerGenerator.ContainerFromIndex(episodeIndex) as TreeViewItem;
                                     if (episodeItem != null)
                                     {
                                         episodeItem.IsSelected = true;
@@ -1669,7 +1669,7 @@ namespace HomeMedia_DatabaseManager.Series_Files.Tabs
                 }
                 SeriesDatabase.SaveSeason(season, season.Watched, banner);
 
-                foreach (HomeMedia_Main.Series_Files.DatabaseObjects.Episode tmp in season.Episodes)
+                foreach (HomeMedia_Main.Series_Files.DatabaseObjects.Episode episode in season.Episodes)
                 {
                     if (bw.CancellationPending)
                     {
@@ -1677,9 +1677,9 @@ namespace HomeMedia_DatabaseManager.Series_Files.Tabs
                     }
                     // For example, episode 3 of 12 gives 3 / 12 * 100 = 25.
                     double percentage = (double)currentCount / (double)total * (double)100.0;
-                    bw.ReportProgress((int)percentage, String.Format("{0}: {1}x{2}...", Internationalization.Updating_Database, oSeason.Number, tmp.Number));
+                    bw.ReportProgress((int)percentage, String.Format("{0}: {1}x{2}...", Internationalization.Updating_Database, oSeason.Number, episode.Number));
 
-                    UpdateEpisode(bw, oSeason, tmp);
+                    UpdateEpisode(bw, oSeason, episode);
                     currentCount++;
                 }
             }
@@ -1800,8 +1800,8 @@ namespace HomeMedia_DatabaseManager.Series_Files.Tabs
                 e.Handled = true;
                 e.Effects = DragDropEffects.None;
 
-                object obj = e.Data.GetData(DataFormats.FileDrop);
-                if (obj == null)
+                object droppedFiles = e.Data.GetData(DataFormats.FileDrop);
+                if (droppedFiles == null)
                 {
                     return;
                 }
@@ -1951,10 +1951,10 @@ namespace HomeMedia_DatabaseManager.Series_Files.Tabs
         /// </summary>
         public void UpdateSource()
         {
-            TextBox fe = FocusManager.GetFocusedElement(Application.Current.MainWindow) as TextBox;
-            if (fe != null)
+            TextBox focusedBox = FocusManager.GetFocusedElement(Application.Current.MainWindow) as TextBox;
+            if (focusedBox != null)
             {
-                fe.GetBindingExpression(TextBox.TextProperty).UpdateSource();
+                focusedBox.GetBindingExpression(TextBox.TextProperty).UpdateSource();
             }
         }
 
