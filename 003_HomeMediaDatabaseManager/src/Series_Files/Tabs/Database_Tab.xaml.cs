@@ -671,8 +671,7 @@ namespace HomeMedia_DatabaseManager.Series_Files.Tabs
 
                         if (idx != -1)
                         {
-                            OnlineSeason season = oSeries.Seasons[idx];
-                            e.Result = season;
+                            e.Result = oSeries.Seasons[idx];
                         }
                     }
                 }
@@ -1676,7 +1675,7 @@ namespace HomeMedia_DatabaseManager.Series_Files.Tabs
                         return true;
                     }
                     // For example, episode 3 of 12 gives 3 / 12 * 100 = 25.
-                    double percentage = (double)currentCount / (double)total * (double)100.0;
+                    double percentage = (double)currentCount / (double)total * 100.0;
                     bw.ReportProgress((int)percentage, String.Format("{0}: {1}x{2}...", Internationalization.Updating_Database, oSeason.Number, episode.Number));
 
                     UpdateEpisode(bw, oSeason, episode);
