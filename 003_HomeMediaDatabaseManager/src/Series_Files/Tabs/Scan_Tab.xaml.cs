@@ -434,7 +434,7 @@ namespace HomeMedia_DatabaseManager.Series_Files.Tabs
 
                 SeriesDatabase.SaveSeries(sDB, sDB.Watched, banner, poster, fanart);
 
-                foreach (Season sDB_2 in sDB.Seasons)
+                foreach (Season seasonDB in sDB.Seasons)
                 {
                     int onlineSeasonIndex = -1;
                     // in order to use .Contains()
@@ -443,7 +443,7 @@ namespace HomeMedia_DatabaseManager.Series_Files.Tabs
                         // This matching depends on OnlineSeason.Equals accepting a database
                         // Season. A season with no online counterpart is skipped, and its episodes
                         // are not updated.
-                        if (onlineSeries.Seasons[i].Equals(sDB_2))
+                        if (onlineSeries.Seasons[i].Equals(seasonDB))
                         {
                             onlineSeasonIndex = i;
                             break;
@@ -453,16 +453,16 @@ namespace HomeMedia_DatabaseManager.Series_Files.Tabs
                     {
                         OnlineSeason onlineSeason = onlineSeries.Seasons[onlineSeasonIndex];
 
-                        sDB_2.Number = onlineSeason.Number;
+                        seasonDB.Number = onlineSeason.Number;
 
                         banner = null;
                         if (onlineSeason.Banner.Count > 0)
                         {
                             banner = onlineSeason.Banner[0];
                         }
-                        SeriesDatabase.SaveSeason(sDB_2, sDB_2.Watched, banner);
+                        SeriesDatabase.SaveSeason(seasonDB, seasonDB.Watched, banner);
 
-                        foreach (Episode sDB_3 in sDB_2.Episodes)
+                        foreach (Episode episodeDB in seasonDB.Episodes)
                         {
                             // user cancels scan
                             if (_scan_bw.CancellationPending)
@@ -472,20 +472,20 @@ namespace HomeMedia_DatabaseManager.Series_Files.Tabs
                             }
                             _scan_bw.ReportProgress(1);
 
-                            // in order to use .IndexOf() with the sDB_3.OnlineId as search string
-                            if ((onlineSeasonIndex = onlineSeason.Episodes.IndexOf(new OnlineEpisode(sDB_3.OnlineId))) != -1)
+                            // in order to use .IndexOf() with the episodeDB.OnlineId as search string
+                            if ((onlineSeasonIndex = onlineSeason.Episodes.IndexOf(new OnlineEpisode(episodeDB.OnlineId))) != -1)
                             {
                                 OnlineEpisode onlineEpisode = onlineSeason.Episodes[onlineSeasonIndex];
 
-                                sDB_3.Number = onlineEpisode.EpisodeNumber;
-                                sDB_3.Title = onlineEpisode.EpisodeName;
-                                sDB_3.Plot = onlineEpisode.Overview;
+                                episodeDB.Number = onlineEpisode.EpisodeNumber;
+                                episodeDB.Title = onlineEpisode.EpisodeName;
+                                episodeDB.Plot = onlineEpisode.Overview;
 
-                                if (string.IsNullOrEmpty(sDB_3.BannerPath))
-                                    sDB_3.BannerPath = onlineEpisode.BannerPath;
+                                if (string.IsNullOrEmpty(episodeDB.BannerPath))
+                                    episodeDB.BannerPath = onlineEpisode.BannerPath;
 
-                                Log(string.Format("{0}: {1}x{2} - {3}", Internationalization.Updating_Database, sDB_2.Number, sDB_3.Number, sDB_3.Title), false);
-                                SeriesDatabase.SaveEpisode(sDB_3, sDB_3.Watched, onlineEpisode.BannerPath);
+                                Log(string.Format("{0}: {1}x{2} - {3}", Internationalization.Updating_Database, seasonDB.Number, episodeDB.Number, episodeDB.Title), false);
+                                SeriesDatabase.SaveEpisode(episodeDB, episodeDB.Watched, onlineEpisode.BannerPath);
                             }
                         }
                     }
@@ -587,14 +587,14 @@ namespace HomeMedia_DatabaseManager.Series_Files.Tabs
         {
             GetMatchMakerList();
 
-            StringCollection sc;
+            StringCollection files;
             foreach (string path in _localFolders)
             {
-                if (System.IO.Directory.Exists(path))
+                if (Directory.Exists(path))
                 {
                     // A null from GetFiles means a cancel happened while searching, so the
                     // remaining folders are skipped as well.
-                    if ((sc = GetFiles(path)) == null)
+                    if ((files = GetFiles(path)) == null)
                     {
                         e.Cancel = true;
                         return;
@@ -602,7 +602,7 @@ namespace HomeMedia_DatabaseManager.Series_Files.Tabs
 
                     FileModeEpisodePath fme;
 
-                    foreach (string file in sc)
+                    foreach (string file in files)
                     {
                         // user cancels scan
                         if (_scan_bw.CancellationPending)
@@ -643,7 +643,7 @@ namespace HomeMedia_DatabaseManager.Series_Files.Tabs
         /// </summary>
         StringCollection GetFiles(string path)
         {
-            StringCollection localFolder = new StringCollection();
+            StringCollection foundFiles = new StringCollection();
 
             try
             {
@@ -666,7 +666,7 @@ namespace HomeMedia_DatabaseManager.Series_Files.Tabs
 
                 try
                 {
-                    FileUtil.AddFilesTo(path, extension, ref localFolder);
+                    FileUtil.AddFilesTo(path, extension, ref foundFiles);
                 }
                 catch (Exception ex)
                 {
@@ -675,26 +675,26 @@ namespace HomeMedia_DatabaseManager.Series_Files.Tabs
             }
 
             // With zero files this uses the plural message, for example "0 files".
-            if (localFolder.Count == 1)
+            if (foundFiles.Count == 1)
                 Log(Internationalization.File_Found, false);
             else
             {
                 try
                 {
-                    Log(string.Format(Internationalization.File_Found_Plural, localFolder.Count), false);
+                    Log(string.Format(Internationalization.File_Found_Plural, foundFiles.Count), false);
                 }
                 catch (FormatException x)
                 {
                     ErrorLogger.Log("Internationalization.File_Found_Plural; Not in correct format, see [language].xml file", x);
-                    Log(localFolder.Count + " files found.", false);
+                    Log(foundFiles.Count + " files found.", false);
                 }
             }
 
             // Example: 10 files gives a maximum of 11, so the bar never quite fills for this
             // folder. The progress scale restarts for each folder.
-            UpdateProgressMaximum(localFolder.Count + 1); // + 1 for readability
+            UpdateProgressMaximum(foundFiles.Count + 1); // + 1 for readability
 
-            return localFolder;
+            return foundFiles;
         }
 
         /// <summary>
@@ -1032,15 +1032,15 @@ namespace HomeMedia_DatabaseManager.Series_Files.Tabs
                 return;
             }
 
-            Episode e = new Episode(-1, oEpisode.EpisodeName, oEpisode.EpisodeNumber, path);
-            e.OnlineId = oEpisode.EpisodeId;
-            e.Plot = oEpisode.Overview;
-            e.SeasonId = oSeason.SeasonId;
-            e.BannerPath = oEpisode.BannerPath;
+            Episode episode = new Episode(-1, oEpisode.EpisodeName, oEpisode.EpisodeNumber, path);
+            episode.OnlineId = oEpisode.EpisodeId;
+            episode.Plot = oEpisode.Overview;
+            episode.SeasonId = oSeason.SeasonId;
+            episode.BannerPath = oEpisode.BannerPath;
 
             // The episode is inserted before its season and series exist in the database. This
             // order relies on InsertEpisode accepting ids of parents that are not yet stored.
-            SeriesDatabase.InsertEpisode(e, oEpisode.Series.SeriesId);
+            SeriesDatabase.InsertEpisode(episode, oEpisode.Series.SeriesId);
 
             // check if Season is already in Database. If not add it and if Series is not already in the database add it
             if (!SeriesDatabase.IsSeasonInDatabase(oSeason.SeasonId))
