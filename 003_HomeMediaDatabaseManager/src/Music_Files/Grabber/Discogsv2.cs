@@ -41,8 +41,7 @@ namespace HomeMedia_DatabaseManager.Music_Files.Grabber
         {
             var url = String.Format("{0}/database/search?type={1}&{2}", API_URL, type.ToString(), query);
             var msg = HtmlUtil.GetPageContent(url, Encoding.UTF8);
-            SearchResult serial = serializer.Deserialize<SearchResult>(msg);
-            return serial;
+            return serializer.Deserialize<SearchResult>(msg);
         }
 
         #endregion
@@ -84,26 +83,26 @@ namespace HomeMedia_DatabaseManager.Music_Files.Grabber
         private static OnlineAlbum GetAlbumByUrl(string url)
         {
             String data = HtmlUtil.GetPageContent(url, Encoding.UTF8);
-            var slsz = serializer.Deserialize<Release>(data);
-            if (slsz == null)
+            var release = serializer.Deserialize<Release>(data);
+            if (release == null)
                 return null;
             OnlineAlbum result = new OnlineAlbum();
-            if (slsz.Images != null)
+            if (release.Images != null)
             {
-                foreach (var item in slsz.Images)
+                foreach (var item in release.Images)
                 {
                     result.Covers.Add(item.OriginalUrl);
                     result.Covers_Small.Add(item.ThumbUrl);
                 }
             }
-            result.Title = slsz.Title;
+            result.Title = release.Title;
 
-            if (slsz.Genres != null && slsz.Genres.Count > 0)
-                result.Genre = slsz.Genres[0];
-            result.Released = slsz.Released;
-            if (slsz.Tracklist != null)
+            if (release.Genres != null && release.Genres.Count > 0)
+                result.Genre = release.Genres[0];
+            result.Released = release.Released;
+            if (release.Tracklist != null)
             {
-                foreach (var t in slsz.Tracklist)
+                foreach (var t in release.Tracklist)
                 {
                     OnlineTrack ot = new OnlineTrack() 
                     { 
@@ -222,14 +221,14 @@ namespace HomeMedia_DatabaseManager.Music_Files.Grabber
         {
             string result = String.Empty;
             #region remove unnecessary characters
-            String tmp = name;
-            if (!String.IsNullOrEmpty(tmp))
+            String escapedName = name;
+            if (!String.IsNullOrEmpty(escapedName))
             {
-                tmp = Regex.Replace(tmp, REPLACE_PATTERN, "");
-                tmp = Uri.EscapeDataString(tmp);
+                escapedName = Regex.Replace(escapedName, REPLACE_PATTERN, "");
+                escapedName = Uri.EscapeDataString(escapedName);
             }
             #endregion
-            var search = Search(String.Format("q={0}&per_page=1", tmp), SearchType.artist);
+            var search = Search(String.Format("q={0}&per_page=1", escapedName), SearchType.artist);
             if (search == null || search.Results == null || search.Results.Count == 0)
                 return result;
             PosterCoverResult cr = new PosterCoverResult();
@@ -246,14 +245,14 @@ namespace HomeMedia_DatabaseManager.Music_Files.Grabber
         {
             PosterCoverResult result = new PosterCoverResult();
             #region remove unnecessary characters
-            String tmp = name;
-            if (!String.IsNullOrEmpty(tmp))
+            String escapedName = name;
+            if (!String.IsNullOrEmpty(escapedName))
             {
-                tmp = Regex.Replace(tmp, REPLACE_PATTERN, "");
-                tmp = Uri.EscapeDataString(tmp);
+                escapedName = Regex.Replace(escapedName, REPLACE_PATTERN, "");
+                escapedName = Uri.EscapeDataString(escapedName);
             }
             #endregion
-            var search = Search(String.Format("q={0}&per_page=10", tmp), SearchType.artist);
+            var search = Search(String.Format("q={0}&per_page=10", escapedName), SearchType.artist);
             if (search == null || search.Results == null || search.Results.Count == 0) 
                 return result;
             foreach (var item in search.Results)
