@@ -190,8 +190,8 @@ namespace HomeMedia_DatabaseManager.Dialogs
 
             BackgroundGrabWorker bw = new BackgroundGrabWorker(GlobalSettings.GRAB_INFO_TIMEOUT);
             bw.IsProgressIndeterminate = true;
-            bw.ProgressTitle = HomeMedia_Main.language.Internationalization.Loading_Artists;
-            bw.ProgressLabel = HomeMedia_Main.language.Internationalization.Loading;
+            bw.ProgressTitle = Internationalization.Loading_Artists;
+            bw.ProgressLabel = Internationalization.Loading;
             bw.DoGrabbing += Do_LoadArtistsFromDB;
             bw.GrabbingCompleted += LoadArtistsFromDB_Completed;
             bw.StartGrabbing();
@@ -211,8 +211,8 @@ namespace HomeMedia_DatabaseManager.Dialogs
                 if (!string.IsNullOrEmpty(_musicPath.ParsedArtist))
                 {
                     // A throwaway lookup key built from the parsed name; it is never stored.
-                    Artist a = new Artist(-1, _musicPath.ParsedArtist);
-                    int index = AvailableArtists.IndexOf(a);
+                    Artist artist = new Artist(-1, _musicPath.ParsedArtist);
+                    int index = AvailableArtists.IndexOf(artist);
                     if (index >= 0 && index < AvailableArtists.Count)
                         SelectedArtist = AvailableArtists[index];
                     else
