@@ -170,8 +170,8 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                 if (!musicDatabase.IsConnected) musicDatabase.Connect();
                 List<FileModeMusicPath> allDBFiles = musicDatabase.GetAllTrackFiles();
                 UpdateProgressMaximum(allDBFiles.Count);
-                int deletedCount = 0;
-                foreach (FileModeMusicPath fmP in allDBFiles)
+                int artistId = 0;
+                foreach (FileModeMusicPath dbFile in allDBFiles)
                 {
                     if (_scan_bw.CancellationPending)
                     {
@@ -183,7 +183,7 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
 
                     // The deleted entry stays in allDBFiles. Step 2 only compares files found on
                     // disk, and this file is gone.
-                    if (!File.Exists(fmP.Path))
+                    if (!File.Exists(dbFile.Path))
                     {
                         try
                         {
@@ -191,14 +191,14 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                             // FormatException, and the catch falls back to fixed English text. The
                             // same pattern guards the other String.Format calls on
                             // Internationalization strings.
-                            Log(String.Format(Internationalization.Delete_From_Database, fmP.Path), false);
+                            Log(String.Format(Internationalization.Delete_From_Database, dbFile.Path), false);
                         }
                         catch (FormatException fe)
                         {
                             ErrorLogger.Log("Internationalization.Delete_From_Database; Not in correct format, see [language].xml file", fe);
-                            Log(String.Format("Deleting {0} from database", fmP.Path), false);
+                            Log(String.Format("Deleting {0} from database", dbFile.Path), false);
                         }
-                        musicDatabase.DeleteTrack(fmP.Path, out deletedCount);
+                        musicDatabase.DeleteTrack(dbFile.Path, out artistId);
                     }
                 }
 
