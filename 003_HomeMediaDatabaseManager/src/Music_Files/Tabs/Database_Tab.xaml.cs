@@ -373,13 +373,13 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                 if (track == null || album == null || artist == null)
                     return;
 
-                int ai = AllArtists.IndexOf(artist);
-                if (0 <= ai && ai < AllArtists.Count)
+                int artistIndex = AllArtists.IndexOf(artist);
+                if (0 <= artistIndex && artistIndex < AllArtists.Count)
                 {
-                    int ali = AllArtists[ai].Albums.IndexOf(album);
-                    if (0 <= ali && ali < AllArtists[ai].Count)
+                    int albumIndex = AllArtists[artistIndex].Albums.IndexOf(album);
+                    if (0 <= albumIndex && albumIndex < AllArtists[artistIndex].Count)
                     {
-                        AllArtists[ai].Albums[ali].Tracks.Add(track);
+                        AllArtists[artistIndex].Albums[albumIndex].Tracks.Add(track);
 
                         if (IsAlbumSelected && CurrentAlbum.Id == album.Id)
                         {
@@ -388,30 +388,30 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                     }
                     else
                     {
-                        AllArtists[ai].Albums.Add(album);
+                        AllArtists[artistIndex].Albums.Add(album);
 
-                        int gi;
-                        if ((gi = AllGenres.IndexOf(album.Genre)) == -1)
+                        int genreIndex;
+                        if ((genreIndex = AllGenres.IndexOf(album.Genre)) == -1)
                         {
                             AllGenres.Add(album.Genre);
                             album.Genre.Count++;
                         }
                         else
-                            AllGenres[gi].Count++;
+                            AllGenres[genreIndex].Count++;
                     }
                 }
                 else
                 {
                     AllArtists.Add(artist);
 
-                    int gi;
-                    if ((gi = AllGenres.IndexOf(album.Genre)) == -1)
+                    int genreIndex;
+                    if ((genreIndex = AllGenres.IndexOf(album.Genre)) == -1)
                     {
                         AllGenres.Add(album.Genre);
                         album.Genre.Count++;
                     }
                     else
-                        AllGenres[gi].Count++;
+                        AllGenres[genreIndex].Count++;
                 }
             }
             catch (Exception e)
@@ -438,25 +438,25 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                         {
                             // The probe carries only the Id, so IndexOf finds the artist only if
                             // Artist equality compares Ids.
-                            Artist tmp = new Artist() { Id = artistId };
-                            int ai = AllArtists.IndexOf(tmp);
-                            if (0 <= ai && ai < AllArtists.Count)
+                            Artist artist = new Artist() { Id = artistId };
+                            int artistIndex = AllArtists.IndexOf(artist);
+                            if (0 <= artistIndex && artistIndex < AllArtists.Count)
                             {
-                                tmp = AllArtists[ai];
-                                int ali = -1;
-                                for (int i = 0; i < tmp.Count; i++)
+                                artist = AllArtists[artistIndex];
+                                int albumIndex = -1;
+                                for (int i = 0; i < artist.Count; i++)
                                 {
-                                    if (tmp.Albums[i].Id.Equals(track.AlbumId))
+                                    if (artist.Albums[i].Id.Equals(track.AlbumId))
                                     {
-                                        ali = i;
+                                        albumIndex = i;
                                         break;
                                     }
                                 }
 
-                                if (0 <= ali && ali < tmp.Count)
+                                if (0 <= albumIndex && albumIndex < artist.Count)
                                 {
-                                    Album tmpAlbum = tmp.Albums[ali];
-                                    tmpAlbum.Tracks.Remove(track);
+                                    Album album = artist.Albums[albumIndex];
+                                    album.Tracks.Remove(track);
                                     Dispatcher.Invoke(new Action(() =>
                                     {
                                         if (IsAlbumSelected && CurrentAlbum.Id == track.AlbumId)
@@ -465,19 +465,19 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                                         }
                                     }));
 
-                                    if (tmpAlbum.Count <= 0)
+                                    if (album.Count <= 0)
                                     {
-                                        CheckGenreList(tmpAlbum.Genre);
+                                        CheckGenreList(album.Genre);
                                         Dispatcher.Invoke(new Action(() =>
                                         {
-                                            tmp.Albums.Remove(tmpAlbum);
+                                            artist.Albums.Remove(album);
                                         }));
 
-                                        if (tmp.Count <= 0)
+                                        if (artist.Count <= 0)
                                         {
                                             Dispatcher.Invoke(new Action(() =>
                                             {
-                                                AllArtists.Remove(tmp);
+                                                AllArtists.Remove(artist);
                                             }));
                                         }
                                     }
