@@ -975,26 +975,26 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                         {
                             //remove old one, add new one!
                             int index = -1;
-                            // oldOne receives the entry matching the newly chosen genre, and index
+                            // newGenre receives the entry matching the newly chosen genre, and index
                             // the position of the previous genre. The first gains a use; the
                             // second loses one and is dropped at zero.
-                            Genre oldOne = null;
+                            Genre newGenre = null;
 
                             for (int i = 0; i < AllGenres.Count; i++)
                             {
-                                Genre tmp = AllGenres[i];
-                                if (tmp.Id == CurrentAlbum.Genre.Id)
-                                    oldOne = tmp;
-                                else if (tmp.Id == _actualCurrentAlbum.Genre.Id)
+                                Genre genre = AllGenres[i];
+                                if (genre.Id == CurrentAlbum.Genre.Id)
+                                    newGenre = genre;
+                                else if (genre.Id == _actualCurrentAlbum.Genre.Id)
                                     index = i;
 
-                                if (index != -1 && oldOne != null)
+                                if (index != -1 && newGenre != null)
                                     break;
                             }
 
-                            if (oldOne != null)
+                            if (newGenre != null)
                             {
-                                oldOne.Count++;
+                                newGenre.Count++;
                                 if (0 <= index && index < AllGenres.Count)
                                 {
                                     AllGenres[index].Count--;
@@ -1027,11 +1027,11 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                         // _actualCurrentAlbum at the target lets SaveAlbum_Completed drop the old
                         // node and select the target.
                         Album other_album = null;
-                        foreach (Album tmp in currentArtist.Albums)
+                        foreach (Album album in currentArtist.Albums)
                         {
-                            if (other[0].Id == tmp.Id)
+                            if (other[0].Id == album.Id)
                             {
-                                other_album = tmp;
+                                other_album = album;
                                 break;
                             }
                         }
@@ -1158,11 +1158,11 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                     else
                     {
                         Album other_album = null;
-                        foreach (Album tmp in currentArtist.Albums)
+                        foreach (Album album in currentArtist.Albums)
                         {
-                            if (other[0].Id == tmp.Id)
+                            if (other[0].Id == album.Id)
                             {
-                                other_album = tmp;
+                                other_album = album;
                                 break;
                             }
                         }
@@ -1613,7 +1613,7 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                                 continue;
                             }
 
-                            int artistLeft = artist.Count;
+                            int albumsLeft = artist.Count;
                             // Count is read on each pass because the loop removes albums from this
                             // same list.
                             for (int albumIndex = 0; albumIndex < artist.Albums.Count; albumIndex++)
@@ -1640,13 +1640,13 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                                     // Removed from the tree on the UI thread before the database
                                     // delete.
                                     MusicDatabase.DeleteAlbum(album.Id, album.ArtistId, true);
-                                    artistLeft--;
+                                    albumsLeft--;
                                     albumIndex--; // after removing album, next one will have index of the current
                                 }
                             }
 
                             // All albums of the artist were removed, so the artist is gone too
-                            if (artistLeft <= 0)
+                            if (albumsLeft <= 0)
                             {
                                 // All of the artist's albums had this genre, so the artist goes
                                 // too.
