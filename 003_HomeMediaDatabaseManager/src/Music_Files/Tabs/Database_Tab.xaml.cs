@@ -569,9 +569,9 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                     // fixed English filter is used instead.
                     ofd.Filter = string.Format("{0} (*.jpg, *jpeg)|*.jpg; *.jpeg|{1} (*.*)|*.*", Internationalization.JPG_File_Filter, Internationalization.All_File_Filter);
                 }
-                catch (ArgumentException a)
+                catch (ArgumentException ex)
                 {
-                    ErrorLogger.Log("Internationalization.JPG_File_Filter; Not in correct format, see [language].xml file", a);
+                    ErrorLogger.Log("Internationalization.JPG_File_Filter; Not in correct format, see [language].xml file", ex);
                     ofd.Filter = "JPEG Image (*.jpg, *jpeg)|*.jpg; *.jpeg|All Files (*.*)|*.*";
                 }
 
@@ -614,9 +614,9 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                 {
                     ofd.Filter = string.Format("{0} (*.jpg, *jpeg)|*.jpg; *.jpeg|{1} (*.*)|*.*", Internationalization.JPG_File_Filter, Internationalization.All_File_Filter);
                 }
-                catch (ArgumentException a)
+                catch (ArgumentException ex)
                 {
-                    ErrorLogger.Log("Internationalization.JPG_File_Filter; Not in correct format, see [language].xml file", a);
+                    ErrorLogger.Log("Internationalization.JPG_File_Filter; Not in correct format, see [language].xml file", ex);
                     ofd.Filter = "JPEG Image (*.jpg, *jpeg)|*.jpg; *.jpeg|All Files (*.*)|*.*";
                 }
 
@@ -1756,17 +1756,17 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                 // The value is checked as it would read after the keystroke: the selected text is
                 // cut out and the input is appended at the end. With nothing selected, IndexOf
                 // returns 0 and Remove removes nothing.
-                int ci = tb.Text.IndexOf(tb.SelectedText);
-                string ss = tb.Text;
-                if (ci >= 0)
-                    ss = ss.Remove(ci, tb.SelectedText.Length);
-                ss += e.Text;
+                int index = tb.Text.IndexOf(tb.SelectedText);
+                string text = tb.Text;
+                if (index >= 0)
+                    text = text.Remove(index, tb.SelectedText.Length);
+                text += e.Text;
 
                 double d;
                 // A typed '.' is read as the culture's decimal separator, so '7.5' parses
                 // whichever separator the culture uses. Values above 10 are refused: '9.5' passes,
                 // '10.5' does not.
-                e.Handled = !double.TryParse(ss.Replace(".", System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator), out d) || d > 10;
+                e.Handled = !double.TryParse(text.Replace(".", System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator), out d) || d > 10;
             }
             catch (Exception ex)
             {
@@ -1867,7 +1867,7 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                 // dialog cancels the edit.
                 if (track_path.Equals(e.Column))
                 {
-                    Microsoft.Win32.OpenFileDialog openFileDialog1 = new Microsoft.Win32.OpenFileDialog();
+                    Microsoft.Win32.OpenFileDialog ofd = new Microsoft.Win32.OpenFileDialog();
                     string audioFormats = "";
                     // Extensions are stored as patterns with a leading '*', such as '*.mp3', and
                     // joined into '*.mp3; *.flac; ' for the filter.
@@ -1877,19 +1877,19 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                     {
                         // Filter throws ArgumentException when the localized label breaks the
                         // 'label|pattern' pairs; the catch falls back to fixed English labels.
-                        openFileDialog1.Filter = (audioFormats != "" ? string.Format("{0}|{1}|", Internationalization.Audio_File_Filter, audioFormats) : "")
+                        ofd.Filter = (audioFormats != "" ? string.Format("{0}|{1}|", Internationalization.Audio_File_Filter, audioFormats) : "")
                             + string.Format("{0} (*.*)|*.*", Internationalization.All_File_Filter);
                     }
-                    catch (ArgumentException a)
+                    catch (ArgumentException ex)
                     {
-                        ErrorLogger.Log("Internationalization.Audio_File_Filter; Not in correct format, see [language].xml file", a);
-                        openFileDialog1.Filter = (audioFormats != "" ? string.Format("Common Audio Files|{0}|", audioFormats) : "")
+                        ErrorLogger.Log("Internationalization.Audio_File_Filter; Not in correct format, see [language].xml file", ex);
+                        ofd.Filter = (audioFormats != "" ? string.Format("Common Audio Files|{0}|", audioFormats) : "")
                             + "All Files (*.*)|*.*";
                     }
 
-                    if (openFileDialog1.ShowDialog() ?? false)
+                    if (ofd.ShowDialog() ?? false)
                     {
-                        string path = openFileDialog1.FileName;
+                        string path = ofd.FileName;
                         Track track = (Track)e.Row.Item;
 
                         // A path already in the grid is refused. A path the album stored before is
@@ -1947,15 +1947,15 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
 
         private void TrackList_CellEditEnding(object sender, DataGridCellEditEndingEventArgs e)
         {
-            Track tmp = e.Row.Item as Track;
-            if (CurrentAlbum == null || tmp == null)
+            Track track = e.Row.Item as Track;
+            if (CurrentAlbum == null || track == null)
                 return;
 
             // New rows arrive with AlbumId 0 and are tied to the album being edited. For an album
             // not yet stored, Do_InsertAlbum sets the real Id when it inserts the tracks.
-            if (tmp.AlbumId == 0)
+            if (track.AlbumId == 0)
             {
-                tmp.AlbumId = CurrentAlbum.Id;
+                track.AlbumId = CurrentAlbum.Id;
             }
         }
 
@@ -1969,15 +1969,15 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
 
                 try
                 {
-                    DataGrid tv = sender as DataGrid;
-                    if(tv == null)
+                    DataGrid trackList = sender as DataGrid;
+                    if(trackList == null)
                         return;
 
-                    Point point = e.GetPosition(tv);
+                    Point point = e.GetPosition(trackList);
 
                     // The scroll commands are sent to the first row container and route up to the
                     // scroll viewer. With no rows there is no container and no scrolling.
-                    IInputElement scrollbar = tv.ItemContainerGenerator.ContainerFromIndex(0) as IInputElement;
+                    IInputElement scrollbar = trackList.ItemContainerGenerator.ContainerFromIndex(0) as IInputElement;
                     // Scrolling starts within the scrollbar size plus 10 px of an edge; with a 17
                     // px bar that is 27 px.
                     double hsh = SystemParameters.HorizontalScrollBarHeight + 10;
@@ -1986,11 +1986,11 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                     {
                         if (point.Y < hsh)
                             System.Windows.Controls.Primitives.ScrollBar.LineUpCommand.Execute(null, scrollbar);
-                        else if (point.Y > tv.ActualHeight - hsh)
+                        else if (point.Y > trackList.ActualHeight - hsh)
                             System.Windows.Controls.Primitives.ScrollBar.LineDownCommand.Execute(null, scrollbar);
                         if (point.X < hsw)
                             System.Windows.Controls.Primitives.ScrollBar.LineLeftCommand.Execute(null, scrollbar);
-                        else if (point.X > tv.ActualWidth - hsw)
+                        else if (point.X > trackList.ActualWidth - hsw)
                             System.Windows.Controls.Primitives.ScrollBar.LineRightCommand.Execute(null, scrollbar);
                     }
                 }
@@ -2076,26 +2076,26 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
 
                                         // -1 marks a track not yet stored; it is written when the
                                         // album is saved.
-                                        Track tmp = new Track(-1, mp.ParsedTrackTitle, mp.Path);
-                                        tmp.AlbumId = CurrentAlbum.Id;
-                                        tmp.Disc = mp.ParsedDisc;
-                                        tmp.Duration = mp.ParsedDuration;
-                                        tmp.Number = mp.ParsedTrack;
-                                        tmp.Title = mp.ParsedTrackTitle;
+                                        Track track = new Track(-1, mp.ParsedTrackTitle, mp.Path);
+                                        track.AlbumId = CurrentAlbum.Id;
+                                        track.Disc = mp.ParsedDisc;
+                                        track.Duration = mp.ParsedDuration;
+                                        track.Number = mp.ParsedTrack;
+                                        track.Title = mp.ParsedTrackTitle;
 
-                                        string imgCF;
+                                        string coverFile;
                                         bool replaceCover = (string.IsNullOrWhiteSpace(CoverPath) || !File.Exists(CoverPath));
-                                        bool isTmp = mp.GetParsedCover(out imgCF);
+                                        bool isTmp = mp.GetParsedCover(out coverFile);
 
                                         // The grid and the cover are bound, so they change on the
                                         // UI thread.
                                         Dispatcher.Invoke(new Action(() =>
                                             {
-                                                CurrentTracks.Add(tmp);
-                                                trackList.ScrollIntoView(tmp);
-                                                if (replaceCover && !string.IsNullOrWhiteSpace(imgCF))
+                                                CurrentTracks.Add(track);
+                                                trackList.ScrollIntoView(track);
+                                                if (replaceCover && !string.IsNullOrWhiteSpace(coverFile))
                                                 {
-                                                    CoverPath = imgCF;
+                                                    CoverPath = coverFile;
                                                     // Must follow the CoverPath assignment, which resets
                                                     // the flag.
                                                     _isTempCoverFile = isTmp;
