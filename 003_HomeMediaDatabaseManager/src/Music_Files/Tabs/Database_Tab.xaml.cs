@@ -2487,23 +2487,23 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                     return null;
 
                 int index = -1;
-                Album tmp = new Album(-1, mp.ParsedAlbum);
-                if ((index = artist.Albums.IndexOf(tmp)) != -1)
+                Album album = new Album(-1, mp.ParsedAlbum);
+                if ((index = artist.Albums.IndexOf(album)) != -1)
                 {
-                    tmp = artist.Albums[index];
+                    album = artist.Albums[index];
                 }
                 else
                 {
-                    tmp.Year = mp.ParsedYear;
-                    tmp.ArtistId = artist.Id;
-                    tmp.Genre = GetGenre(mp.ParsedGenres);
+                    album.Year = mp.ParsedYear;
+                    album.ArtistId = artist.Id;
+                    album.Genre = GetGenre(mp.ParsedGenres);
                     // Genre.Count tracks how many albums use the genre; a new album adds one.
-                    tmp.Genre.Count++;
+                    album.Genre.Count++;
                     string newCover;
                     bool isTmp = mp.GetParsedCover(out newCover);
-                    tmp.CoverPath = newCover;
+                    album.CoverPath = newCover;
                     
-                    if (string.IsNullOrEmpty(tmp.CoverPath))
+                    if (string.IsNullOrEmpty(album.CoverPath))
                     {
                         bool grabbingFinished = false;
                         // True once the signal is closed; a later Set is skipped.
@@ -2515,14 +2515,14 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                         {                        
                             try
                             {
-                                OnlineAlbum onlineAlbum = Discogsv2.GetAlbum(artist.Name, tmp.Title);
+                                OnlineAlbum onlineAlbum = Discogsv2.GetAlbum(artist.Name, album.Title);
                                 if (onlineAlbum != null && onlineAlbum.Covers.Count > 0)
                                 {
-                                    tmp.CoverPath = onlineAlbum.Covers[0];
+                                    album.CoverPath = onlineAlbum.Covers[0];
                                     // The online year is used only when the tags gave none.
-                                    if (tmp.Year == 0)
+                                    if (album.Year == 0)
                                     {
-                                        tmp.Year = onlineAlbum.Year;
+                                        album.Year = onlineAlbum.Year;
                                     }
                                 }
                                 grabbingFinished = true;
@@ -2556,18 +2556,18 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
 
                     // The album needs its database Id before tracks can reference it;
                     // AddFiletoAlbum ignores albums with a negative Id.
-                    MusicDatabase.InsertAlbum(tmp);
+                    MusicDatabase.InsertAlbum(album);
                     // The tag cover is deleted only after the insert has used it.
                     if (isTmp && !FileUtil.DeleteTempFile(newCover))
                         ErrorLogger.LogWarning("Database_Tab.AddFileToArtist(m,a);\nCouldn't delete temporary file: " + newCover);
                     Dispatcher.Invoke(new Action(() =>
                         {
-                            artist.Albums.Add(tmp);
+                            artist.Albums.Add(album);
                         }));
                 }
 
-                AddFiletoAlbum(mp, tmp);
-                return tmp;
+                AddFiletoAlbum(mp, album);
+                return album;
             }
             catch (Exception ex)
             {
@@ -2584,16 +2584,16 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                 if (album == null || album.Id < 0)
                     return;
 
-                Track tmp = new Track(-1, mp.ParsedTrackTitle, mp.Path);
-                tmp.Disc = mp.ParsedDisc;
-                tmp.Duration = mp.ParsedDuration;
-                tmp.Number = mp.ParsedTrack;
-                tmp.AlbumId = album.Id;
+                Track track = new Track(-1, mp.ParsedTrackTitle, mp.Path);
+                track.Disc = mp.ParsedDisc;
+                track.Duration = mp.ParsedDuration;
+                track.Number = mp.ParsedTrack;
+                track.AlbumId = album.Id;
                 // Stored first, then added to the bound collection on the UI thread.
-                MusicDatabase.InsertTrack(tmp);
+                MusicDatabase.InsertTrack(track);
                 Dispatcher.Invoke(new Action(() =>
                     {
-                        album.Tracks.Add(tmp);
+                        album.Tracks.Add(track);
                     }));
             }
             catch (Exception ex)
@@ -2625,10 +2625,10 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                     {
                         // The source artist is fetched before the move so the completion handler
                         // can find its node and drop the merged album from it.
-                        Artist a = MusicDatabase.GetArtist(draggedAlbum.ArtistId);
+                        Artist sourceArtist = MusicDatabase.GetArtist(draggedAlbum.ArtistId);
                         MusicDatabase.MoveTracksToAlbum(draggedAlbum, droppedAlbum);
                         CheckGenreList(draggedAlbum.Genre);
-                        e.Result = a;
+                        e.Result = sourceArtist;
                     }
                     catch (Exception ex)
                     {
