@@ -373,13 +373,13 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                 if (track == null || album == null || artist == null)
                     return;
 
-                int ai = AllArtists.IndexOf(artist);
-                if (0 <= ai && ai < AllArtists.Count)
+                int artistIndex = AllArtists.IndexOf(artist);
+                if (0 <= artistIndex && artistIndex < AllArtists.Count)
                 {
-                    int ali = AllArtists[ai].Albums.IndexOf(album);
-                    if (0 <= ali && ali < AllArtists[ai].Count)
+                    int albumIndex = AllArtists[artistIndex].Albums.IndexOf(album);
+                    if (0 <= albumIndex && albumIndex < AllArtists[artistIndex].Count)
                     {
-                        AllArtists[ai].Albums[ali].Tracks.Add(track);
+                        AllArtists[artistIndex].Albums[albumIndex].Tracks.Add(track);
 
                         if (IsAlbumSelected && CurrentAlbum.Id == album.Id)
                         {
@@ -388,30 +388,30 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                     }
                     else
                     {
-                        AllArtists[ai].Albums.Add(album);
+                        AllArtists[artistIndex].Albums.Add(album);
 
-                        int gi;
-                        if ((gi = AllGenres.IndexOf(album.Genre)) == -1)
+                        int genreIndex;
+                        if ((genreIndex = AllGenres.IndexOf(album.Genre)) == -1)
                         {
                             AllGenres.Add(album.Genre);
                             album.Genre.Count++;
                         }
                         else
-                            AllGenres[gi].Count++;
+                            AllGenres[genreIndex].Count++;
                     }
                 }
                 else
                 {
                     AllArtists.Add(artist);
 
-                    int gi;
-                    if ((gi = AllGenres.IndexOf(album.Genre)) == -1)
+                    int genreIndex;
+                    if ((genreIndex = AllGenres.IndexOf(album.Genre)) == -1)
                     {
                         AllGenres.Add(album.Genre);
                         album.Genre.Count++;
                     }
                     else
-                        AllGenres[gi].Count++;
+                        AllGenres[genreIndex].Count++;
                 }
             }
             catch (Exception e)
@@ -438,25 +438,25 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                         {
                             // The probe carries only the Id, so IndexOf finds the artist only if
                             // Artist equality compares Ids.
-                            Artist tmp = new Artist() { Id = artistId };
-                            int ai = AllArtists.IndexOf(tmp);
-                            if (0 <= ai && ai < AllArtists.Count)
+                            Artist artist = new Artist() { Id = artistId };
+                            int artistIndex = AllArtists.IndexOf(artist);
+                            if (0 <= artistIndex && artistIndex < AllArtists.Count)
                             {
-                                tmp = AllArtists[ai];
-                                int ali = -1;
-                                for (int i = 0; i < tmp.Count; i++)
+                                artist = AllArtists[artistIndex];
+                                int albumIndex = -1;
+                                for (int i = 0; i < artist.Count; i++)
                                 {
-                                    if (tmp.Albums[i].Id.Equals(track.AlbumId))
+                                    if (artist.Albums[i].Id.Equals(track.AlbumId))
                                     {
-                                        ali = i;
+                                        albumIndex = i;
                                         break;
                                     }
                                 }
 
-                                if (0 <= ali && ali < tmp.Count)
+                                if (0 <= albumIndex && albumIndex < artist.Count)
                                 {
-                                    Album tmpAlbum = tmp.Albums[ali];
-                                    tmpAlbum.Tracks.Remove(track);
+                                    Album album = artist.Albums[albumIndex];
+                                    album.Tracks.Remove(track);
                                     Dispatcher.Invoke(new Action(() =>
                                     {
                                         if (IsAlbumSelected && CurrentAlbum.Id == track.AlbumId)
@@ -465,19 +465,19 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                                         }
                                     }));
 
-                                    if (tmpAlbum.Count <= 0)
+                                    if (album.Count <= 0)
                                     {
-                                        CheckGenreList(tmpAlbum.Genre);
+                                        CheckGenreList(album.Genre);
                                         Dispatcher.Invoke(new Action(() =>
                                         {
-                                            tmp.Albums.Remove(tmpAlbum);
+                                            artist.Albums.Remove(album);
                                         }));
 
-                                        if (tmp.Count <= 0)
+                                        if (artist.Count <= 0)
                                         {
                                             Dispatcher.Invoke(new Action(() =>
                                             {
-                                                AllArtists.Remove(tmp);
+                                                AllArtists.Remove(artist);
                                             }));
                                         }
                                     }
@@ -569,9 +569,9 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                     // fixed English filter is used instead.
                     ofd.Filter = string.Format("{0} (*.jpg, *jpeg)|*.jpg; *.jpeg|{1} (*.*)|*.*", Internationalization.JPG_File_Filter, Internationalization.All_File_Filter);
                 }
-                catch (ArgumentException a)
+                catch (ArgumentException ex)
                 {
-                    ErrorLogger.Log("Internationalization.JPG_File_Filter; Not in correct format, see [language].xml file", a);
+                    ErrorLogger.Log("Internationalization.JPG_File_Filter; Not in correct format, see [language].xml file", ex);
                     ofd.Filter = "JPEG Image (*.jpg, *jpeg)|*.jpg; *.jpeg|All Files (*.*)|*.*";
                 }
 
@@ -614,9 +614,9 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                 {
                     ofd.Filter = string.Format("{0} (*.jpg, *jpeg)|*.jpg; *.jpeg|{1} (*.*)|*.*", Internationalization.JPG_File_Filter, Internationalization.All_File_Filter);
                 }
-                catch (ArgumentException a)
+                catch (ArgumentException ex)
                 {
-                    ErrorLogger.Log("Internationalization.JPG_File_Filter; Not in correct format, see [language].xml file", a);
+                    ErrorLogger.Log("Internationalization.JPG_File_Filter; Not in correct format, see [language].xml file", ex);
                     ofd.Filter = "JPEG Image (*.jpg, *jpeg)|*.jpg; *.jpeg|All Files (*.*)|*.*";
                 }
 
@@ -975,26 +975,26 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                         {
                             //remove old one, add new one!
                             int index = -1;
-                            // oldOne receives the entry matching the newly chosen genre, and index
+                            // newGenre receives the entry matching the newly chosen genre, and index
                             // the position of the previous genre. The first gains a use; the
                             // second loses one and is dropped at zero.
-                            Genre oldOne = null;
+                            Genre newGenre = null;
 
                             for (int i = 0; i < AllGenres.Count; i++)
                             {
-                                Genre tmp = AllGenres[i];
-                                if (tmp.Id == CurrentAlbum.Genre.Id)
-                                    oldOne = tmp;
-                                else if (tmp.Id == _actualCurrentAlbum.Genre.Id)
+                                Genre genre = AllGenres[i];
+                                if (genre.Id == CurrentAlbum.Genre.Id)
+                                    newGenre = genre;
+                                else if (genre.Id == _actualCurrentAlbum.Genre.Id)
                                     index = i;
 
-                                if (index != -1 && oldOne != null)
+                                if (index != -1 && newGenre != null)
                                     break;
                             }
 
-                            if (oldOne != null)
+                            if (newGenre != null)
                             {
-                                oldOne.Count++;
+                                newGenre.Count++;
                                 if (0 <= index && index < AllGenres.Count)
                                 {
                                     AllGenres[index].Count--;
@@ -1027,11 +1027,11 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                         // _actualCurrentAlbum at the target lets SaveAlbum_Completed drop the old
                         // node and select the target.
                         Album other_album = null;
-                        foreach (Album tmp in currentArtist.Albums)
+                        foreach (Album album in currentArtist.Albums)
                         {
-                            if (other[0].Id == tmp.Id)
+                            if (other[0].Id == album.Id)
                             {
-                                other_album = tmp;
+                                other_album = album;
                                 break;
                             }
                         }
@@ -1158,11 +1158,11 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                     else
                     {
                         Album other_album = null;
-                        foreach (Album tmp in currentArtist.Albums)
+                        foreach (Album album in currentArtist.Albums)
                         {
-                            if (other[0].Id == tmp.Id)
+                            if (other[0].Id == album.Id)
                             {
-                                other_album = tmp;
+                                other_album = album;
                                 break;
                             }
                         }
@@ -1613,7 +1613,7 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                                 continue;
                             }
 
-                            int artistLeft = artist.Count;
+                            int albumsLeft = artist.Count;
                             // Count is read on each pass because the loop removes albums from this
                             // same list.
                             for (int albumIndex = 0; albumIndex < artist.Albums.Count; albumIndex++)
@@ -1640,13 +1640,13 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                                     // Removed from the tree on the UI thread before the database
                                     // delete.
                                     MusicDatabase.DeleteAlbum(album.Id, album.ArtistId, true);
-                                    artistLeft--;
+                                    albumsLeft--;
                                     albumIndex--; // after removing album, next one will have index of the current
                                 }
                             }
 
                             // All albums of the artist were removed, so the artist is gone too
-                            if (artistLeft <= 0)
+                            if (albumsLeft <= 0)
                             {
                                 // All of the artist's albums had this genre, so the artist goes
                                 // too.
@@ -1756,17 +1756,17 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                 // The value is checked as it would read after the keystroke: the selected text is
                 // cut out and the input is appended at the end. With nothing selected, IndexOf
                 // returns 0 and Remove removes nothing.
-                int ci = tb.Text.IndexOf(tb.SelectedText);
-                string ss = tb.Text;
-                if (ci >= 0)
-                    ss = ss.Remove(ci, tb.SelectedText.Length);
-                ss += e.Text;
+                int index = tb.Text.IndexOf(tb.SelectedText);
+                string text = tb.Text;
+                if (index >= 0)
+                    text = text.Remove(index, tb.SelectedText.Length);
+                text += e.Text;
 
                 double d;
                 // A typed '.' is read as the culture's decimal separator, so '7.5' parses
                 // whichever separator the culture uses. Values above 10 are refused: '9.5' passes,
                 // '10.5' does not.
-                e.Handled = !double.TryParse(ss.Replace(".", System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator), out d) || d > 10;
+                e.Handled = !double.TryParse(text.Replace(".", System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator), out d) || d > 10;
             }
             catch (Exception ex)
             {
@@ -1867,7 +1867,7 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                 // dialog cancels the edit.
                 if (track_path.Equals(e.Column))
                 {
-                    Microsoft.Win32.OpenFileDialog openFileDialog1 = new Microsoft.Win32.OpenFileDialog();
+                    Microsoft.Win32.OpenFileDialog ofd = new Microsoft.Win32.OpenFileDialog();
                     string audioFormats = "";
                     // Extensions are stored as patterns with a leading '*', such as '*.mp3', and
                     // joined into '*.mp3; *.flac; ' for the filter.
@@ -1877,19 +1877,19 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                     {
                         // Filter throws ArgumentException when the localized label breaks the
                         // 'label|pattern' pairs; the catch falls back to fixed English labels.
-                        openFileDialog1.Filter = (audioFormats != "" ? string.Format("{0}|{1}|", Internationalization.Audio_File_Filter, audioFormats) : "")
+                        ofd.Filter = (audioFormats != "" ? string.Format("{0}|{1}|", Internationalization.Audio_File_Filter, audioFormats) : "")
                             + string.Format("{0} (*.*)|*.*", Internationalization.All_File_Filter);
                     }
-                    catch (ArgumentException a)
+                    catch (ArgumentException ex)
                     {
-                        ErrorLogger.Log("Internationalization.Audio_File_Filter; Not in correct format, see [language].xml file", a);
-                        openFileDialog1.Filter = (audioFormats != "" ? string.Format("Common Audio Files|{0}|", audioFormats) : "")
+                        ErrorLogger.Log("Internationalization.Audio_File_Filter; Not in correct format, see [language].xml file", ex);
+                        ofd.Filter = (audioFormats != "" ? string.Format("Common Audio Files|{0}|", audioFormats) : "")
                             + "All Files (*.*)|*.*";
                     }
 
-                    if (openFileDialog1.ShowDialog() ?? false)
+                    if (ofd.ShowDialog() ?? false)
                     {
-                        string path = openFileDialog1.FileName;
+                        string path = ofd.FileName;
                         Track track = (Track)e.Row.Item;
 
                         // A path already in the grid is refused. A path the album stored before is
@@ -1947,15 +1947,15 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
 
         private void TrackList_CellEditEnding(object sender, DataGridCellEditEndingEventArgs e)
         {
-            Track tmp = e.Row.Item as Track;
-            if (CurrentAlbum == null || tmp == null)
+            Track track = e.Row.Item as Track;
+            if (CurrentAlbum == null || track == null)
                 return;
 
             // New rows arrive with AlbumId 0 and are tied to the album being edited. For an album
             // not yet stored, Do_InsertAlbum sets the real Id when it inserts the tracks.
-            if (tmp.AlbumId == 0)
+            if (track.AlbumId == 0)
             {
-                tmp.AlbumId = CurrentAlbum.Id;
+                track.AlbumId = CurrentAlbum.Id;
             }
         }
 
@@ -1969,15 +1969,15 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
 
                 try
                 {
-                    DataGrid tv = sender as DataGrid;
-                    if(tv == null)
+                    DataGrid trackList = sender as DataGrid;
+                    if(trackList == null)
                         return;
 
-                    Point point = e.GetPosition(tv);
+                    Point point = e.GetPosition(trackList);
 
                     // The scroll commands are sent to the first row container and route up to the
                     // scroll viewer. With no rows there is no container and no scrolling.
-                    IInputElement scrollbar = tv.ItemContainerGenerator.ContainerFromIndex(0) as IInputElement;
+                    IInputElement scrollbar = trackList.ItemContainerGenerator.ContainerFromIndex(0) as IInputElement;
                     // Scrolling starts within the scrollbar size plus 10 px of an edge; with a 17
                     // px bar that is 27 px.
                     double hsh = SystemParameters.HorizontalScrollBarHeight + 10;
@@ -1986,11 +1986,11 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                     {
                         if (point.Y < hsh)
                             System.Windows.Controls.Primitives.ScrollBar.LineUpCommand.Execute(null, scrollbar);
-                        else if (point.Y > tv.ActualHeight - hsh)
+                        else if (point.Y > trackList.ActualHeight - hsh)
                             System.Windows.Controls.Primitives.ScrollBar.LineDownCommand.Execute(null, scrollbar);
                         if (point.X < hsw)
                             System.Windows.Controls.Primitives.ScrollBar.LineLeftCommand.Execute(null, scrollbar);
-                        else if (point.X > tv.ActualWidth - hsw)
+                        else if (point.X > trackList.ActualWidth - hsw)
                             System.Windows.Controls.Primitives.ScrollBar.LineRightCommand.Execute(null, scrollbar);
                     }
                 }
@@ -2076,26 +2076,26 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
 
                                         // -1 marks a track not yet stored; it is written when the
                                         // album is saved.
-                                        Track tmp = new Track(-1, mp.ParsedTrackTitle, mp.Path);
-                                        tmp.AlbumId = CurrentAlbum.Id;
-                                        tmp.Disc = mp.ParsedDisc;
-                                        tmp.Duration = mp.ParsedDuration;
-                                        tmp.Number = mp.ParsedTrack;
-                                        tmp.Title = mp.ParsedTrackTitle;
+                                        Track track = new Track(-1, mp.ParsedTrackTitle, mp.Path);
+                                        track.AlbumId = CurrentAlbum.Id;
+                                        track.Disc = mp.ParsedDisc;
+                                        track.Duration = mp.ParsedDuration;
+                                        track.Number = mp.ParsedTrack;
+                                        track.Title = mp.ParsedTrackTitle;
 
-                                        string imgCF;
+                                        string coverFile;
                                         bool replaceCover = (string.IsNullOrWhiteSpace(CoverPath) || !File.Exists(CoverPath));
-                                        bool isTmp = mp.GetParsedCover(out imgCF);
+                                        bool isTmp = mp.GetParsedCover(out coverFile);
 
                                         // The grid and the cover are bound, so they change on the
                                         // UI thread.
                                         Dispatcher.Invoke(new Action(() =>
                                             {
-                                                CurrentTracks.Add(tmp);
-                                                trackList.ScrollIntoView(tmp);
-                                                if (replaceCover && !string.IsNullOrWhiteSpace(imgCF))
+                                                CurrentTracks.Add(track);
+                                                trackList.ScrollIntoView(track);
+                                                if (replaceCover && !string.IsNullOrWhiteSpace(coverFile))
                                                 {
-                                                    CoverPath = imgCF;
+                                                    CoverPath = coverFile;
                                                     // Must follow the CoverPath assignment, which resets
                                                     // the flag.
                                                     _isTempCoverFile = isTmp;
@@ -2487,23 +2487,23 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                     return null;
 
                 int index = -1;
-                Album tmp = new Album(-1, mp.ParsedAlbum);
-                if ((index = artist.Albums.IndexOf(tmp)) != -1)
+                Album album = new Album(-1, mp.ParsedAlbum);
+                if ((index = artist.Albums.IndexOf(album)) != -1)
                 {
-                    tmp = artist.Albums[index];
+                    album = artist.Albums[index];
                 }
                 else
                 {
-                    tmp.Year = mp.ParsedYear;
-                    tmp.ArtistId = artist.Id;
-                    tmp.Genre = GetGenre(mp.ParsedGenres);
+                    album.Year = mp.ParsedYear;
+                    album.ArtistId = artist.Id;
+                    album.Genre = GetGenre(mp.ParsedGenres);
                     // Genre.Count tracks how many albums use the genre; a new album adds one.
-                    tmp.Genre.Count++;
+                    album.Genre.Count++;
                     string newCover;
                     bool isTmp = mp.GetParsedCover(out newCover);
-                    tmp.CoverPath = newCover;
+                    album.CoverPath = newCover;
                     
-                    if (string.IsNullOrEmpty(tmp.CoverPath))
+                    if (string.IsNullOrEmpty(album.CoverPath))
                     {
                         bool grabbingFinished = false;
                         // True once the signal is closed; a later Set is skipped.
@@ -2515,14 +2515,14 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                         {                        
                             try
                             {
-                                OnlineAlbum onlineAlbum = Discogsv2.GetAlbum(artist.Name, tmp.Title);
+                                OnlineAlbum onlineAlbum = Discogsv2.GetAlbum(artist.Name, album.Title);
                                 if (onlineAlbum != null && onlineAlbum.Covers.Count > 0)
                                 {
-                                    tmp.CoverPath = onlineAlbum.Covers[0];
+                                    album.CoverPath = onlineAlbum.Covers[0];
                                     // The online year is used only when the tags gave none.
-                                    if (tmp.Year == 0)
+                                    if (album.Year == 0)
                                     {
-                                        tmp.Year = onlineAlbum.Year;
+                                        album.Year = onlineAlbum.Year;
                                     }
                                 }
                                 grabbingFinished = true;
@@ -2556,18 +2556,18 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
 
                     // The album needs its database Id before tracks can reference it;
                     // AddFiletoAlbum ignores albums with a negative Id.
-                    MusicDatabase.InsertAlbum(tmp);
+                    MusicDatabase.InsertAlbum(album);
                     // The tag cover is deleted only after the insert has used it.
                     if (isTmp && !FileUtil.DeleteTempFile(newCover))
                         ErrorLogger.LogWarning("Database_Tab.AddFileToArtist(m,a);\nCouldn't delete temporary file: " + newCover);
                     Dispatcher.Invoke(new Action(() =>
                         {
-                            artist.Albums.Add(tmp);
+                            artist.Albums.Add(album);
                         }));
                 }
 
-                AddFiletoAlbum(mp, tmp);
-                return tmp;
+                AddFiletoAlbum(mp, album);
+                return album;
             }
             catch (Exception ex)
             {
@@ -2584,16 +2584,16 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                 if (album == null || album.Id < 0)
                     return;
 
-                Track tmp = new Track(-1, mp.ParsedTrackTitle, mp.Path);
-                tmp.Disc = mp.ParsedDisc;
-                tmp.Duration = mp.ParsedDuration;
-                tmp.Number = mp.ParsedTrack;
-                tmp.AlbumId = album.Id;
+                Track track = new Track(-1, mp.ParsedTrackTitle, mp.Path);
+                track.Disc = mp.ParsedDisc;
+                track.Duration = mp.ParsedDuration;
+                track.Number = mp.ParsedTrack;
+                track.AlbumId = album.Id;
                 // Stored first, then added to the bound collection on the UI thread.
-                MusicDatabase.InsertTrack(tmp);
+                MusicDatabase.InsertTrack(track);
                 Dispatcher.Invoke(new Action(() =>
                     {
-                        album.Tracks.Add(tmp);
+                        album.Tracks.Add(track);
                     }));
             }
             catch (Exception ex)
@@ -2625,10 +2625,10 @@ namespace HomeMedia_DatabaseManager.Music_Files.Tabs
                     {
                         // The source artist is fetched before the move so the completion handler
                         // can find its node and drop the merged album from it.
-                        Artist a = MusicDatabase.GetArtist(draggedAlbum.ArtistId);
+                        Artist sourceArtist = MusicDatabase.GetArtist(draggedAlbum.ArtistId);
                         MusicDatabase.MoveTracksToAlbum(draggedAlbum, droppedAlbum);
                         CheckGenreList(draggedAlbum.Genre);
-                        e.Result = a;
+                        e.Result = sourceArtist;
                     }
                     catch (Exception ex)
                     {
